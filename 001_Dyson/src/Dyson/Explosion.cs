@@ -1,0 +1,111 @@
+using System;
+using Jalromex.Core;
+using Jalromex.Maths;
+
+namespace Dyson
+{
+    class Explosion : GameEntity
+    {
+
+        public Explosion()
+        {
+            this.mRadius = 100f;
+        }
+
+        public void Set(int owner, float radius)
+        {
+            this.mOwner = owner;
+            this.mRadius = radius;
+        }
+
+        public override void Activate(Attributes a)
+        {
+            this.mTimer = 0f;
+            this.mExploded = false;
+            base.Activate(a);
+        }
+
+        public void Explode()
+        {
+            int num = (int) (this.mRadius / 5f);
+            for (int i = 0; i < num; i++)
+            {
+                float num2 = (float) (Game.GameRandom.NextDouble() * 3.1415926535897931 * 2.0);
+                float num3 = 20f + (((float) Game.GameRandom.NextDouble()) * (this.mRadius - 20f));
+                ColorF colour = ColonyGame.GetFactionColour(this.mOwner, Game.GameRandom.Next() % 5);
+                this.mGame.Particle(ParticleType.Spot, this.Position, new Vector3f(((float) Math.Cos((double) num2)) * num3, ((float) Math.Sin((double) num2)) * num3, 0f), colour, colour);
+            }
+        }
+
+        public override void Render(float scale)
+        {
+            if (this.IsVisible())
+            {
+                float num = 0.03f;
+                float num2 = 0.2f;
+                if (scale > num)
+                {
+                    float alpha = 1f;
+                    if (scale < num2)
+                    {
+                        alpha = (scale - num) / (num2 - num);
+                    }
+                    if (!this.mRenderedExtent)
+                    {
+                        mRenderedExtent = true;
+                        Game.DrawSprite(Game.TextureIndex.CircleFill, this.Position, this.mRadius, 1f, new ColorF(1f, 0f, 0f, alpha));
+                    }
+                    float num5 = this.mTimer / mDuration;
+                    alpha *= 1f - num5;
+                    float size = 20f + (num5 * (this.mRadius - 20f));
+                    ColorF orange = ColonyGame.GetFactionColour(this.mOwner, 0);
+                    orange.A = alpha;
+
+                    Game.DrawSprite(Game.TextureIndex.CircleFill, this.Position, size, 1f, orange);
+          
+                }
+                base.Render(scale);
+                if (!this.mExploded)
+                {
+                    this.mExploded = true;
+                    if (this.OnScreen)
+                    {
+                        this.PlayExplodeSound();
+                        this.Explode();
+                    }
+                }
+            }
+        }
+
+        public void PlayExplodeSound()
+        {
+            if (this.IsVisible())
+            {
+                int panning = 0;
+                int num2 = 0;
+                int volume = 0;
+                this.GetSoundVolumes(ref panning, ref num2, ref volume, 255f);
+                if (volume > 0)
+                {
+                    Game.Instance.LaunchSounds.PlaySound("missile_explode", volume, panning, num2);
+                }
+            }
+        }
+
+        public override void Update(float time)
+        {
+            base.Update(time);
+            this.mTimer += time;
+            if (this.mTimer > mDuration)
+            {
+                this.Active = false;
+            }
+        }
+
+        private static float mDuration = 1.5f;
+        private float mTimer;
+        private bool mExploded;
+        private bool mRenderedExtent = false;
+        private int mOwner;
+    }
+}

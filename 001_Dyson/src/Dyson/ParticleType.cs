@@ -1,0 +1,7 @@
+namespace Dyson
+{
+	enum ParticleType
+	{
+		Warning, Circle, Spot, Wing, Smoke
+	}
+}

@@ -1,0 +1,7 @@
+namespace Dyson
+{
+	enum StructureType
+	{
+		Dyson, Null, Defense
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Dyson
+{
+	public enum VarValType
+	{
+		None, String, Int, Float
+	}
+}

@@ -1,0 +1,7 @@
+namespace Dyson.Generation
+{
+	public struct Datablock
+	{
+		public float X,Y,Angle,Distance;
+	}
+}

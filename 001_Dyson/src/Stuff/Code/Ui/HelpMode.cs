@@ -1,0 +1,9 @@
+namespace Dyson
+{
+    class HelpMode
+    {
+        public HelpMode()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace ProcGenGame
+{
+    public enum VarValType
+    {
+        None,
+        String,
+        Int,
+        Float
+    }
+}

@@ -1,0 +1,5 @@
+using Jalromex.Core;
+
+namespace Jalromex.AI
+{
+}

@@ -1,0 +1,7 @@
+namespace Jalromex.Core
+{
+    public interface IWeightedItem
+    {
+        float GetWeight();
+    }
+}

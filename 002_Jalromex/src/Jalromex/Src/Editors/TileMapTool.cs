@@ -1,0 +1,6 @@
+using Jalromex.Drawing;
+using Jalromex.Maths;
+
+namespace Jalromex.Editors
+{
+}

@@ -1,0 +1,6 @@
+using Jalromex.World;
+using Jalromex.Maths;
+
+namespace Jalromex.Entities
+{
+}

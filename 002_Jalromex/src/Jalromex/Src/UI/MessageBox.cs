@@ -1,0 +1,8 @@
+using SdlDotNet.Input;
+
+using Jalromex.Drawing;
+using Jalromex.Editors;
+
+namespace Jalromex.UI
+{
+}

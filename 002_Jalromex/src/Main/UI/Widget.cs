@@ -1,0 +1,462 @@
+using System.Collections.Generic;
+
+using System.Drawing;
+using Jalromex.Maths;
+using Jalromex.Drawing;
+using Jalromex.Filing;
+using Jalromex.Input;
+using Jalromex.Core;
+
+using Tao.OpenGl;
+using SdlDotNet;
+
+
+namespace Jalromex.UI
+{
+    public class Widget
+    {
+        public int Height
+        {
+            get
+            {
+                return mLocalRect.Height;
+            }
+            set
+            {
+                mLocalRect.Height = value;
+            }
+        }
+        public int Width
+        {
+            get
+            {
+                return mLocalRect.Width;
+            }
+            set
+            {
+                mLocalRect.Width = value;
+            }
+        }
+
+        public Vector2i Size
+        {
+            get
+            {
+                return new Vector2i(mLocalRect.Width, mLocalRect.Height);
+            }
+            set
+            {
+                mLocalRect.Width = value.X;
+                mLocalRect.Height = value.Y;
+            }
+
+        }
+
+        public int X
+        {
+            get
+            {
+                return LocalPosition.X;
+            }
+        }
+        public int Y
+        {
+            get
+            {
+                return LocalPosition.Y;
+            }
+        }
+
+        public Vector2i LocalPosition
+        {
+            get
+            {
+                return new Vector2i(mLocalRect.X, mLocalRect.Y);
+            }
+            set
+            {
+                mLocalRect.X = value.X;
+                mLocalRect.Y = value.Y;
+            }
+        }
+
+        public Vector2i WorldPosition
+        {
+            get
+            {
+                return mWorldPosition;
+            }
+        }
+
+        public Rectangle LocalRect
+        {
+            get
+            {
+                return mLocalRect;
+            }
+        }
+        public Rectangle WorldRect
+        {
+            get
+            {
+                return new Rectangle(WorldPosition.X, WorldPosition.Y, mLocalRect.Width, mLocalRect.Height);
+            }
+        }
+
+        public bool 
+        CentreDrawing
+        {
+            get
+            {
+                return mCentreDrawing;
+            }
+            set
+            {
+                mCentreDrawing = value;
+            }
+        }
+
+        public UI
+        UI
+        {
+            get
+            {
+                return mUI;
+            }
+        }
+
+
+        // Widget hierarchy
+        public Widget 
+        Parent
+        {
+            get
+            {
+                return mParent;
+            }
+            set
+            {
+                mParent = value;
+            }
+        }
+        public List<Widget> 
+        Children
+        {
+            get
+            {
+                return mChildren;
+            }
+        }
+
+        public bool 
+        Selected
+        {
+            get
+            {
+                return mSelected;
+            }
+            set
+            {
+                mSelected = value;
+            }
+        }
+        public bool 
+        Hidden
+        {
+            get
+            {
+                return mHidden;
+            }
+            set
+            {
+                mHidden = value;
+            }
+        }
+
+
+
+
+        private Widget mParent;
+        private List<Widget> mChildren;
+        private bool mSelected;
+        private bool mHidden;
+
+        private Rectangle mLocalRect;
+        private Vector2i mWorldPosition;
+        private UI mUI;
+        private bool mCentreDrawing;
+
+
+        public
+        Widget(UI ui, Widget parent, Rectangle local_rect)
+        {
+            mParent = parent;
+            mChildren = new List<Widget>();
+            mHidden = false;
+
+            mLocalRect = local_rect;
+            mWorldPosition = new Vector2i(0, 0);
+
+            mUI = ui;
+            mCentreDrawing = false;
+        }
+
+        public virtual bool 
+        HandleInput(KeyboardStateRecorder keys, MouseStateRecorder mouse)
+        {
+            foreach(Widget child in mChildren)
+            {
+                child.HandleInput(keys, mouse);
+            }
+
+            return true;
+        }
+
+
+        public virtual void 
+        Draw()
+        {
+            UpdateWorldPosition();
+
+            // Draw each child if we have any
+            foreach(Widget child in mChildren)
+            {
+                if(!child.Hidden)
+                    child.Draw();
+            }
+        }
+
+        #region StencilFunction
+
+        private bool
+        HasStencilledParent()
+        {
+            Widget cur = this;
+            while (true)
+            {
+                if (cur.Parent == null)
+                    return false;
+                CWidget_Rectangle cwr = cur.Parent as CWidget_Rectangle;
+                if (cwr != null)
+                    return cwr.Stencil;
+                cur = cur.Parent;
+            }
+        }
+
+        private Widget
+        GetTopMostStencilledParent()
+        {
+            Widget ret = this;
+            while(true)
+            {
+                if(ret.Parent == null)
+                    return ret;
+                CWidget_Rectangle cwr = ret.Parent as CWidget_Rectangle;
+                if (cwr == null)
+                    return ret;
+                if(!cwr.Stencil)
+                    return ret;
+                ret = ret.Parent;
+            }
+        }
+
+        public 
+        void 
+        StartMask()
+        {
+            if(!HasStencilledParent())
+            {
+                Gl.glSampleCoverageARB(1.0f, Gl.GL_FALSE);
+                Gl.glEnable(Gl.GL_SAMPLE_COVERAGE_ARB);
+
+                Gl.glClearStencil(0);
+
+                Gl.glEnable(Gl.GL_STENCIL_TEST);
+                Gl.glClear(Gl.GL_STENCIL_BUFFER_BIT);
+                Gl.glStencilFunc(Gl.GL_ALWAYS, 1, 1);
+                Gl.glStencilOp(Gl.GL_KEEP, Gl.GL_KEEP, Gl.GL_KEEP);
+            }
+        }
+        
+        
+        public 
+        void
+        EndMask()
+        {
+            if(!HasStencilledParent())
+                Gl.glDisable(Gl.GL_STENCIL_TEST);
+        }
+
+        public
+        void
+        Mask()
+        {
+            Vector2i wp = LocalPosition;
+            Vector2i mwp = GetTopMostStencilledParent().WorldPosition;
+            wp.Y += (mwp.Y + GetTopMostStencilledParent().Height);
+
+            Gl.glColor4f(0, 0, 0, 0);
+            Gl.glRecti(wp.X, wp.Y, Width + wp.X, Height + wp.Y);
+            Gl.glEnable(Gl.GL_ALPHA_TEST);
+            Gl.glAlphaFunc(Gl.GL_GREATER, 0.99f);
+        }
+
+        public
+        void
+        UnMask()
+        {
+            Gl.glDisable(Gl.GL_ALPHA_TEST);
+        }
+
+        #endregion
+        public void
+        FlushBlitter()
+        {
+            if (UI.Blitter != null)
+            {
+                UI.Blitter.Flush();
+            }
+        }
+
+        /// <summary>
+        /// Calculates and sets the window position.
+        /// This only needs to be called when the position changes or on load.
+        /// </summary>
+        protected void
+        UpdateWorldPosition()
+        {
+            mWorldPosition = LocalPosition;
+
+            // We get automatically added to the parents position.
+            if(mParent != null)
+            {
+                if(mParent.CentreDrawing)
+                {
+                    mWorldPosition.X += mParent.WorldPosition.X + mParent.Width / 2 - this.Width / 2;
+                    mWorldPosition.Y += mParent.WorldPosition.Y + mParent.Height / 2 - this.Height / 2;
+                }
+                
+                else
+                {
+                    mWorldPosition += mParent.WorldPosition;
+                }
+            }
+        }
+    }
+
+
+    #region WIDGET TYPES
+    public class CWidget_Rectangle : Widget
+    {
+        public bool Stencil
+        {
+            get
+            {
+                return mStencil;
+            }
+            set
+            {
+                mStencil = value;
+            }
+        }
+        bool mStencil = false;
+
+        public
+        CWidget_Rectangle(UI ui, Widget parent, Rectangle local_rect)
+            : base(ui, parent, local_rect)
+        {
+        }
+
+        public override void 
+        Draw()
+        {
+            base.Draw();
+
+            if(mStencil)
+            {
+
+
+                if(sRectQuad == null)
+                {
+                    List<Widget> parents = new List<Widget>();
+
+                    Widget temp = this;
+
+                    while(temp != null)
+                    {
+                        parents.Add(temp);
+                        temp = temp.Parent;
+                    }
+
+                    Vector2i curPos = new Vector2i(0, 0);
+                    for(int i = parents.Count - 1; i >= 0; i--)
+                    {
+                        curPos += parents[i].WorldPosition;
+                    }
+
+                    sRectQuad = new QuadTex();
+
+                    sRectQuad.P1 = new Vector2f(-1, -1);
+                    sRectQuad.P2 = new Vector2f(-1, -1);
+                    sRectQuad.P3 = new Vector2f(-1, -1);
+                    sRectQuad.P4 = new Vector2f(-1, -1);
+
+                    sRectQuad.Z = 0;
+
+
+                    sRectQuad.T1p = new Vector2f((float)curPos.X, (float)curPos.Y);
+                    sRectQuad.T2p = new Vector2f((float)curPos.X, (float)curPos.Y + Height);
+                    sRectQuad.T3p = new Vector2f((float)curPos.X + Width, (float)curPos.Y + Height);
+                    sRectQuad.T4p = new Vector2f((float)curPos.X, (float)curPos.Y);
+                }
+                sRectQuad.T1 = new Vector2f((float)WorldPosition.X, (float)WorldPosition.Y);
+                sRectQuad.T2 = new Vector2f((float)WorldPosition.X, (float)WorldPosition.Y + Height);
+                sRectQuad.T3 = new Vector2f((float)WorldPosition.X + Width, (float)WorldPosition.Y + Height);
+                sRectQuad.T4 = new Vector2f((float)WorldPosition.X, (float)WorldPosition.Y);
+
+                // First set the stencil
+                {
+                    Gl.glColorMask(Gl.GL_FALSE, Gl.GL_FALSE, Gl.GL_FALSE, Gl.GL_FALSE);
+                    Gl.glDepthMask(Gl.GL_FALSE);
+
+
+                    // Prepare the stencil test
+                    Gl.glClearStencil(0);
+                    Gl.glEnable(Gl.GL_STENCIL_TEST);
+                    Gl.glClear(Gl.GL_STENCIL_BUFFER_BIT);
+                    Gl.glStencilFunc(Gl.GL_ALWAYS, 1, 1);
+                    Gl.glStencilOp(Gl.GL_KEEP, Gl.GL_KEEP, Gl.GL_KEEP);
+                    
+
+                    // Draw the quad
+                    {
+                        UI.Blitter.Draw(
+                            new Vector3f[] {
+                                new Vector3f(sRectQuad.P1.X, sRectQuad.P1.Y, sRectQuad.Z),
+                                new Vector3f(sRectQuad.P2.X, sRectQuad.P2.Y, sRectQuad.Z),
+                                new Vector3f(sRectQuad.P3.X, sRectQuad.P3.Y, sRectQuad.Z),
+                                new Vector3f(sRectQuad.P4.X, sRectQuad.P4.Y, sRectQuad.Z) },
+                            new Vector2f[] { sRectQuad.T1, sRectQuad.T2, sRectQuad.T3, sRectQuad.T4 },
+                            ColorF.Red);
+                        FlushBlitter();
+                    }
+
+                    // Restore the GL state
+                    Gl.glColorMask(Gl.GL_TRUE, Gl.GL_TRUE, Gl.GL_TRUE, Gl.GL_TRUE);
+                    Gl.glDepthMask(Gl.GL_TRUE);
+                    Gl.glEnable(Gl.GL_SAMPLE_COVERAGE_ARB);
+                    
+
+                    // Configure the line test
+                    Gl.glStencilFunc(Gl.GL_EQUAL, 1, 1);
+                    Gl.glStencilOp(Gl.GL_KEEP, Gl.GL_KEEP, Gl.GL_KEEP);
+                }
+            }
+        }
+
+	    private static QuadTex sRectQuad = null;
+    }
+
+    #endregion
+
+}

@@ -1,0 +1,10 @@
+namespace Jalromex.Entities
+{
+    public class EntityInitialisation
+    {
+        public EntityInitialisation()
+        {
+        
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Jalromex.World
+{
+    public enum TriggerActionType
+    {
+        None,
+        Activate,
+        Deactivate,
+        ToggleActiveState
+    }
+}

@@ -1,0 +1,9 @@
+using Tao.OpenGl;
+using SdlDotNet.Graphics;
+
+namespace Jalromex.Drawing
+{
+    abstract class BatchList
+    {
+    }
+}
