@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using SdlDotNet.Audio;
-using Jalromex.Core.XML;
 using Jalromex.Core;
 using SdlDotNet.Core;
 

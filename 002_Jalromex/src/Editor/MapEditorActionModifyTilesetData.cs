@@ -3,7 +3,6 @@ using Jalromex.Maths;
 using Jalromex.Core;
 using Jalromex.World;
 using Jalromex.Drawing;
-using Jalromex.CardGame;
 using Jalromex.Input;
 
 namespace Jalromex.Editors

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using Jalromex.Core;
-using Jalromex.Core.XML;
 
 namespace Jalromex.Maths
 {

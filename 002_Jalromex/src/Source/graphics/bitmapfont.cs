@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml;
 using System.IO;
 using Jalromex;
-using Jalromex.Sdl;
 using Jalromex.Filing;
 using Jalromex.Maths;
 using Jalromex.Core;

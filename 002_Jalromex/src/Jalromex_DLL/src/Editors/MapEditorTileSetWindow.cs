@@ -1,8 +1,6 @@
 using SdlDotNet.Core;
 using SdlDotNet.Graphics;
 using SdlDotNet.Input;
-using Jalromex.Graphics;
-using Jalromex.Graphics.OpenGL;
 using Jalromex.UI;
 using Jalromex.World;
 
