@@ -16,7 +16,7 @@ namespace Jalromex.Input
             mPreviousState = 1;
         }
 
-        public void FlushData()
+        public void FlushState()
         {
             for (int i = 0; i < (int)Key.Last; i++)
             {

@@ -13,6 +13,46 @@ namespace Jalromex.AI
         }
     }
 
+    //A named state of a finite state machine. Update returns the name of
+    //the state to move to (its own name to stay); HandleEvent returns the
+    //name of the state to move to, or "" to stay.
+    public abstract class FiniteState
+    {
+        private string mName;
+
+        public FiniteState(string name)
+        {
+            mName = name;
+        }
+
+        public string Name
+        {
+            get { return mName; }
+        }
+
+        public virtual string Update(float TimeInterval)
+        {
+            return mName;
+        }
+
+        public virtual void onEnter()
+        {
+        }
+
+        public virtual void onExit()
+        {
+        }
+
+        public virtual void Reset()
+        {
+        }
+
+        public virtual string HandleEvent(string eventName)
+        {
+            return "";
+        }
+    }
+
     //Represents a normal finite state machine for an agent.
     //Does not support concurrent states at this time.
     public class FiniteStateMachine

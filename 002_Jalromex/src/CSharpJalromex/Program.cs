@@ -340,7 +340,7 @@ namespace Jalromex.Core
         {
             
             // Clear the colour and depth buffers
-            Tao.OpenGl.Gl.glDepthMask((byte)Tao.OpenGl.Gl.GL_TRUE);
+            Tao.OpenGl.Gl.glDepthMask(true);
             Gl.glClear(Gl.GL_COLOR_BUFFER_BIT | Gl.GL_DEPTH_BUFFER_BIT);
         }
 

@@ -69,8 +69,9 @@ namespace Jalromex.Filing
         /// Get the handle given the crc.
         /// </summary>
         /// <returns>True if found</returns>
-        public bool GetHandle(long crc, ref TextureHandle H)
+        public bool GetHandle(long crc, out TextureHandle H)
         {
+            H = new TextureHandle();
             foreach (TextureHandle key in mSurfaces.Keys)
             {
                 if (key.crc == crc)

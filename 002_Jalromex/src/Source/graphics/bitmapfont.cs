@@ -7,7 +7,6 @@ using Jalromex;
 using Jalromex.Filing;
 using Jalromex.Maths;
 using Jalromex.Core;
-using Jalromex.Drawing.Primitives;
 using System.Drawing;
 using Tao.OpenGl;
 
@@ -218,11 +217,11 @@ namespace Jalromex.Drawing
 		
 		public enum HorizontalJustification
 		{
-			Left, Right, Justified, Centre
+			Left, Right, Justified, Centre, Middle = Centre, HCentered = Centre
 		};
 		public enum VerticalJustification
 		{
-			Top, Bottom, Justified, Centre
+			Top, Bottom, Justified, Centre, Middle = Centre, VCentered = Centre
 		};
 		
 		private bool mIsPixelFont = true;
@@ -899,7 +898,7 @@ namespace Jalromex.Drawing
 		{
 			return PrintString(text, x, y, color, dropShadow, 1.0f, false);
 		}
-		public Vector2i PrintString(string text, int x, int y, System.Drawing.Color color, bool dropShadow, float zoom, bool batcher)
+		public Vector2i PrintString(string text, int x, int y, System.Drawing.Color color, bool dropShadow, float zoom, bool batcher = false)
 		{
 			if(text == null || text == "")
 				return new Vector2i(0, 0);
@@ -909,7 +908,7 @@ namespace Jalromex.Drawing
 				Draw( text,
 					new System.Drawing.RectangleF( x + zoom, y + zoom, 0, 0 ), 
 					HorizontalJustification.Left, VerticalJustification.Top, 
-					0.0f, new ColorF(0.0f,0.0f,0.0f,color.A), zoom, 
+					0.0f, new ColorF(0.0f,0.0f,0.0f,color.A/255f), zoom, 
 					batcher );
 			}
 
@@ -957,7 +956,7 @@ namespace Jalromex.Drawing
 			return new Vector2i(0, 0);
 		}
 
-		public void BatchString(string text, Vector3f position, ColorF colorf, bool dropShadow, float zoom)
+		public void BatchString(string text, Vector3f position, ColorF colorf, bool dropShadow = false, float zoom = 1.0f)
 		{
 			if(text == null || text == "")
 				return;

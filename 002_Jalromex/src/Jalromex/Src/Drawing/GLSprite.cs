@@ -46,7 +46,7 @@ namespace Jalromex.Drawing
             mPixelHeight = 1.0f / textureHeight;
         }
 
-        public void Draw(Rectangle SourceRect, Rectangle DestRect, Color color, bool flipX, bool flipY, int rotate90)
+        public void Draw(Rectangle SourceRect, Rectangle DestRect, Color color, bool flipX = false, bool flipY = false, int rotate90 = 0)
         {
             Check();
             DrawPrepare(SourceRect, flipX, flipY, rotate90);
