@@ -7,6 +7,8 @@ using Jalromex.Input;
 using System.Drawing;
 using Tao.OpenGl;
 using Jalromex.Maths;
+using Jalromex.Core;
+using System.Collections.Generic;
 
 namespace Jalromex.UI
 {
@@ -108,6 +110,165 @@ namespace Jalromex.UI
         // Are we enabled?
         bool mEnabled = true;
 
+        BitmapFont mFont = null;
+
+        // Tooltip text of the widget under the mouse
+        string mTooltip = null;
+
+        // The widget that takes the typing
+        Widget mFocusWidget = null;
+
+        // The window the left button went down in keeps the mouse until the button is released
+        Widget mCaptureWindow = null;
+
+        // Skins
+        GraphicBox mBaseWindowImage = null;
+        GraphicBox mBaseResizeableWindowImage = null;
+        GraphicBox mBaseButtonImage = null;
+        GraphicBox mBaseButtonPressedImage = null;
+        GraphicBox mBaseButtonHighlightImage = null;
+        ColorF mWindowColour = new ColorF(1, 1, 1, 1);
+
+        public BitmapFont
+        Font
+        {
+            get
+            {
+                return mFont;
+            }
+        }
+
+        public Rectangle
+        Rect
+        {
+            get
+            {
+                return mRootWidget.LocalRect;
+            }
+            set
+            {
+                mRootWidget.LocalPosition = new Vector2i(value.X, value.Y);
+                mRootWidget.Width = value.Width;
+                mRootWidget.Height = value.Height;
+            }
+        }
+
+        public Widget
+        FocusWidget
+        {
+            get
+            {
+                return mFocusWidget;
+            }
+            set
+            {
+                mFocusWidget = value;
+            }
+        }
+
+        public string
+        Tooltip
+        {
+            get
+            {
+                return mTooltip;
+            }
+        }
+
+        public ColorF
+        WindowColour
+        {
+            get
+            {
+                return mWindowColour;
+            }
+        }
+
+        public GraphicBox
+        BaseWindowImage
+        {
+            get
+            {
+                return mBaseWindowImage;
+            }
+        }
+
+        public GraphicBox
+        BaseButtonImage
+        {
+            get
+            {
+                return mBaseButtonImage;
+            }
+        }
+
+        public GraphicBox
+        BaseButtonPressedImage
+        {
+            get
+            {
+                return mBaseButtonPressedImage;
+            }
+        }
+
+        internal GraphicBox
+        BaseResizeableWindowImage
+        {
+            get
+            {
+                return mBaseResizeableWindowImage;
+            }
+        }
+
+        internal GraphicBox
+        BaseButtonHighlightImage
+        {
+            get
+            {
+                return mBaseButtonHighlightImage;
+            }
+        }
+
+        // Height of a line of text; without a font (as in tests) a nominal one
+        internal int
+        LineHeight
+        {
+            get
+            {
+                return mFont != null ? mFont.LineHeight : 16;
+            }
+        }
+
+        public void
+        SetBaseWindowImage(GraphicBox box)
+        {
+            mBaseWindowImage = box;
+        }
+
+        public void
+        SetBaseResizeableWindowImage(GraphicBox box)
+        {
+            mBaseResizeableWindowImage = box;
+        }
+
+        public void
+        SetBaseButtonImage(GraphicBox box)
+        {
+            mBaseButtonImage = box;
+        }
+
+        public void
+        SetBaseButtonPressedImage(GraphicBox box)
+        {
+            mBaseButtonPressedImage = box;
+        }
+
+        public void
+        SetBaseButtonHighlightImage(GraphicBox box)
+        {
+            mBaseButtonHighlightImage = box;
+        }
+
         public
         UI(MouseStateRecorder mouseState, KeyboardStateRecorder keyState)
         {
@@ -117,11 +278,186 @@ namespace Jalromex.UI
             mRootWidget = new CWidget_Rectangle(this, null, new System.Drawing.Rectangle(0, 0, Video.Screen.Width, Video.Screen.Height));
         }
 
+        public
+        UI(Rectangle screenRect, BitmapFont font)
+        {
+            mFont = font;
+
+            // The root widget holds the windows, bottom one first
+            mRootWidget = new CWidget_Rectangle(this, null, screenRect);
+        }
+
+        /// <summary>
+        /// Adds a window on top of the others (below the always-on-top ones unless it is one);
+        /// a window already added is moved to the top.
+        /// </summary>
+        public void
+        AddWindow(Window window)
+        {
+            List<Widget> windows = mRootWidget.Children;
+            windows.Remove(window);
+
+            int index = windows.Count;
+            if(!window.AlwaysOnTop)
+            {
+                while(index > 0 && ((Window)windows[index - 1]).AlwaysOnTop)
+                    index--;
+            }
+            windows.Insert(index, window);
+            window.Parent = mRootWidget;
+        }
+
+        public void
+        RemoveWindow(Window window)
+        {
+            mRootWidget.Children.Remove(window);
+
+            if(mCaptureWindow == window)
+                mCaptureWindow = null;
+
+            // Typing no longer goes to a widget of a window that is gone
+            for(Widget w = mFocusWidget; w != null; w = w.Parent)
+            {
+                if(w == window)
+                {
+                    mFocusWidget = null;
+                    break;
+                }
+            }
+        }
+
+        public void
+        MoveWindowToTop(Window window)
+        {
+            if(mRootWidget.Children.Contains(window))
+                AddWindow(window);
+        }
+
+        /// <summary>
+        /// Updates the visible windows and gives the mouse and keyboard to the window under the mouse.
+        /// Returns true when the UI took the mouse buttons, i.e. one is down or just released over a window.
+        /// </summary>
+        public bool
+        Update(KeyboardStateRecorder keys, MouseStateRecorder mouse)
+        {
+            mKeyState = keys;
+            mMouseState = mouse;
+
+            foreach(Widget window in mRootWidget.Children.ToArray())
+            {
+                if(!window.Hidden)
+                    window.Update();
+            }
+            foreach(Widget window in mRootWidget.Children)
+            {
+                window.UpdateWorldPositions();
+            }
+
+            mTooltip = null;
+            if(!Enabled)
+            {
+                mCaptureWindow = null;
+                return false;
+            }
+
+            Widget hovered = WindowAt(mouse.Position);
+            if(hovered != null)
+            {
+                Widget tip = TooltipWidgetAt(hovered, mouse.Position);
+                if(tip != null)
+                    mTooltip = tip.Tooltip;
+            }
+
+            Widget target = mCaptureWindow;
+            if(target == null || target.Hidden || !mRootWidget.Children.Contains(target))
+                target = hovered;
+            if(mouse.LButtonJustPressed)
+                mCaptureWindow = target;
+
+            bool taken = false;
+            if(target != null)
+            {
+                target.HandleInput(keys, mouse);
+                taken = mouse.LButtonHeld || mouse.MButtonHeld || mouse.RButtonHeld ||
+                    mouse.LButtonJustReleased || mouse.MButtonJustReleased || mouse.RButtonJustReleased;
+            }
+
+            if(!mouse.LButtonHeld)
+                mCaptureWindow = null;
+
+            return taken;
+        }
+
+        /// <summary>
+        /// Cuts a title down, ending it with "...", so that it fits in the given width.
+        /// </summary>
+        public string
+        ShrinkTitle(string title, int width)
+        {
+            if(title == null || mFont == null || mFont.GetStringWidth(title) <= width)
+                return title;
+
+            string shrunk = title;
+            while(shrunk.Length > 0 && mFont.GetStringWidth(shrunk + "...") > width)
+                shrunk = shrunk.Substring(0, shrunk.Length - 1);
+
+            return shrunk + "...";
+        }
+
+        /// <summary>
+        /// Hands a message to its destination widget or, without one, to the sender's parents in turn until one deals with it.
+        /// </summary>
+        internal void
+        DeliverMessage(Widget source, UiEventArgs message)
+        {
+            if(message.DestinationWidget != null)
+            {
+                message.DestinationWidget.ReceiveMessage(source, message);
+                return;
+            }
+
+            for(Widget w = source.Parent; w != null; w = w.Parent)
+            {
+                if(w.ReceiveMessage(source, message))
+                    return;
+            }
+        }
+
+        // The topmost visible window under the point
+        Widget
+        WindowAt(Vector2i point)
+        {
+            List<Widget> windows = mRootWidget.Children;
+            for(int i = windows.Count - 1; i >= 0; i--)
+            {
+                if(!windows[i].Hidden && windows[i].Contains(point))
+                    return windows[i];
+            }
+            return null;
+        }
+
+        // The innermost visible widget under the point that has a tooltip
+        static Widget
+        TooltipWidgetAt(Widget widget, Vector2i point)
+        {
+            Widget found = string.IsNullOrEmpty(widget.Tooltip) ? null : widget;
+            foreach(Widget child in widget.Children)
+            {
+                if(!child.Hidden && child.Contains(point))
+                {
+                    Widget inner = TooltipWidgetAt(child, point);
+                    if(inner != null)
+                        found = inner;
+                }
+            }
+            return found;
+        }
+
         public void
         Initialise()
         {
             
-            mBlitter = new Blitter(Manager.Font.TextureHandle);
+            mBlitter = new Blitter(Font.GetBlitter(0).TextureHandle);
         }
 
         public bool

@@ -58,12 +58,20 @@ namespace Jalromex.UI
             {
                 return LocalPosition.X;
             }
+            set
+            {
+                mLocalRect.X = value;
+            }
         }
         public int Y
         {
             get
             {
                 return LocalPosition.Y;
+            }
+            set
+            {
+                mLocalRect.Y = value;
             }
         }
 
@@ -125,6 +133,15 @@ namespace Jalromex.UI
             }
         }
 
+        public UI
+        Manager
+        {
+            get
+            {
+                return mUI;
+            }
+        }
+
 
         // Widget hierarchy
         public Widget 
@@ -173,6 +190,112 @@ namespace Jalromex.UI
             }
         }
 
+        public string
+        Name
+        {
+            get
+            {
+                return mName;
+            }
+            set
+            {
+                mName = value;
+            }
+        }
+
+        public string
+        Tooltip
+        {
+            get
+            {
+                return mTooltip;
+            }
+            set
+            {
+                mTooltip = value;
+            }
+        }
+
+        // Layout within the parent, applied on Update and on an OnResizeEventArgs
+        public AnchorH
+        AnchorH
+        {
+            get
+            {
+                return mAnchorH;
+            }
+            set
+            {
+                mAnchorH = value;
+            }
+        }
+        public AnchorV
+        AnchorV
+        {
+            get
+            {
+                return mAnchorV;
+            }
+            set
+            {
+                mAnchorV = value;
+            }
+        }
+
+        public uint AnchorOffsetLeft
+        {
+            get
+            {
+                return mAnchorOffsetLeft;
+            }
+            set
+            {
+                mAnchorOffsetLeft = value;
+            }
+        }
+        public uint AnchorOffsetRight
+        {
+            get
+            {
+                return mAnchorOffsetRight;
+            }
+            set
+            {
+                mAnchorOffsetRight = value;
+            }
+        }
+        public uint AnchorOffsetTop
+        {
+            get
+            {
+                return mAnchorOffsetTop;
+            }
+            set
+            {
+                mAnchorOffsetTop = value;
+            }
+        }
+        public uint AnchorOffsetBottom
+        {
+            get
+            {
+                return mAnchorOffsetBottom;
+            }
+            set
+            {
+                mAnchorOffsetBottom = value;
+            }
+        }
+
+        protected List<Widget>
+        mWidgets
+        {
+            get
+            {
+                return mChildren;
+            }
+        }
+
 
 
 
@@ -181,10 +304,19 @@ namespace Jalromex.UI
         private bool mSelected;
         private bool mHidden;
 
-        private Rectangle mLocalRect;
+        protected Rectangle mLocalRect;
         private Vector2i mWorldPosition;
         private UI mUI;
         private bool mCentreDrawing;
+
+        private string mName;
+        private string mTooltip;
+        private AnchorH mAnchorH = AnchorH.Free;
+        private AnchorV mAnchorV = AnchorV.Free;
+        private uint mAnchorOffsetLeft;
+        private uint mAnchorOffsetRight;
+        private uint mAnchorOffsetTop;
+        private uint mAnchorOffsetBottom;
 
 
         public
@@ -206,7 +338,8 @@ namespace Jalromex.UI
         {
             foreach(Widget child in mChildren)
             {
-                child.HandleInput(keys, mouse);
+                if(!child.Hidden)
+                    child.HandleInput(keys, mouse);
             }
 
             return true;
@@ -224,6 +357,126 @@ namespace Jalromex.UI
                 if(!child.Hidden)
                     child.Draw();
             }
+        }
+
+        /// <summary>
+        /// Lays out the children by their anchors and updates the visible ones.
+        /// </summary>
+        public virtual void
+        Update()
+        {
+            UpdateWorldPosition();
+
+            foreach(Widget child in mChildren.ToArray())
+            {
+                child.UpdateAnchoring();
+                if(!child.Hidden)
+                    child.Update();
+            }
+        }
+
+        /// <summary>
+        /// Handles a message sent to this widget; returns true if it was dealt with.
+        /// An OnResizeEventArgs makes the widget lay itself out again in its parent.
+        /// </summary>
+        public virtual bool
+        ReceiveMessage(Widget source, UiEventArgs message)
+        {
+            if(message is OnResizeEventArgs)
+                UpdateAnchoring();
+
+            return false;
+        }
+
+        public virtual void
+        Show()
+        {
+            mHidden = false;
+        }
+
+        public virtual void
+        Hide()
+        {
+            mHidden = true;
+        }
+
+        public void
+        AddWidget(Widget widget)
+        {
+            widget.Parent = this;
+            mChildren.Add(widget);
+        }
+
+        public void
+        RemoveWidget(Widget widget)
+        {
+            mChildren.Remove(widget);
+        }
+
+        public bool
+        Contains(Vector2i point)
+        {
+            return WorldRect.Contains(point.X, point.Y);
+        }
+
+        /// <summary>
+        /// Places this widget in its parent's rectangle as its anchors say.
+        /// </summary>
+        protected void
+        UpdateAnchoring()
+        {
+            if(mParent == null)
+                return;
+
+            int left = (int)mAnchorOffsetLeft;
+            int right = (int)mAnchorOffsetRight;
+            int top = (int)mAnchorOffsetTop;
+            int bottom = (int)mAnchorOffsetBottom;
+
+            switch(mAnchorH)
+            {
+                case AnchorH.Left:
+                    mLocalRect.X = left;
+                    break;
+                case AnchorH.Right:
+                    mLocalRect.X = mParent.Width - mLocalRect.Width - right;
+                    break;
+                case AnchorH.Centre:
+                    mLocalRect.X = (mParent.Width - mLocalRect.Width) / 2 + left - right;
+                    break;
+                case AnchorH.Fill:
+                    mLocalRect.X = left;
+                    mLocalRect.Width = System.Math.Max(0, mParent.Width - left - right);
+                    break;
+            }
+
+            switch(mAnchorV)
+            {
+                case AnchorV.Top:
+                    mLocalRect.Y = top;
+                    break;
+                case AnchorV.Bottom:
+                    mLocalRect.Y = mParent.Height - mLocalRect.Height - bottom;
+                    break;
+                case AnchorV.Centre:
+                    mLocalRect.Y = (mParent.Height - mLocalRect.Height) / 2 + top - bottom;
+                    break;
+                case AnchorV.Fill:
+                    mLocalRect.Y = top;
+                    mLocalRect.Height = System.Math.Max(0, mParent.Height - top - bottom);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Brings the world positions of this widget and all below it up to date.
+        /// </summary>
+        internal void
+        UpdateWorldPositions()
+        {
+            UpdateWorldPosition();
+            foreach(Widget child in mChildren)
+                child.UpdateWorldPositions();
         }
 
         #region StencilFunction
@@ -266,7 +519,7 @@ namespace Jalromex.UI
         {
             if(!HasStencilledParent())
             {
-                Gl.glSampleCoverageARB(1.0f, Gl.GL_FALSE);
+                Gl.glSampleCoverageARB(1.0f, false);
                 Gl.glEnable(Gl.GL_SAMPLE_COVERAGE_ARB);
 
                 Gl.glClearStencil(0);
@@ -278,6 +531,32 @@ namespace Jalromex.UI
             }
         }
         
+        
+        /// <summary>
+        /// Limits drawing to the given rectangle (screen coordinates) until EndMask.
+        /// </summary>
+        public
+        void
+        StartMask(Rectangle rect)
+        {
+            Gl.glEnable(Gl.GL_STENCIL_TEST);
+            Gl.glClearStencil(0);
+            Gl.glClear(Gl.GL_STENCIL_BUFFER_BIT);
+            Gl.glStencilFunc(Gl.GL_ALWAYS, 1, 1);
+            Gl.glStencilOp(Gl.GL_REPLACE, Gl.GL_REPLACE, Gl.GL_REPLACE);
+
+            // Write the rectangle into the stencil only
+            Gl.glPushAttrib(Gl.GL_ENABLE_BIT | Gl.GL_COLOR_BUFFER_BIT);
+            Gl.glDisable(Gl.GL_TEXTURE_2D);
+            Gl.glDisable(Gl.GL_ALPHA_TEST);
+            Gl.glDisable(Gl.GL_DEPTH_TEST);
+            Gl.glColorMask(false, false, false, false);
+            Gl.glRecti(rect.Left, rect.Top, rect.Right, rect.Bottom);
+            Gl.glPopAttrib();
+
+            Gl.glStencilFunc(Gl.GL_EQUAL, 1, 1);
+            Gl.glStencilOp(Gl.GL_KEEP, Gl.GL_KEEP, Gl.GL_KEEP);
+        }
         
         public 
         void
@@ -416,8 +695,8 @@ namespace Jalromex.UI
 
                 // First set the stencil
                 {
-                    Gl.glColorMask(Gl.GL_FALSE, Gl.GL_FALSE, Gl.GL_FALSE, Gl.GL_FALSE);
-                    Gl.glDepthMask(Gl.GL_FALSE);
+                    Gl.glColorMask(false, false, false, false);
+                    Gl.glDepthMask(false);
 
 
                     // Prepare the stencil test
@@ -442,8 +721,8 @@ namespace Jalromex.UI
                     }
 
                     // Restore the GL state
-                    Gl.glColorMask(Gl.GL_TRUE, Gl.GL_TRUE, Gl.GL_TRUE, Gl.GL_TRUE);
-                    Gl.glDepthMask(Gl.GL_TRUE);
+                    Gl.glColorMask(true, true, true, true);
+                    Gl.glDepthMask(true);
                     Gl.glEnable(Gl.GL_SAMPLE_COVERAGE_ARB);
                     
 
