@@ -12,7 +12,7 @@ namespace Dyson
         {
             mSurfaceNode = mAgent.CurrentTargetNode;
             mTargetStructure = mAgent.CurrentTargetStructure;
-            mAgent.SetSpeed(Attributes.Agent.Speed.Mid );
+            mAgent.SetSpeed(Agent.Speed.Mid );
 
             mAgent.SetSteeringMode(Steering.SteeringState.Charge);
 

@@ -110,9 +110,9 @@ namespace Dyson
                 {
                     // If the current target is still near this asteroid, leave it targetted
                     Vector3f dist = mCurrentTarget.Position - mParentAsteroid.Position;
-                    float distsquar = dist.LengthSquared;
+                    float targetsquar = dist.LengthSquared;
 
-                    if (distsquar < (mParentAsteroid.Radius + Globals.Agents.MaxAltitude) *
+                    if (targetsquar < (mParentAsteroid.Radius + Globals.Agents.MaxAltitude) *
                         (mParentAsteroid.Radius + Globals.Agents.MaxAltitude))
                     {
                         search = false;

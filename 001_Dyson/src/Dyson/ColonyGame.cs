@@ -6,12 +6,10 @@ using System.Drawing;
 using SdlDotNet.Input;
 using Jalromex.Maths;
 using Jalromex.Core;
-using Jalromex.Core.Particles;
 using Jalromex.Drawing;
 using Jalromex.UI;
 using Jalromex.Debugging;
 using SdlDotNet.Graphics;
-using Jalromex.Cameras;
 
 namespace Dyson
 {
@@ -849,7 +847,7 @@ namespace Dyson
             }
             if (mGeneralDialog != null)
             {
-                if (mGeneralDialog.Result != DialogResult.NothingYet || Game.Keys.KeyJustPressed(Key.Escape))
+                if (mGeneralDialog.Result != Dialog.DialogResult.NotFinished || Game.Keys.KeyJustPressed(Key.Escape))
                 {
                     Game.UI.RemoveWindow(mGeneralDialog);
                     mGeneralDialog = null;

@@ -383,7 +383,7 @@ namespace Dyson
 
 							bool construct = false;
 							ColonyGame cg = Game.Instance.ColonyGame;
-							StructureType stype = (Game.LevelRandom.Next() % 2 == 0) ? StructureType.MissileSite : StructureType.Mothership;
+							StructureType stype = (Game.LevelRandom.Next() % 2 == 0) ? StructureType.Dyson : StructureType.Defense;
 							Structure s = null;
 
 							for (int i = 0; i < cg.Asteroids.Count; i++)

@@ -1,5 +1,3 @@
-using DysonNetwork;
-using DysonUtils;
 using System.Drawing;
 using Jalromex;
 using Jalromex.UI;
@@ -30,7 +28,7 @@ namespace Dyson
             int h = 64;
             Button btn = new Button(Manager, Pane,
                 new Rectangle(0, 0, Width - 8, h));
-            btn.AnchorH = AnchorH.Center;
+            btn.AnchorH = AnchorH.Centre;
             btn.AnchorOffsetTop = (uint)(i * h);
             btn.AnchorV = AnchorV.Top;
             btn.Text = label;

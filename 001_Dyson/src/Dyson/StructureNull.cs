@@ -1,7 +1,5 @@
 using System;
-using Dyson.Attributes;
 using Jalromex.Maths;
-using Jalromex.Gml;
 
 namespace Dyson
 {

@@ -1,20 +1,19 @@
 using System;
 using System.Collections.Generic;
 
-using SdlDotNet;
 
 using Jalromex.Core;
 
-using SdlDotNet.Core;
+using Jalromex.Maths;
 
-namespace ProcGenGame
+namespace Dyson
 {
     class TreeStalk
     {
         private float mStiffness = 1.0f;
         private float mJointFriction = 0.7f;
-        private SdlDotNet.Core.Vector mExternalForce = new Vector();
-        private SdlDotNet.Core.Vector mBasePosition = new Vector();
+        private Vector3f mExternalForce = new Vector3f();
+        private Vector3f mBasePosition = new Vector3f();
         float mLastDrawAngle;
         float mCurrentAngle;
         float mDesiredAngle;
@@ -34,7 +33,7 @@ namespace ProcGenGame
             mGrowthRate = growthrate;        
         }
 
-        public bool Update(float time, float baseAngle, SdlDotNet.Core.Vector basePosition)
+        public bool Update(float time, float baseAngle, Vector3f basePosition)
         {
             mBasePosition = basePosition;
             bool done = true;
@@ -45,7 +44,7 @@ namespace ProcGenGame
                 done = false;
 
             // Work out the position of the end of this stalk, to feed down to the children.
-            SdlDotNet.Core.Vector pos = mBasePosition;
+            Vector3f pos = mBasePosition;
             pos.X += (float)Math.Sin(mCurrentAngle) * mCurrentLength;
             pos.Y += (float)Math.Cos(mCurrentAngle) * mCurrentLength;
 
@@ -63,7 +62,7 @@ namespace ProcGenGame
                 mCurrentLength = mTargetLength;
         }
 
-        protected bool UpdateChildren(float time, float baseAngle, SdlDotNet.Core.Vector basePosition)
+        protected bool UpdateChildren(float time, float baseAngle, Vector3f basePosition)
         {
             bool done = true;
             foreach (TreeStalk t in mChildren)
@@ -75,9 +74,9 @@ namespace ProcGenGame
             return done;
         }
 
-        protected void AngleUpdate(float time, float baseAngle, SdlDotNet.Core.Vector basePosition)
+        protected void AngleUpdate(float time, float baseAngle, Vector3f basePosition)
         {
-            SdlDotNet.Core.Vector pos = new Vector();
+            Vector3f pos = new Vector3f();
             pos.X += (float)Math.Sin(mCurrentAngle) * mCurrentLength;
             pos.Y += (float)Math.Cos(mCurrentAngle) * mCurrentLength;
 
@@ -92,7 +91,7 @@ namespace ProcGenGame
         public virtual void Render(float angle)
         {
             angle += mCurrentAngle;
-            SdlDotNet.Core.Vector pos = mBasePosition;
+            Vector3f pos = mBasePosition;
             pos.X += (float)Math.Sin(angle) * mCurrentLength;
             pos.Y += (float)Math.Cos(angle) * mCurrentLength;
 

@@ -71,7 +71,7 @@ namespace Dyson {
 
 			// Version check result thing.
 			if (mVersionResult != null) {
-				if (mVersionResult.Result != Dialog.DialogResult.NoResult) {
+				if (mVersionResult.Result != Dialog.DialogResult.NotFinished) {
 					Game.UI.RemoveWindow(mVersionResult);
 					mVersionResult = null;
 				}

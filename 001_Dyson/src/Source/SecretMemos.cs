@@ -1,11 +1,10 @@
 using Jalromex.Drawing;
-using Jalromex.Pathfinding;
 using Jalromex.Maths;
 using Tao.OpenGl;
 using Jalromex.UI;
 using Jalromex.Core;
 
-namespace ProcGenGame
+namespace Dyson
 {
     class MemoTextAnim
     {
@@ -53,7 +52,7 @@ namespace ProcGenGame
         public void Update(int time)
         {
             mTtl -= time;
-            mVel.Scale(mVel.Length() * 1.2f);
+            mVel *= mVel.Length * 1.2f;
             mPos += mVel;
         }
     }

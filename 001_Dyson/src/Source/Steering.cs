@@ -10,7 +10,8 @@ namespace Dyson {
 			RandomWalk,
 			Target,
 			Charge,
-			Cruise
+			Cruise,
+			Stop
 		}
 
 		private GameEntity mParent;

@@ -24,7 +24,7 @@ namespace Dyson
             int maxAge = 5;
             float levelTime = Globals.Structures.LevelTime1 - 3.0f;
 
-            mBaseStalk = new TreeBaseStalk(this, mRandom, 0.0f, 35.0f, 2.0f, levelTime, pos, leaves);
+            mBaseStalk = new TreeBaseStalk(this, r, 0.0f, 35.0f, 2.0f, levelTime, pos, leaves);
             mBaseStalk.MaxAge = maxAge;
             mBaseStalk.CurrentAngle = mAngle;
             MakeLeaves = leaves;

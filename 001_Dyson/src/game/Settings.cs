@@ -1,4 +1,4 @@
-namespace ProcGenGame
+namespace Dyson
 {
     using System;
     using System.Collections.Generic;

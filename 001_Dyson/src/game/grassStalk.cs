@@ -6,9 +6,7 @@ using Jalromex.Maths;
 using Jalromex;
 using System;
 using Jalromex.Core;
-using Jalromex.Particles;
 using Jalromex.Input;
-using Jalromex.Content;
 
 namespace Dyson
 {

@@ -8,8 +8,6 @@ using Jalromex.Maths;
 using Jalromex;
 using System;
 using Jalromex.Core;
-using Jalromex.Particles;
-using Jalromex.Content;
 
 namespace Dyson
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using Jalromex.Core;
 using System.Drawing;
+using Jalromex.Maths;
 
 namespace Dyson
 {

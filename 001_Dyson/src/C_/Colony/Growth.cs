@@ -89,9 +89,9 @@ namespace Dyson
         public bool Update(float time)
         {
             mWaveCounter += time;
-            if (mWaveCounter > (float)Tao.OpenGl.Glu.M_TWOPI)
+            if (mWaveCounter > MathConstants.TwoPI)
             {
-                mWaveCounter -= (float)Tao.OpenGl.Glu.M_TWOPI;
+                mWaveCounter -= MathConstants.TwoPI;
             }
             if (mIteration < IterationCap)
             {

@@ -105,14 +105,14 @@ namespace Dyson
             SineCounterSpeed2 = parent.SineCounterSpeed2;
 
             SineCounter2 = parent.SineCounter2 + parent.SineCounterSpeed2;
-            if (SineCounter2 > (float)Glu.M_TWOPI)
+            if (SineCounter2 > MathConstants.TwoPI)
             {
-                SineCounter2 -= (float)Glu.M_TWOPI;
+                SineCounter2 -= MathConstants.TwoPI;
             }
             SineCounter = parent.SineCounter + parent.SineCounterSpeed + (float)Math.Sin(SineCounter2) * parent.SineCounterSpeed;
-            if (SineCounter > (float)Glu.M_TWOPI)
+            if (SineCounter > MathConstants.TwoPI)
             {
-                SineCounter -= (float)Glu.M_TWOPI;
+                SineCounter -= MathConstants.TwoPI;
             }
 
             Angle += (float)Math.Sin(SineCounter) * 0.4f;

@@ -1,5 +1,4 @@
 using System;
-using DysonNetwork;
 
 namespace Dyson
 {
@@ -197,7 +196,7 @@ namespace Dyson
                                     {
                                         for (int j = 0; j < e.Asteroids[i].Structures.Count; j++)
                                         {
-                                            if (e.Asteroids[i].Structures[j] is DysonNetwork.StructureSeeder)
+                                            if (e.Asteroids[i].Structures[j] is StructureSeeder)
                                             {
                                                 count++;
                                             }
@@ -219,7 +218,7 @@ namespace Dyson
                                     {
                                         for (int j = 0; j < e.Asteroids[i].Structures.Count; j++)
                                         {
-                                            if (e.Asteroids[i].Structures[j] is DysonNetwork.StructureDefense)
+                                            if (e.Asteroids[i].Structures[j] is StructureDefense)
                                             {
                                                 count++;
                                             }

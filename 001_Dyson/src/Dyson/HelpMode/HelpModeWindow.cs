@@ -679,11 +679,11 @@ namespace Dyson
             Jalromex.Core.ColorF col = new Jalromex.Core.ColorF(1.0F, 1.0F, 1.0F, mBackgroundAlpha * alpha);
             Jalromex.Core.ColorF col2 = new Jalromex.Core.ColorF(0.5F, 0.5F, 0.5F, mBackgroundAlpha * alpha);
             Game.DrawBox(Game.TextureIndex.UIWindow, 4f / mScale, new RectangleF(pos.X, pos.Y, mouseWidth, mouseHeight), col);
-            Game.TextureIndex per = leftPressed ? Game.TextureIndex.MouseLeftPress : Game.TextureIndex.MouseLeft;
+            Game.TextureIndex per = leftPressed ? Game.TextureIndex.UIButtonPressed : Game.TextureIndex.UIButton;
             Jalromex.Core.ColorF quo = leftPressed ? col : col2;
             Game.DrawBox(per, 4f / mScale, new RectangleF(pos.X + offsetFromCenter - buttonDist - buttonDist / 2, pos.Y + 2 / mScale,
             buttonDist, buttonHeight), quo);
-            per = rightPressed ? Game.TextureIndex.MouseLeftPress : Game.TextureIndex.MouseLeft;
+            per = rightPressed ? Game.TextureIndex.UIButtonPressed : Game.TextureIndex.UIButton;
             quo = rightPressed ? col : col2;
             Game.DrawBox(per, 4f / mScale, new RectangleF(pos.X + offsetFromCenter + buttonDist - buttonDist / 2, pos.Y + 2 / mScale,
             buttonDist, buttonHeight), quo);

@@ -93,7 +93,7 @@ namespace Dyson
 			mToolTipTimeScroller = new ScrollBarX(Manager, this.Pane, new Rectangle(0, y, 0, 16));
 			mToolTipTimeScroller.Height = 16;
 			mToolTipTimeScroller.DataWidth = 2000;
-			mToolTipTimeScroller.AnchorH = AnchorH.Stretch;
+			mToolTipTimeScroller.AnchorH = AnchorH.Fill;
 			mToolTipTimeScroller.AnchorOffsetLeft = 4;
 			mToolTipTimeScroller.AnchorOffsetRight = 4;
 			SetToolTipTime((int)(Globals.P.ToolTipWait * 1000));
@@ -111,7 +111,7 @@ namespace Dyson
 			mToolTipTimeScroller2 = new ScrollBarX(Manager, this.Pane, new Rectangle(0, y, 0, 16));
 			mToolTipTimeScroller2.Height = 16;
 			mToolTipTimeScroller2.DataWidth = 2000;
-			mToolTipTimeScroller2.AnchorH = AnchorH.Stretch;
+			mToolTipTimeScroller2.AnchorH = AnchorH.Fill;
 			mToolTipTimeScroller2.AnchorOffsetLeft = 4;
 			mToolTipTimeScroller2.AnchorOffsetRight = 4;
 			SetToolTipTime2((int)(Globals.P.ToolTipWaitUI * 1000));

@@ -8,7 +8,7 @@ namespace Dyson
 {
     class Asteroid : GameEntity
     {
-        const int mMaxNumSectionsToDraw = OutlineNode.MAXSECTIONS;
+        const int mMaxNumSectionsToDraw = 96;
         const int mAgentCap = 500;
         const int mSpawnCap = 32;
 
@@ -290,7 +290,7 @@ namespace Dyson
             return mRadius;
         }
 
-        static Vector3f[] mDrawVerts = new Vector3f[OutlineNode.MAXSECTIONS * 4];
+        static Vector3f[] mDrawVerts = new Vector3f[mMaxNumSectionsToDraw * 4];
         static Vector3f[] mDrawVerts2 = new Vector3f[3];
         public override void Render(float scale)
         {

@@ -4,11 +4,6 @@ using System.Drawing;
 
 using Jalromex;
 using Jalromex.Core;
-using Jalromex.Content;
-using Jalromex.Rendering;
-using Jalromex.Loaders.Typeface;
-using Jalromex.Loaders.Texture;
-using Jalromex.Loaders.Effect;
 
 using Jalromex.Input;
 

@@ -1,4 +1,4 @@
-namespace ProcGenGame
+namespace Dyson
 {
     using SdlDotNet.Core;
     using Jalromex.Core;
@@ -10,7 +10,7 @@ namespace ProcGenGame
     class Star : GameEntity
     {
         public Star(ColonyGame game, float radius)
-            : base(game, new Vector(0, 0, 0))
+            : base()
         {
             mRadius = radius;
         }

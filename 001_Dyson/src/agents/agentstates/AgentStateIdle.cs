@@ -1,5 +1,4 @@
 using Jalromex.Core;
-using Jalromex.Application;
 using Jalromex.Maths;
 
 

@@ -305,7 +305,7 @@ namespace Dyson
 				
 			}
 
-			mPregeneratedAssets.Add(new GlowGenerator(ref mTextures[(int)TextureIndex.Point], 64, 64, 255, 1f, 1f, true, 1f));
+			mPregeneratedAssets.Add(new GlowGenerator(ref mTextures[(int)TextureIndex.Point], 64, 64, 255, 1f, 1f, true, 1f, 0f));
 			mPregeneratedAssets.Add(new GlowGenerator(ref mTextures[(int)TextureIndex.Spot], 64, 64, 255, 0, 1f, false, 1f, 1f));
 			mPregeneratedAssets.Add(new FilledCircleGenerator(ref mTextures[(int)TextureIndex.Wing], 64, 64, 23, 32, 0.5f, 1f));
 			mPregeneratedAssets.Add(new BackgroundGenerator(ref mTextures[(int)TextureIndex.Background], 512, 512));
@@ -657,7 +657,7 @@ namespace Dyson
 
 			if (mGeneralDialog != null)
 			{
-				if (mGeneralDialog.Result != Dialog.DialogResult.Null)
+				if (mGeneralDialog.Result != Dialog.DialogResult.NotFinished)
 				{
 					UI.RemoveWindow(mGeneralDialog);
 					mGeneralDialog = null;
@@ -1022,7 +1022,7 @@ namespace Dyson
 
 		public void DrawAsteroidRock()
 		{
-			Gl.glColorMask(Gl.GL_FALSE, Gl.GL_FALSE, Gl.GL_FALSE, Gl.GL_FALSE);
+			Gl.glColorMask(false, false, false, false);
 			Gl.glDisable(Gl.GL_DEPTH_TEST);
 			Gl.glEnable(Gl.GL_STENCIL_TEST);
 
@@ -1037,7 +1037,7 @@ namespace Dyson
 			Gl.glStencilFunc(Gl.GL_EQUAL, 1, 1);
 			Gl.glStencilOp(Gl.GL_KEEP, Gl.GL_KEEP, Gl.GL_KEEP);
 
-			Gl.glColorMask(Gl.GL_TRUE, Gl.GL_TRUE, Gl.GL_TRUE, Gl.GL_TRUE);
+			Gl.glColorMask(true, true, true, true);
 
 			Gl.glPushMatrix();
 

@@ -1,4 +1,3 @@
-using Jalromex.Graphs;
 using Jalromex.Maths;
 using Jalromex.Core;
 

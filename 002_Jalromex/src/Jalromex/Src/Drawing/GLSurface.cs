@@ -21,11 +21,21 @@ namespace Jalromex.Drawing
         /// <summary>
         /// 2D mode: textures are uploaded as one level, drawn pixel for pixel (nearest filtering).
         /// Otherwise they get mipmaps, for drawing at any size.
+        /// Callers set it after each new video mode: turning it on sets up the new GL context
+        /// for 2D drawing with alpha blending.
         /// </summary>
         public static bool Mode2D
         {
             get { return mMode2D; }
-            set { mMode2D = value; }
+            set
+            {
+                mMode2D = value;
+                if (value)
+                {
+                    Gl.glEnable(Gl.GL_BLEND);
+                    Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
+                }
+            }
         }
 
         public int textureId = -1;
