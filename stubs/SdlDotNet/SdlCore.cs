@@ -23,7 +23,9 @@ namespace SdlDotNet
 			bool noDisplay = RuntimeInformation.IsOSPlatform(OSPlatform.Linux)
 				&& string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY"))
 				&& string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SDL_VIDEODRIVER"));
-			if (!noDisplay)
+			// Under Mono, SDL now and then fails to open the X display at the first try
+			// ("Couldn't open X11 display"), so it is given a few tries.
+			for (int tries = 0; !noDisplay && !mVideoReady && tries < 10; tries++)
 			{
 				mVideoReady = Sdl.SDL_Init(Sdl.SDL_INIT_VIDEO | Sdl.SDL_INIT_TIMER) == 0;
 			}
