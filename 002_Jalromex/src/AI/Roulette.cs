@@ -124,6 +124,23 @@ namespace Jalromex.AI
 		}
 
 		/// <summary>
+		/// Adds a slice for the value, or grows the slice that already holds it by the weight.
+		/// </summary>
+		public void AddOrGrowSlice(T value, float weight)
+		{
+			foreach (RouletteSlice<T> slice in mSlices)
+			{
+				if (EqualityComparer<T>.Default.Equals(slice.GetValue(), value))
+				{
+					slice.IncreaseWeight(weight);
+					mTotalCircumference += weight;
+					return;
+				}
+			}
+			AddSlice(value, weight);
+		}
+
+		/// <summary>
 		/// Returns a random value from the wheel, distributed according to the weights
 		/// of the different associated values.
 		/// </summary>

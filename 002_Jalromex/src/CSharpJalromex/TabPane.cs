@@ -115,7 +115,7 @@ namespace Jalromex.UI
                 }
             }
             
-            DrawTab(WorldPosition, Manager.WindowColour, Selected);
+            DrawTab(Parent.WorldPosition, Manager.WindowColour, Selected);
 
 
             base.Draw();

@@ -12,9 +12,10 @@ namespace Jalromex.Drawing.Primitives
 		public GLCircle2D()
 		{
 			int NumSides = 12;
+			this.Scale = Vector2f.Unit;
 			mVertices = new Vertex2D[NumSides + 2];
 			
-			for (int i = 1; i < NumSides; ++i)
+			for (int i = 1; i < NumSides + 1; ++i)
 			{
 				mVertices[i] = new Vertex2D(2);
 
@@ -33,7 +34,7 @@ namespace Jalromex.Drawing.Primitives
 			mVertices[0].mTexCoord[0] = mVertices[0].mTexCoord[1] = Vector2f.Unit * 0.5f;
 			mVertices[0].mColor = new ColorF(System.Drawing.Color.White);
 
-			mVertices[NumSides - 1] = mVertices[1];
+			mVertices[NumSides + 1] = mVertices[1];
 		}
 
 		public GLCircle2D(Vector2f Center, int NumSides, float Radius, ColorF color)
@@ -76,7 +77,7 @@ namespace Jalromex.Drawing.Primitives
 			get { return mVertices[0].mColor; }
 			set
 			{ 
-				for (int i = 0; i < 4; ++i){
+				for (int i = 0; i < mVertices.Length; ++i){
 					mVertices[i].mColor = value;
 				} 
 			}
@@ -106,7 +107,7 @@ namespace Jalromex.Drawing.Primitives
 				Gl.glTranslatef(Pos.X, Pos.Y, 0);
 				Gl.glScalef(Scale.X, Scale.Y, 0);
 
-				Gl.glBegin(Gl.GL_LINES);
+				Gl.glBegin(Gl.GL_LINE_STRIP);
 				{
 					for (int i = 1; i < mVertices.GetLength(0); i++)
 						mVertices[i].GLDraw(true, false, true, 0);

@@ -20,7 +20,7 @@ namespace Jalromex.Drawing
         public bool LoadObj(string file)
         {
             string currentFolder = file.Substring(0, file.LastIndexOfAny(new char[] { '/', '\\' }));
-            currentFolder = currentFolder + '\\';
+            currentFolder = currentFolder + '/';
 
             if (File.Exists(file))
             {

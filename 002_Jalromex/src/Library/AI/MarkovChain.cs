@@ -416,7 +416,7 @@ namespace Jalromex.AI
             }
             else
             {
-                stuffToReturn.Capacity = outputLength;
+                stuffToReturn.RemoveRange(outputLength, Order - outputLength);
             }
 
             return stuffToReturn;

@@ -77,7 +77,7 @@ namespace Jalromex.Debugging
         /// </summary>
         static public void Render()
         {
-            if (mFont == null)
+            if (mFont == null && mNumStrings > 0)
                 throw new Exception("Please initialise this class with a valid BitmapFont.");
 
             for (int i = 0; i < mNumStrings; ++i)
