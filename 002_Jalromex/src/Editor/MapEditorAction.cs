@@ -35,7 +35,7 @@ namespace Jalromex.Editors
 
         public override void Undo()
         {
-            Level.Grid.SetLayer( mLayerIndex, mCopyOfOldLayer );
+            Level.Grid.SetLayer( mLayerIndex, mCopyOfOldLayer.Duplicate() );
         }
 
         public override void Redo()

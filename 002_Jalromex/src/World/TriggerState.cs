@@ -7,4 +7,11 @@ namespace Jalromex.World
         Deactivate,
         ToggleActiveState
     }
+
+    /// <summary>
+    /// A trigger placed on a GridLayer (layers only keep a list of them)
+    /// </summary>
+    public class Trigger
+    {
+    }
 }

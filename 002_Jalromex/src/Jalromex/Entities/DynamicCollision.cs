@@ -64,12 +64,13 @@ namespace Jalromex.Entities {
         public virtual void UpdateDynamicCollision(float TimeInterval) {
 
             Dynamic innerDyn;
+            // Reset the intersecting flag
+            foreach (Dynamic d in mObjects)
+                d.Intersecting = false;
+
             for (int outerCounter = 0;
                 outerCounter < mObjects.Count - 1;
                 ++outerCounter) {
-                // Reset the intersecting flag
-                mObjects[outerCounter].Intersecting = false;
-
                 // Get the first target of our collision test
                 Dynamic outerDyn = mObjects[outerCounter];
 

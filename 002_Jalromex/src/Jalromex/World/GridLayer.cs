@@ -1380,8 +1380,8 @@ namespace Jalromex.World
         {
             // clear
             Tao.OpenGl.Gl.glColorMask(
-                 (byte)Tao.OpenGl.Gl.GL_FALSE, (byte)Tao.OpenGl.Gl.GL_FALSE, (byte)Tao.OpenGl.Gl.GL_FALSE,
-                 (byte)Tao.OpenGl.Gl.GL_FALSE);
+                 false, false, false,
+                 false);
 
             // enable depth test to halt on mask
             Tao.OpenGl.Gl.glEnable(Tao.OpenGl.Gl.GL_DEPTH_TEST);
@@ -1390,7 +1390,7 @@ namespace Jalromex.World
 
             // draw:  1 at far z (clear map)
             Tao.OpenGl.Gl.glBindTexture(Tao.OpenGl.Gl.GL_TEXTURE_2D, 0);
-            Tao.OpenGl.Gl.glDepthMask((byte)Tao.OpenGl.Gl.GL_TRUE);
+            Tao.OpenGl.Gl.glDepthMask(true);
 
 
             Tao.OpenGl.Gl.glBegin(Tao.OpenGl.Gl.GL_QUADS);
@@ -1409,10 +1409,10 @@ namespace Jalromex.World
 
             // enable color
             Tao.OpenGl.Gl.glColor4f(1.0F, 1.0F, 1.0F, 1.0F);
-            Tao.OpenGl.Gl.glColorMask((byte)Tao.OpenGl.Gl.GL_TRUE, (byte)Tao.OpenGl.Gl.GL_TRUE, (byte)Tao.OpenGl.Gl.GL_TRUE, (byte)Tao.OpenGl.Gl.GL_TRUE);
+            Tao.OpenGl.Gl.glColorMask(true, true, true, true);
 
             // lock depth buffer
-            Tao.OpenGl.Gl.glDepthMask((byte)Tao.OpenGl.Gl.GL_FALSE);
+            Tao.OpenGl.Gl.glDepthMask(false);
             Tao.OpenGl.Gl.glEnable(Tao.OpenGl.Gl.GL_DEPTH_TEST);
             Tao.OpenGl.Gl.glDepthFunc(Tao.OpenGl.Gl.GL_LESS);
         }
