@@ -408,6 +408,11 @@ namespace Jalromex.Animationery
             Draw(x, y, mCurrentFrame, destination, flipX, color);
         }
 
+        public void Draw(int x, int y, int frameNumber, bool flipX)
+        {
+            Draw(x, y, frameNumber, flipX, Color.White);
+        }
+
         public void Draw(int x, int y, int frameNumber, bool flipX, Color color)
         {
             Draw(x, y, frameNumber, null, flipX, color);

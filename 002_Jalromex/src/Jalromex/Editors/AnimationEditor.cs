@@ -154,7 +154,7 @@ namespace Jalromex.Editors
 			mKeys.Update();
 			mMouse.Update();
 			
-			if (Mouse.IsButtonPressed(MouseButton.PrimaryButton))
+			if (!Mouse.IsButtonPressed(MouseButton.PrimaryButton))
 				mDebounceMouseLButton = false;
 			
 			mAnimation.DevUpdate();
