@@ -111,6 +111,12 @@ namespace Jalromex.Editors {
 
                             return true;
                         }
+
+                        //selection made: the editor takes those tiles to paint with
+                        mStealFocus = false;
+                        Manager.DeliverMessage( this, new MapEditorEventArgs( MapEditor.MapEditorMessages.TileViewer,
+                            (int)MapEditor.MapTileSetWindowMessages.GrabTiles, mTileRect ) );
+                        return true;
                     }
                 }
 
@@ -150,7 +156,7 @@ namespace Jalromex.Editors {
                 int imageHeight = (int)( TileSet.Surface.Height * mZoom );
 
                 Rectangle dest = new Rectangle( 2 + pos.X + mOffset.X, 14 + pos.Y + mOffset.Y, imageWidth, imageHeight );
-                ColorF color = new ColorF();
+                ColorF color = new ColorF( 1, 1, 1, 1 );
 
                 if( TileSet.Sprite != null ) {
                     TileSet.Sprite.Draw( new Rectangle( 0, 0, TileSet.Surface.Width, TileSet.Surface.Height ), dest, color.GetColor(), false, false, 0 );

@@ -148,11 +148,13 @@ namespace Jalromex.Editors
 		
 		private GridLayer mDrawLayer = new GridLayer(null);
 
-		private System.Drawing.Rectangle mCopyRect2 = new System.Drawing.Rectangle();
+		private System.Drawing.Rectangle mCopyRect2 = new System.Drawing.Rectangle(-1, -1, 0, 0);
 
 		private GraphicBox mDragBox = null;
 		
 		private string mCurrentLevelFilename = null;
+
+		private MapEditorFileDialogOperations mFileDialogOperation;
 		
 		//new way to work out what to render
 		private Level mLevel = null;
@@ -401,6 +403,7 @@ namespace Jalromex.Editors
 				b.Name = mButtonInfo[i, 1];
 				b.Image = string.Format("Resources/bitmaps/ui/button_{0}.png", mButtonInfo[i, 1]);
 				b.Tooltip = mButtonInfo[i, 0];
+				b.OnPressedMessage = new MapEditorEventArgs(MapEditorMessages.ButtonDepressed, i, null);
 				
 				w.Pane.AddWidget(b);
 				
@@ -1465,6 +1468,7 @@ namespace Jalromex.Editors
             fd.Resizeable = false;
             fd.Title = "Files";
             fd.Name = name;
+            mFileDialogOperation = operation;
 
             mUI.AddWindow(fd);
 
@@ -1630,7 +1634,7 @@ namespace Jalromex.Editors
                                         {
                                             extraX = currentPane.X + centre.X + (int)(gridmousex * mLevel.Grid.Layer(mCurrentLayer).TileSet.TileWidth * mCamera.Zoom);
                                             extraY = currentPane.Y + centre.Y + (int)(gridmousey * mLevel.Grid.Layer(mCurrentLayer).TileSet.TileHeight * mCamera.Zoom);
-                                            throw new Exception("Need to fix this to use z level drawing");
+                                            mDrawLayer.Draw(currentPane, new Vector2i(extraX, extraY), 0.0f, mCamera.Zoom, Color.White, false);
                                         }
                                     }
                                 }
@@ -1674,6 +1678,123 @@ namespace Jalromex.Editors
 
 		public void MessageHandler(object sender, UI.UiEventArgs m)
         {
+            if (m is FileDialogSelect)
+            {
+                HandleFileDialogMessage(mFileDialogOperation, ((FileDialogSelect)m).Filename);
+                return;
+            }
+
+            MapEditorEventArgs message = m as MapEditorEventArgs;
+
+            if (message == null)
+            {
+                return;
+            }
+
+            switch (message.Message)
+            {
+                case MapEditorMessages.ButtonDepressed:
+                    {
+                        OnButtonDepressed((ButtonID)message.Data);
+                        break;
+                    }
+
+                case MapEditorMessages.DrawOntoMap:
+                    {
+                        DrawOntoMap();
+                        break;
+                    }
+
+                case MapEditorMessages.MapContact:
+                    {
+                        HandleMapContactMessage(message.Data, message.DataObject);
+                        break;
+                    }
+
+                case MapEditorMessages.TileViewer:
+                    {
+                        HandleTileSetWindowMessage(message.Data, message.DataObject);
+                        break;
+                    }
+
+                case MapEditorMessages.LayerSizeEdit:
+                    {
+                        HandleLayerSizeEditMessage(message.Data, message.DataObject);
+                        break;
+                    }
+
+                case MapEditorMessages.SpriteViewer:
+                    {
+                        mBrushEntity = (Entity)message.DataObject;
+                        break;
+                    }
+
+                case MapEditorMessages.TileSizeEdit:
+                    {
+                        HandleTileSizeEditMessage(message.Data, message.DataObject);
+                        break;
+                    }
+            }
+        }
+
+        void HandleFileDialogMessage(MapEditorFileDialogOperations operation, string filename)
+        {
+            switch (operation)
+            {
+                case MapEditorFileDialogOperations.LoadMap:
+                    {
+                        LevelFilename = filename;
+                        break;
+                    }
+
+                case MapEditorFileDialogOperations.SaveMap:
+                    {
+                        SaveMap(filename);
+                        break;
+                    }
+
+                case MapEditorFileDialogOperations.NewTileSet:
+                    {
+                        //a tileset of tiles of the default size for the bitmap, unless it has one
+                        string tileSetFile = System.IO.Path.ChangeExtension(filename, ".tileset");
+
+                        if (!System.IO.File.Exists(tileSetFile))
+                        {
+                            System.IO.File.WriteAllText(tileSetFile, string.Format(
+                                "<tileset image=\"{0}\" tilewidth=\"32\" tileheight=\"32\" />", System.IO.Path.GetFileName(filename)));
+                        }
+
+                        goto case MapEditorFileDialogOperations.LoadTileSet;
+                    }
+
+                case MapEditorFileDialogOperations.LoadTileSet:
+                    {
+                        if (mLevel.Grid.Layer(mCurrentLayer) == null)
+                        {
+                            MessageBox("Please load a map or create a new layer.");
+                            break;
+                        }
+
+                        TileSet tileSet = new TileSet();
+                        tileSet.Load(filename);
+
+                        mActionManager.AddAction(new MapEditorActionModifyEntireTileset(
+                            mLevel.Grid.Layer(mCurrentLayer).TileSet, tileSet, mLevel));
+                        break;
+                    }
+
+                case MapEditorFileDialogOperations.SaveTileSet:
+                    {
+                        if (mLevel.Grid.Layer(mCurrentLayer) == null)
+                        {
+                            MessageBox("Please load a map or create a new layer.");
+                            break;
+                        }
+
+                        mLevel.Grid.Layer(mCurrentLayer).TileSet.Save();
+                        break;
+                    }
+            }
         }
 
         void HandleTileSizeEditMessage(int data2, object dataObject)

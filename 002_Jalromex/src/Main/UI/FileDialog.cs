@@ -33,7 +33,7 @@ namespace Jalromex.UI
     /// <summary>
     /// A window listing the files in BasePath that match FileMask. Clicking a file puts its
     /// name in the name box, where a name can also be typed; OK (or Return in the box) sends
-    /// a FileDialogSelect to the notify target and closes the dialog.
+    /// a FileDialogSelect to the notify target (without one, through the UI to its OnMessageEvent) and closes the dialog.
     /// </summary>
     public class FileDialog : Window
     {
@@ -123,9 +123,12 @@ namespace Jalromex.UI
             }
         }
 
+        /// <summary>
+        /// Puts the file's name (without its folder: the dialog's folder is BasePath) in the name box.
+        /// </summary>
         public void SetFilename(string filename)
         {
-            mNameEntry.Text = filename;
+            mNameEntry.Text = Path.GetFileName(filename);
         }
 
         private int RowHeight
@@ -217,6 +220,8 @@ namespace Jalromex.UI
             Manager.RemoveWindow(this);
             if (mNotifyTarget != null)
                 mNotifyTarget.ReceiveMessage(this, select);
+            else
+                Manager.DeliverMessage(this, select);
         }
     }
 }

@@ -114,6 +114,10 @@ namespace Jalromex.UI
 
         // Tooltip text of the widget under the mouse
         string mTooltip = null;
+        Widget mTooltipWidget = null;
+
+        // Windows to add at the start of the next Update
+        List<Window> mDeferredWindows = new List<Window>();
 
         // The widget that takes the typing
         Widget mFocusWidget = null;
@@ -174,6 +178,25 @@ namespace Jalromex.UI
                 return mTooltip;
             }
         }
+
+        /// <summary>
+        /// The innermost widget under the mouse that has a tooltip, or null
+        /// </summary>
+        public Widget
+        TooltipWidget
+        {
+            get
+            {
+                return mTooltipWidget;
+            }
+        }
+
+        public delegate void MessageEventHandler(object sender, UiEventArgs m);
+
+        /// <summary>
+        /// Raised with a message that no widget dealt with, and its sender
+        /// </summary>
+        public event MessageEventHandler OnMessageEvent;
 
         public ColorF
         WindowColour
@@ -307,6 +330,26 @@ namespace Jalromex.UI
             window.Parent = mRootWidget;
         }
 
+        /// <summary>
+        /// Adds the window at the start of the next Update, so that it can be called while the windows are updated or drawn.
+        /// </summary>
+        public void
+        AddWindowDeferred(Window window)
+        {
+            mDeferredWindows.Add(window);
+        }
+
+        public bool
+        ContainsWindow(string name)
+        {
+            foreach(Widget window in mRootWidget.Children)
+            {
+                if(window.Name == name)
+                    return true;
+            }
+            return false;
+        }
+
         public void
         RemoveWindow(Window window)
         {
@@ -334,7 +377,8 @@ namespace Jalromex.UI
         }
 
         /// <summary>
-        /// Updates the visible windows and gives the mouse and keyboard to the window under the mouse.
+        /// Updates every window, hidden ones too (a hidden window such as a tooltip may show itself from its Update),
+        /// and gives the mouse and keyboard to the window under the mouse.
         /// Returns true when the UI took the mouse buttons, i.e. one is down or just released over a window.
         /// </summary>
         public bool
@@ -343,10 +387,15 @@ namespace Jalromex.UI
             mKeyState = keys;
             mMouseState = mouse;
 
+            foreach(Window window in mDeferredWindows)
+            {
+                AddWindow(window);
+            }
+            mDeferredWindows.Clear();
+
             foreach(Widget window in mRootWidget.Children.ToArray())
             {
-                if(!window.Hidden)
-                    window.Update();
+                window.Update();
             }
             foreach(Widget window in mRootWidget.Children)
             {
@@ -354,6 +403,7 @@ namespace Jalromex.UI
             }
 
             mTooltip = null;
+            mTooltipWidget = null;
             if(!Enabled)
             {
                 mCaptureWindow = null;
@@ -365,7 +415,10 @@ namespace Jalromex.UI
             {
                 Widget tip = TooltipWidgetAt(hovered, mouse.Position);
                 if(tip != null)
+                {
                     mTooltip = tip.Tooltip;
+                    mTooltipWidget = tip;
+                }
             }
 
             Widget target = mCaptureWindow;
@@ -405,7 +458,8 @@ namespace Jalromex.UI
         }
 
         /// <summary>
-        /// Hands a message to its destination widget or, without one, to the sender's parents in turn until one deals with it.
+        /// Hands a message to its destination widget or, without one, to the sender's parents in turn until one deals with it,
+        /// and then to OnMessageEvent if none did.
         /// </summary>
         internal void
         DeliverMessage(Widget source, UiEventArgs message)
@@ -421,6 +475,10 @@ namespace Jalromex.UI
                 if(w.ReceiveMessage(source, message))
                     return;
             }
+
+            // No widget dealt with it: it is the program's
+            if(OnMessageEvent != null)
+                OnMessageEvent(source, message);
         }
 
         // The topmost visible window under the point

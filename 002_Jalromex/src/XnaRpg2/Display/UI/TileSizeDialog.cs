@@ -32,15 +32,8 @@ public class TileSizeDialog : Window
     {
         Resizeable = false;
 
-        Title = string.Format( "Size of tiles in tileset of layer {0}", LayerIndex );
-
         mTitleBarHeight = ui.Font.LineHeight + 4;
         mTextBarHeight = ui.Font.LineHeight + (int) ui.BaseButtonPressedImage.Border * 2;
-
-        CreatePropertyInput( ui, ref mWidthNameWidget, ref mWidthEntryWidget, 10, rect.Size.Width - 70, 30,
-            "Width", CurrentWidth.ToString() );
-        CreatePropertyInput( ui, ref mHeightNameWidget, ref mHeightEntryWidget, 10, rect.Size.Width - 70, 30 + mTextBarHeight + 10,
-            "Height", CurrentHeight.ToString() );
 
         int width = 60;
         int height = mTextBarHeight + 8;
@@ -76,9 +69,33 @@ public class TileSizeDialog : Window
         Pane.AddWidget( entryWidget );
     }
 
+    // The caller sets the layer and the sizes after construction: the title and inputs show them from the first update
     public override void Update()
     {
+        if( mWidthEntryWidget == null )
+        {
+            Title = string.Format( TitleFormat, LayerIndex );
+
+            CreatePropertyInput( Manager, ref mWidthNameWidget, ref mWidthEntryWidget, 10, Width - 70, 30,
+                "Width", CurrentWidth.ToString() );
+            CreatePropertyInput( Manager, ref mHeightNameWidget, ref mHeightEntryWidget, 10, Width - 70, 30 + mTextBarHeight + 10,
+                "Height", CurrentHeight.ToString() );
+        }
         base.Update();
+    }
+
+    protected virtual string TitleFormat { get { return "Size of tiles in tileset of layer {0}"; } }
+
+    /// <summary>
+    /// The message OK sends to the MapEditor: layer index and the new System.Drawing.Size
+    /// </summary>
+    protected virtual MapEditor.MapEditorMessages ResultMessage { get { return MapEditor.MapEditorMessages.TileSizeEdit; } }
+
+    // The entry's number, or the current one if it holds none above zero
+    static int EnteredSize( TextEntryWidget entry, int current )
+    {
+        int size;
+        return int.TryParse( entry.Text, out size ) && size > 0 ? size : current;
     }
 
     public override bool HandleInput( KeyboardStateRecorder keys, MouseStateRecorder mouse )
@@ -92,6 +109,12 @@ public class TileSizeDialog : Window
     {
         if( message is CloseEventArgs )
         {
+            // from OK (the close box sends it from the window itself)
+            if( SourceWidget != this && mWidthEntryWidget != null )
+            {
+                Manager.DeliverMessage( this, new MapEditorEventArgs( ResultMessage, LayerIndex, new Size(
+                    EnteredSize( mWidthEntryWidget, CurrentWidth ), EnteredSize( mHeightEntryWidget, CurrentHeight ) ) ) );
+            }
             try { Manager.RemoveWindow( this ); } catch { }
             return true;
         }
