@@ -21,6 +21,9 @@ namespace Dyson {
 
 		private string mConnectionText = "";
 
+		// Shows the version result dialog; set by the download callback (a worker thread), run by Tick on the game's thread.
+		private Action mShowVersionResult;
+
 		private WebClient wc = new WebClient();
 
 		private Dialog mReallyCheck;
@@ -50,6 +53,11 @@ namespace Dyson {
 
 		public TitleMenuResult Tick() {
 			TitleMenuResult result = TitleMenuResult.Nothing;
+
+			if (mShowVersionResult != null) {
+				mShowVersionResult();
+				mShowVersionResult = null;
+			}
 
 			// Really check for version?
 			if (mReallyCheck != null) {
@@ -187,6 +195,7 @@ namespace Dyson {
 				mConnectionException = args.Error.Message;
 			}
 
+			mShowVersionResult = delegate {
 			switch (mVCResult) {
 				case VersionConnectionResult.CurrentVersion:
 					if (mVersionResult == null) {
@@ -207,6 +216,7 @@ namespace Dyson {
 					}
 					break;
 			}
+			};
 		}
 	}
 }

@@ -168,7 +168,7 @@ namespace Dyson
 
             AddWidget(b);
 
-            Reset();
+            LoadXML();
         }
 
         private void LoadXML()

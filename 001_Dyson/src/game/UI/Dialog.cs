@@ -125,7 +125,7 @@ namespace Dyson
                 b.Text = "OK";
                 b.TextSize = 2;
                 b.AnchorV = AnchorV.Bottom;
-                b.AnchorH = AnchorH.Right;
+                b.AnchorH = Cancel ? AnchorH.Centre : AnchorH.Right;
                 b.AnchorOffsetBottom = 4;
                 if (Cancel)
                 {
@@ -142,7 +142,7 @@ namespace Dyson
                 b2.Text = "CANCEL";
                 b2.TextSize = 2;
                 b2.AnchorV = AnchorV.Bottom;
-                b2.AnchorH = AnchorH.Right;
+                b2.AnchorH = OK ? AnchorH.Centre : AnchorH.Right;
                 b2.AnchorOffsetBottom = 4;
                 if (OK)
                 {

@@ -1,0 +1,42 @@
+using Dyson;
+using SdlDotNet.Input;
+using Xunit;
+
+namespace Tests.Game
+{
+	[Collection("Game")]
+	public class KeyConfigTests
+	{
+		// The camera asks Game.TestKeyHeld for its commands, which reads the key bound to each
+		[Fact]
+		public void TheCommandsFollowTheirKeyBindings()
+		{
+			using (GameSeam seam = new GameSeam())
+			{
+				try
+				{
+					KeyConfig.Init();
+					Assert.Equal(Key.A, KeyConfig.GetKey(KeyConfig.Keys.Left2));
+					Assert.Equal(Key.UpArrow, KeyConfig.GetKey(KeyConfig.Keys.Up1));
+					Assert.Equal(Key.R, KeyConfig.GetKey(KeyConfig.Keys.ZoomIn2));
+					Assert.Equal(Key.PageDown, KeyConfig.GetKey(KeyConfig.Keys.ZoomOut1));
+					Assert.Equal(Key.Space, KeyConfig.GetKey(KeyConfig.Keys.Pan));
+
+					seam.HoldKeys(Key.R);
+					Assert.True(seam.Game.TestKeyHeld(KeyConfig.Keys.ZoomIn2));
+					Assert.False(seam.Game.TestKeyHeld(KeyConfig.Keys.ZoomOut2));
+
+					KeyConfig.SetKey(KeyConfig.Keys.ZoomIn2, Key.Z);
+					Assert.False(seam.Game.TestKeyHeld(KeyConfig.Keys.ZoomIn2));
+					seam.HoldKeys(Key.Z);
+					Assert.True(seam.Game.TestKeyHeld(KeyConfig.Keys.ZoomIn2));
+					Assert.Equal(Key.Z, KeyConfig.GetKey(KeyConfig.Keys.ZoomIn2));
+				}
+				finally
+				{
+					KeyConfig.Init();
+				}
+			}
+		}
+	}
+}
