@@ -10,8 +10,7 @@ namespace Dyson {
 			RandomWalk,
 			Target,
 			Charge,
-			Cruise,
-			Stop
+			Cruise
 		}
 
 		private GameEntity mParent;

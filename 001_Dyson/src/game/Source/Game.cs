@@ -905,6 +905,13 @@ namespace Dyson
 			if (mFader.Ready)
 			{
 				LoadAndPlayLevel("Resources/level" + level + ".level", playAnyway);
+				if (mState != State.Game)
+				{
+					mMainMenuResult = TitleMenuResult.Nothing;
+					mAttractMode = false;
+					mFadeWait = false;
+					mFader.FadeIn(2f);
+				}
 			}
 		}
 
@@ -996,6 +1003,7 @@ namespace Dyson
 			}
 			catch (Exception e)
 			{
+				mGame = null;
 				if (mGeneralDialog != null)
 				{
 					mUI.RemoveWindow(mGeneralDialog);

@@ -299,7 +299,7 @@ namespace Dyson
         {
             mSteering.Target = target;
 
-            if (mSteering.State == Steering.SteeringState.Stop)
+            if (mSteering.State == Steering.SteeringState.RandomWalk)
             {
                 mSteering.State = Steering.SteeringState.Target;
             }

@@ -1,0 +1,82 @@
+using System.Linq;
+using Dyson;
+using Jalromex.Maths;
+using SdlDotNet.Input;
+using Xunit;
+
+namespace Tests.Game
+{
+	[Collection("Game")]
+	public class AsteroidTests
+	{
+		// The tooltip window is hidden until the mouse has rested on an asteroid for TOOLTIPTIME; it runs its own
+		// Update while hidden to find that asteroid, and hides again when the mouse moves.
+		[Fact]
+		public void TheTooltipShowsWhenTheMouseRestsOnAnAsteroid()
+		{
+			using (LevelSeam s = new LevelSeam())
+			{
+				ColonyGame game = s.Play("Resources/level1.level");
+				s.Frame(game, Key.Escape);
+				AsteroidToolTip tip = s.Seam.UI.RootWidget.Children.OfType<AsteroidToolTip>().Single();
+				Assert.True(tip.Hidden);
+
+				Vector2f home = game.GetScreenCoords(game.Asteroids[0].Position);
+				s.MouseX = (int)home.X;
+				s.MouseY = (int)home.Y;
+				s.Frame(game);
+				s.Frame(game);
+				Assert.True(tip.Hidden);
+				Assert.True(s.PlayUntil(game, () => !tip.Hidden, 0.5f));
+
+				s.MouseX += 40;
+				s.Frame(game);
+				Assert.True(tip.Hidden);
+			}
+		}
+
+		// A tree costs STRUCTURES/COST (or STRUCTURESDEFENSE/COST) free seedlings of the planting team: one dies
+		// and the rest are locked while they plant, so they cannot pay for another tree. An enemy seedling that
+		// reaches the core drains it by 0.05 + 0.3 x its strength; below zero the asteroid changes hands with a
+		// free Dyson tree and half a core. The owner's own seedlings feed the core up to its maximum.
+		[Fact]
+		public void TreesCostFreeSeedlingsAndTheCoreFallsToEnemySeedlings()
+		{
+			using (LevelSeam s = new LevelSeam())
+			{
+				ColonyGame game = s.Play("Resources/level1.level");
+				Asteroid home = game.Asteroids[0];
+				Asteroid target = game.Asteroids[1];
+
+				Assert.IsType<StructureDefense>(home.CreateStructureFromAgents(1, StructureType.Defense));
+				Assert.Equal(2, home.Structures.Count);
+				Assert.Equal(19, home.Agents(1).Count);
+				Assert.Equal(5, home.GetNumAgents(1));
+				Assert.Null(home.CreateStructureFromAgents(1, StructureType.Dyson));
+				Assert.Equal(2, home.Structures.Count);
+
+				Agent enemy = game.Asteroids[2].Agents(2)[0];
+				float drain = 0.05f + enemy.Attribs.Strength * 0.3f;
+				float core = target.CoreHealth;
+				Assert.Equal(target.MaxCoreHealth, core);
+				int hits = 0;
+				while (target.Owner == 0)
+				{
+					Assert.Equal(core - hits * drain, target.CoreHealth, 3);
+					target.AttackCore(enemy);
+					hits++;
+				}
+				Assert.Equal((int)(core / drain) + 1, hits);
+				Assert.Equal(2, target.Owner);
+				Assert.IsType<StructureSeeder>(target.Structures.Single());
+				Assert.Equal(0.5f, target.CoreHealth);
+
+				for (int i = 0; i < 20; i++)
+				{
+					target.AttackCore(enemy);
+				}
+				Assert.Equal(target.MaxCoreHealth, target.CoreHealth);
+			}
+		}
+	}
+}
