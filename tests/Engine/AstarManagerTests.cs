@@ -1,70 +1,21 @@
-using System.Collections.Generic;
 using Jalromex.AI;
 using Xunit;
 
 namespace Tests.Engine
 {
+	using Node = PathfindingTests.Node;
+	using Spec = PathfindingTests.Spec;
+
 	public class AstarManagerTests
 	{
-		private class Node
-		{
-			public string Name;
-			public List<Node> Links = new List<Node>();
-
-			public Node(string name)
-			{
-				Name = name;
-			}
-		}
-
-		// Unit steps, no heuristic: the search ends at EndNode
-		private class Spec : PathSpec<Node>
-		{
-			public Spec(Node start, Node end)
-				: base(start, end)
-			{
-			}
-
-			public override bool AstarEndCondition(Node currentNode)
-			{
-				return false;
-			}
-
-			public override float AstarHeuristic(Node currentNode)
-			{
-				return 0;
-			}
-
-			public override List<Node> AstarGetNodeNeighbours(Node node)
-			{
-				return node.Links;
-			}
-
-			public override float AstarGetCostFromParent(Node fromNode, Node toNode)
-			{
-				return 1;
-			}
-
-			public override void RenderOpenNode(Node node)
-			{
-			}
-
-			public override void RenderClosedNode(Node node, Node parent)
-			{
-			}
-		}
-
 		// a - b - c - d in a line, and e on its own
-		private Node a = new Node("a"), b = new Node("b"), c = new Node("c"), d = new Node("d"), e = new Node("e");
+		private Node a = new Node("a", 0, 0), b = new Node("b", 1, 0), c = new Node("c", 2, 0), d = new Node("d", 3, 0), e = new Node("e", 0, 5);
 
 		public AstarManagerTests()
 		{
-			a.Links.Add(b);
-			b.Links.Add(a);
-			b.Links.Add(c);
-			c.Links.Add(b);
-			c.Links.Add(d);
-			d.Links.Add(c);
+			a.Link(b, 1);
+			b.Link(c, 1);
+			c.Link(d, 1);
 		}
 
 		[Fact]

@@ -40,10 +40,7 @@ namespace Tests.Engine
 		[Fact]
 		public void SpriteUploadsItsSurfaceAndUploadsItAgainAfterAVideoModeChange()
 		{
-			if (!OpenWindow())
-			{
-				return;
-			}
+			OpenWindow();
 
 			GLSprite sprite = new GLSprite(MakeSurface());
 
@@ -70,10 +67,7 @@ namespace Tests.Engine
 		[Fact]
 		public void BatcherBlitsTheTextureAndTriBlitterFillsTriangles()
 		{
-			if (!OpenWindow())
-			{
-				return;
-			}
+			OpenWindow();
 			Gl.glMatrixMode(Gl.GL_PROJECTION);
 			Gl.glLoadIdentity();
 			Gl.glOrtho(0, 64, 64, 0, 100, -100);
@@ -98,16 +92,11 @@ namespace Tests.Engine
 			Assert.Equal(new byte[] { 0, 0, 0 }, ReadPixel(58, 58));	// beyond the triangle's long side
 		}
 
-		// Opens the window as the game does, when there is a display (under Xvfb in CI).
-		private static bool OpenWindow()
+		// Opens the window as the game does (under Xvfb in CI)
+		private static void OpenWindow()
 		{
-			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-			{
-				return false;
-			}
-			Video.SetVideoMode(64, 64, 32, false, false, false, true);
+			WorldTests.OpenWindow(64, 64);
 			GLSurface.Mode2D = true;
-			return true;
 		}
 
 		// 3x2 RGBA: half-transparent red, opaque green, the rest clear

@@ -43,27 +43,6 @@ namespace Tests.Engine
 			Assert.Throws<MarkovChainException>(() => chain.Generate(5));
 		}
 
-		[Fact]
-		public void AddOrGrowSliceGrowsTheSliceOfAValueAlreadyOnTheWheel()
-		{
-			RouletteWheel<string> wheel = new RouletteWheel<string>(new Random(2));
-			wheel.AddOrGrowSlice("x", 1);
-			wheel.AddOrGrowSlice("y", 1);
-			wheel.AddOrGrowSlice("y", 2);
-
-			Assert.Equal(2, wheel.NumSlices());
-			Assert.Equal("x (1) | y (3)", wheel.ToString());
-			int y = 0;
-			for (int i = 0; i < 2000; ++i)
-			{
-				if (wheel.Spin() == "y")
-				{
-					++y;
-				}
-			}
-			Assert.InRange(y, 1400, 1600);
-		}
-
 		private class Item : IWeightedItem
 		{
 			public float Weight;

@@ -1,5 +1,6 @@
 using System.Reflection;
 using System.Drawing;
+using Jalromex.Drawing;
 using Jalromex.Input;
 using Jalromex.UI;
 using SdlDotNet.Input;
@@ -41,7 +42,7 @@ namespace Tests.Engine
 			((bool[,])KeyStates.GetValue(mKeys))[(int)CurrentKeyState.GetValue(mKeys), (int)Key.Space] = true;
 			Assert.True(mKeys.KeyJustPressed(Key.Space));
 
-			UI ui = new UI(new Rectangle(0, 0, 800, 600), null);
+			UI ui = new UI(new Rectangle(0, 0, 800, 600), new BitmapFont("Resources/fonts/nekofont.fnt"));
 			ui.Update(mKeys, mMouse);
 			ui.Enabled = false;
 

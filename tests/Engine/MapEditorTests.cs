@@ -13,40 +13,15 @@ using Xunit;
 
 namespace Tests.Engine
 {
-	// The map editor's layers need a GL context, so these tests open a window when there is a display.
+	// The map editor's layers need a GL context, so these tests open a window (under Xvfb).
 	[Collection("GL world")]
 	public class MapEditorTests
 	{
-		// Makes 16x16 Dynamics of type 1
-		class Factory : EntityFactory
-		{
-			public Factory()
-				: base(new DynamicCollision())
-			{
-			}
-
-			public override Entity CreateEntitySetId(int type, int id, int x, int y, bool active, GridLayer layer)
-			{
-				Dynamic dynamic = new Dynamic(type, id, new EI_Dynamic() { mWidth = 16, mHeight = 16 });
-				dynamic.Position = new Vector2f(x, y);
-				dynamic.Active = active;
-				return dynamic;
-			}
-
-			public override int[] GetEntitySet()
-			{
-				return new int[] { 1 };
-			}
-		}
-
 		[Fact]
 		public void TileEntityMoveAndLayerDeletionAreUndoneAndRedone()
 		{
-			if (!OpenWindow(64, 64))
-			{
-				return;
-			}
-			Level level = new Level(new Factory());
+			WorldTests.OpenWindow(64, 64);
+			Level level = new Level(new WorldTests.Factory(new DynamicCollision()));
 			level.Grid.AddNewLayer();
 			level.Grid.AddNewLayer();
 			level.Grid.AddNewLayer();
@@ -95,40 +70,21 @@ namespace Tests.Engine
 		[Fact]
 		public void EditorPaintsATileUndoesAndRedoesItSavesAndLoadsTheMapAndResizesALayer()
 		{
-			if (!OpenWindow(800, 600))
-			{
-				return;
-			}
-			string start = Directory.GetCurrentDirectory();
-			string folder = Path.Combine(Path.GetTempPath(), "mapeditor-test-" + Guid.NewGuid().ToString("N"));
+			WorldTests.OpenWindow(800, 600);
+			// the editor reads its font, skins and tilesets from Resources/ in the working folder: the engine's, beside the tests
 			try
 			{
-				// the editor reads its font, skins and tilesets from Resources/ in the working folder
-				Directory.CreateDirectory(Path.Combine(folder, "Resources/fonts"));
-				Directory.CreateDirectory(Path.Combine(folder, "Resources/bitmaps/ui"));
-				Directory.CreateDirectory(Path.Combine(folder, "Resources/bitmaps/tilesets"));
-				Directory.CreateDirectory(Path.Combine(folder, "Resources/levels"));
-				File.Copy("Data/testfont.fnt", Path.Combine(folder, "Resources/fonts/nekofont.fnt"));
-				File.Copy("Data/testfont_0.png", Path.Combine(folder, "Resources/fonts/testfont_0.png"));
-				foreach (string skin in new string[] { "raisedbox", "pressedbox", "lineborder" })
-				{
-					File.Copy("Data/tiles.png", Path.Combine(folder, "Resources/bitmaps/ui/" + skin + ".png"));
-				}
-				File.Copy("Data/tiles.png", Path.Combine(folder, "Resources/bitmaps/tilesets/tiles.png"));
-				File.Copy("Data/tiles.tileset", Path.Combine(folder, "Resources/bitmaps/tilesets/tiles.tileset"));
-				Directory.SetCurrentDirectory(folder);
-
-				MapEditor editor = new MapEditor(new Factory());
+				MapEditor editor = new MapEditor(new WorldTests.Factory(new DynamicCollision()));
 				editor.LevelFilename = null;
 				X11 x = new X11();
 				Frame(editor);
 
-				// the tileset (16x16 tiles), loaded into the layer through the toolbox and the file dialog
+				// the tileset (32x32 tiles), loaded into the layer through the toolbox and the file dialog
 				UseFileDialog(editor, "loadtileset", "tiles.tileset");
-				Assert.Equal(16, editor.Level.Grid.Layer(0).TileSet.TileWidth);
+				Assert.Equal(32, editor.Level.Grid.Layer(0).TileSet.TileWidth);
 
-				// tile 2 picked with the right button in the tile palette (at 520,320; the tiles from 512,324)
-				x.Move(550, 337);
+				// tile 2 picked with the right button in the tile palette (at 520,320; the tiles from 512,322)
+				x.Move(580, 337);
 				Frame(editor);
 				x.Button(3, true);
 				Frame(editor);
@@ -145,8 +101,8 @@ namespace Tests.Engine
 				Frame(editor);
 				GridLayer layer = editor.Level.Grid.Layer(0);
 				Rectangle view = ((TabWindow)Window(editor, "MapViewer")).CurrentTab.ViewPane;
-				int gridX = (200 - view.X - view.Width / 2 + 400) / 16;
-				int gridY = (450 - view.Y - view.Height / 2 + 300) / 16;
+				int gridX = (200 - view.X - view.Width / 2 + 400) / 32;
+				int gridY = (450 - view.Y - view.Height / 2 + 300) / 32;
 				Assert.Equal(2, layer.GetTile(gridX, gridY).mIndex);
 				Assert.Equal(1, Enumerable.Range(0, layer.Width * layer.Height).Count(i => layer.GetTile(i % layer.Width, i / layer.Width).mIndex != 0));
 
@@ -178,8 +134,7 @@ namespace Tests.Engine
 			}
 			finally
 			{
-				Directory.SetCurrentDirectory(start);
-				Directory.Delete(folder, true);
+				File.Delete("Resources/levels/map.xml");
 			}
 		}
 
@@ -216,16 +171,6 @@ namespace Tests.Engine
 		{
 			X11.SDL_PumpEvents();
 			editor.Update(1 / 60.0f);
-		}
-
-		private static bool OpenWindow(int width, int height)
-		{
-			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-			{
-				return false;
-			}
-			Video.SetVideoMode(width, height, 32, false, false, false, true);
-			return true;
 		}
 
 		// Sends pointer and key events to SDL's window as the X server would

@@ -7,7 +7,7 @@ namespace Tests.Engine
 {
 	public class PathfindingTests
 	{
-		private class Node
+		internal class Node
 		{
 			public string Name;
 			public float X, Y;
@@ -29,7 +29,8 @@ namespace Tests.Engine
 
 		// Like Dyson's AsteroidPathSpec: the search ends at EndNode (the end condition is always false),
 		// the heuristic is the straight distance to EndNode, and the rendering hooks throw.
-		private class Spec : PathSpec<Node>
+		// AstarManagerTests uses it too.
+		internal class Spec : PathSpec<Node>
 		{
 			public Spec(Node start, Node end)
 				: base(start, end)

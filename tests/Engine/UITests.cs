@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Jalromex.Drawing;
 using Jalromex.Input;
 using Jalromex.UI;
 using SdlDotNet.Input;
@@ -11,8 +12,8 @@ using Xunit;
 
 namespace Tests.Engine
 {
-	// The UI runs headless here: no font and no skins, so windows have no frame and a title bar
-	// is 20 pixels high (a nominal 16-pixel line plus 4).
+	// The UI runs headless here with the engine's font (14-pixel lines) and no skins, so windows have no frame
+	// and a title bar is 18 pixels high.
 	public class UITests
 	{
 		class Clicked : UiEventArgs
@@ -55,7 +56,7 @@ namespace Tests.Engine
 		static readonly FieldInfo KeyStates = typeof(KeyboardStateRecorder).GetField("mStates", BindingFlags.NonPublic | BindingFlags.Instance);
 		static readonly FieldInfo CurrentKeyState = typeof(KeyboardStateRecorder).GetField("mCurrentState", BindingFlags.NonPublic | BindingFlags.Instance);
 
-		UI mUI = new UI(new Rectangle(0, 0, 800, 600), null);
+		UI mUI = new UI(new Rectangle(0, 0, 800, 600), new BitmapFont("Resources/fonts/nekofont.fnt"));
 		MouseStateRecorder mMouse = new MouseStateRecorder();
 		KeyboardStateRecorder mKeys = new KeyboardStateRecorder();
 
@@ -101,7 +102,7 @@ namespace Tests.Engine
 			window.Pane.AddWidget(button);
 			mUI.AddWindow(window);
 
-			// The pane starts below the 20-pixel title bar, so the button spans (110, 130)-(170, 150)
+			// The pane starts below the 18-pixel title bar, so the button spans (110, 128)-(170, 148)
 			Assert.True(Frame(120, 140, true));
 			Assert.Empty(window.Received);
 			Assert.True(Frame(120, 140, false));
@@ -300,9 +301,9 @@ namespace Tests.Engine
 			window.Pane.AddWidget(bar);
 			mUI.AddWindow(window);
 
-			// The pane is 200 x 130 below the title bar
+			// The pane is 200 x 132 below the title bar
 			Frame(0, 0, false);
-			Assert.Equal(new Rectangle(155, 105, 40, 20), corner.LocalRect);
+			Assert.Equal(new Rectangle(155, 107, 40, 20), corner.LocalRect);
 			Assert.Equal(180, bar.Width);
 
 			Frame(299, 249, true);
@@ -310,7 +311,7 @@ namespace Tests.Engine
 			Frame(349, 279, false);
 
 			Assert.Equal(new Size(250, 180), new Size(window.Width, window.Height));
-			Assert.Equal(new Rectangle(205, 135, 40, 20), corner.LocalRect);
+			Assert.Equal(new Rectangle(205, 137, 40, 20), corner.LocalRect);
 			Assert.Equal(230, bar.Width);
 		}
 	}

@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests.Engine
 {
 	// A GridLayer asks GL for its extensions when it is made, so the tests that build layers open a GL window
-	// (when there is a display): they run on their own, after the tests that run side by side.
+	// (they need a display: Xvfb): they run on their own, after the tests that run side by side.
 	[CollectionDefinition("GL world", DisableParallelization = true)]
 	public class GLWorldCollection
 	{
@@ -19,8 +19,9 @@ namespace Tests.Engine
 	[Collection("GL world")]
 	public class WorldTests
 	{
-		// Makes 16x16 Dynamics (position at the bottom centre of the box) and registers them for entity collision
-		class Factory : EntityFactory
+		// Makes 16x16 Dynamics (position at the bottom centre of the box) and registers them for entity collision;
+		// MapEditorTests uses it too
+		internal class Factory : EntityFactory
 		{
 			public Factory(DynamicCollision dc)
 				: base(dc)
@@ -49,10 +50,7 @@ namespace Tests.Engine
 		[Fact]
 		public void DynamicIsStoppedAtTheSolidEdgesOfTilesAndPassesTheOpenOnes()
 		{
-			if (!OpenWindow())
-			{
-				return;
-			}
+			OpenWindow(64, 64);
 			Level level = new Level(new Factory(new DynamicCollision()));
 			level.Grid.AddNewLayer();
 			GridLayer layer = level.Grid.Layer(0);
@@ -85,10 +83,7 @@ namespace Tests.Engine
 		[Fact]
 		public void DynamicsStopAtEachOtherOnlyWhenTheirCollisionFlagsMatch()
 		{
-			if (!OpenWindow())
-			{
-				return;
-			}
+			OpenWindow(64, 64);
 			DynamicCollision dc = new DynamicCollision();
 			Level level = new Level(new Factory(dc));
 			level.Grid.AddNewLayer();
@@ -133,10 +128,7 @@ namespace Tests.Engine
 		[Fact]
 		public void LevelIsSavedAndLoadedBackWithItsLayersTilesAndEntities()
 		{
-			if (!OpenWindow())
-			{
-				return;
-			}
+			OpenWindow(64, 64);
 			Level level = new Level(new Factory(new DynamicCollision()));
 			level.Grid.AddNewLayer();
 			level.Grid.AddNewLayer();
@@ -194,10 +186,7 @@ namespace Tests.Engine
 		[Fact]
 		public void LayerActionsAreDoneAndUndoneThroughTheActionManager()
 		{
-			if (!OpenWindow())
-			{
-				return;
-			}
+			OpenWindow(64, 64);
 			Level level = new Level(new Factory(new DynamicCollision()));
 			level.Grid.AddNewLayer();
 			GridLayer layer = level.Grid.Layer(0);
@@ -301,14 +290,11 @@ namespace Tests.Engine
 			}
 		}
 
-		private static bool OpenWindow()
+		// Opens a GL window as the game does; it takes a display
+		internal static void OpenWindow(int width, int height)
 		{
-			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-			{
-				return false;
-			}
-			Video.SetVideoMode(64, 64, 32, false, false, false, true);
-			return true;
+			Assert.False(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")), "This test needs a display: run it under Xvfb with DISPLAY set");
+			Video.SetVideoMode(width, height, 32, false, false, false, true);
 		}
 	}
 }

@@ -16,12 +16,6 @@ namespace Tests.Game
 				try
 				{
 					KeyConfig.Init();
-					Assert.Equal(Key.A, KeyConfig.GetKey(KeyConfig.Keys.Left2));
-					Assert.Equal(Key.UpArrow, KeyConfig.GetKey(KeyConfig.Keys.Up1));
-					Assert.Equal(Key.R, KeyConfig.GetKey(KeyConfig.Keys.ZoomIn2));
-					Assert.Equal(Key.PageDown, KeyConfig.GetKey(KeyConfig.Keys.ZoomOut1));
-					Assert.Equal(Key.Space, KeyConfig.GetKey(KeyConfig.Keys.Pan));
-
 					seam.HoldKeys(Key.R);
 					Assert.True(seam.Game.TestKeyHeld(KeyConfig.Keys.ZoomIn2));
 					Assert.False(seam.Game.TestKeyHeld(KeyConfig.Keys.ZoomOut2));

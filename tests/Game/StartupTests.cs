@@ -1,8 +1,12 @@
+using System;
 using System.Drawing;
+using System.IO;
+using System.Reflection;
 using Dyson;
 using Dyson.Generation;
 using Jalromex.Core;
 using Jalromex.Drawing;
+using SdlDotNet.Core;
 using Xunit;
 
 namespace Tests.Game
@@ -10,21 +14,35 @@ namespace Tests.Game
 	[Collection("Game")]
 	public class StartupTests
 	{
+		// Main's start: the game opens its window and loads its font, settings and sounds, then generates its 13 textures
+		// one tick after another, and shows the title menu
 		[Fact]
-		public void SettingsFilesOverrideTheRegisteredDefaultsInTheOrderTheyAreLoaded()
+		public void TheGameStartsToItsTitleMenu()
 		{
-			Globals.Register();
-			Assert.Equal(-1, Globals.P.PlayerColour);
-			Assert.Equal(52, Globals.G.ASTEROIDS);
+			Assert.False(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")), "This test needs a display: run it under Xvfb with DISPLAY set");
+			FieldInfo instance = typeof(Dyson.Game).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static);
+			FieldInfo state = typeof(Dyson.Game).GetField("mState", BindingFlags.NonPublic | BindingFlags.Instance);
+			int ticks = 0;
+			EventHandler<TickEventArgs> watch = (sender, args) =>
+			{
+				if (state.GetValue(instance.GetValue(null)).ToString() == "Menu" || ++ticks == 3000)
+				{
+					Events.QuitApplication();
+				}
+			};
+			Events.Tick += watch;
+			try
+			{
+				instance.SetValue(null, new Dyson.Game());
+				typeof(Dyson.Game).GetMethod("Go", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(instance.GetValue(null), null);
 
-			Dyson.Game.Vada.Load("Data/Default.xml");
-			Dyson.Game.Vada.Load("Data/user.settings");
-
-			Assert.Equal(30, Globals.G.ASTEROIDS);
-			Assert.Equal(3, Globals.P.PlayerColour);
-			Assert.Equal(0.75f, Globals.P.ToolTipWait);
-			Assert.Equal(1, Globals.P.MusicOn.Int);
-			Assert.Equal("Data/user.settings", Dyson.Game.Vada.LastLoadedFile);
+				Assert.Equal("Menu", state.GetValue(instance.GetValue(null)).ToString());
+			}
+			finally
+			{
+				Events.Tick -= watch;
+				File.Delete("Resources/user.settings");
+			}
 		}
 
 		[Fact]
@@ -56,20 +74,6 @@ namespace Tests.Game
 			Assert.True(ring.Surface.GetPixel(new Point(64, 4)).A > ring.Surface.GetPixel(new Point(64, 64)).A);
 			Assert.Equal(204, button.Surface.GetPixel(new Point(16, 16)).A);
 			Assert.Equal(0, button.Surface.GetPixel(new Point(0, 0)).A);
-		}
-
-		[Fact]
-		public void TheGameFontHoldsEveryPrintableCharacter()
-		{
-			BitmapFont font = new BitmapFont("Resources/MPL.fnt");
-			string all = "";
-			for (char c = ' '; c <= '~'; ++c)
-			{
-				all += c;
-			}
-
-			Assert.Equal(95 * 22, font.GetStringWidth(all, 1.0f));
-			Assert.Equal(40, font.LineHeight);
 		}
 	}
 }

@@ -6,8 +6,9 @@ namespace SdlDotNet.Audio
 {
 	public static class Mixer
 	{
-		// Enough mixer channels for all the game's sound banks together.
-		private const int ChannelCount = 64;
+		// Enough mixer channels for all the sound banks that one process makes: the game's take 37, and a bank
+		// keeps its channels for good.
+		private const int ChannelCount = 128;
 
 		private static bool mOpen;
 

@@ -198,7 +198,7 @@ namespace Jalromex.UI
                 mImageSprite.Draw(new Rectangle(0, 0, mImageSprite.Surface.Width, mImageSprite.Surface.Height), inner, Color.White, false, false, 0);
             }
 
-            if (!string.IsNullOrEmpty(mText) && Manager.Font != null)
+            if (!string.IsNullOrEmpty(mText))
             {
                 Manager.Font.Draw(mText, rect, BitmapFont.HorizontalJustification.Centre,
                     BitmapFont.VerticalJustification.Centre, 0, mTextColour, mTextSize, false);

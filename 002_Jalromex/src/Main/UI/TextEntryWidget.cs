@@ -136,15 +136,12 @@ namespace Jalromex.UI
             if (box != null)
                 box.DrawInside(rect, new ColorF(1, 1, 1, 1));
 
-            if (Manager.Font != null)
-            {
-                string shown = mText;
-                if (Manager.FocusWidget == this && !mFinished)
-                    shown += "_";
+            string shown = mText;
+            if (Manager.FocusWidget == this && !mFinished)
+                shown += "_";
 
-                int border = box != null ? box.Border : 0;
-                Manager.Font.PrintString(shown, rect.X + border, rect.Y + (rect.Height - Manager.Font.LineHeight) / 2, mTextColour.GetColor());
-            }
+            int border = box != null ? box.Border : 0;
+            Manager.Font.PrintString(shown, rect.X + border, rect.Y + (rect.Height - Manager.Font.LineHeight) / 2, mTextColour.GetColor());
 
             base.Draw();
         }

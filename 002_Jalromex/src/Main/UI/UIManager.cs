@@ -252,13 +252,13 @@ namespace Jalromex.UI
             }
         }
 
-        // Height of a line of text; without a font (as in tests) a nominal one
+        // Height of a line of text
         internal int
         LineHeight
         {
             get
             {
-                return mFont != null ? mFont.LineHeight : 16;
+                return mFont.LineHeight;
             }
         }
 
@@ -447,7 +447,7 @@ namespace Jalromex.UI
         public string
         ShrinkTitle(string title, int width)
         {
-            if(title == null || mFont == null || mFont.GetStringWidth(title) <= width)
+            if(title == null || mFont.GetStringWidth(title) <= width)
                 return title;
 
             string shrunk = title;

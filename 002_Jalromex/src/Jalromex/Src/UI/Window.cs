@@ -349,7 +349,7 @@ namespace Jalromex.UI
                 bar.Width -= TitleBarHeight;
             }
 
-            if (!string.IsNullOrEmpty(mTitle) && Manager.Font != null)
+            if (!string.IsNullOrEmpty(mTitle))
             {
                 Manager.Font.PrintString(Manager.ShrinkTitle(mTitle, bar.Width - 4),
                     bar.X + 2, bar.Y + 2, Color.White, true);
@@ -363,11 +363,8 @@ namespace Jalromex.UI
 
             if (Manager.BaseButtonImage != null)
                 Manager.BaseButtonImage.DrawInside(r, new ColorF(1, 1, 1, 1));
-            if (Manager.Font != null)
-            {
-                Manager.Font.Draw(symbol, r, BitmapFont.HorizontalJustification.Centre,
-                    BitmapFont.VerticalJustification.Centre, 0, new ColorF(0, 0, 0, 1), 1, false);
-            }
+            Manager.Font.Draw(symbol, r, BitmapFont.HorizontalJustification.Centre,
+                BitmapFont.VerticalJustification.Centre, 0, new ColorF(0, 0, 0, 1), 1, false);
         }
     }
 }
