@@ -218,7 +218,7 @@ namespace Tests.Engine
 			editor.Update(1 / 60.0f);
 		}
 
-		private static bool OpenWindow(int width, int height)
+		internal static bool OpenWindow(int width, int height)
 		{
 			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
 			{
@@ -229,7 +229,7 @@ namespace Tests.Engine
 		}
 
 		// Sends pointer and key events to SDL's window as the X server would
-		class X11
+		internal class X11
 		{
 			[DllImport("libSDL-1.2.so.0")]
 			static extern int SDL_GetWMInfo(byte[] info);

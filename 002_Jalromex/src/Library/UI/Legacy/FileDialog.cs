@@ -27,7 +27,7 @@ namespace Jalromex.UI.Legacy
 
 			if (mSelected != -1)
 			{
-				mTextEntryDialog.Result = mDisplayList[mSelected];
+				mTextEntryDialog.Result = mNameList[mSelected];
 			}
 		}
 

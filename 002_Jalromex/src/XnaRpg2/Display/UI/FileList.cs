@@ -29,6 +29,7 @@ public class FileList
     protected GraphicBox mBackgroundBox = null;
     protected BitmapFont mFont = null;
     protected string[] mDisplayList = null;
+    protected string[] mNameList = null; // the full names of the shown entries
     protected Color[] mDisplayListColors = null;
     protected string mResult = null;
     protected string mPath;
@@ -67,7 +68,7 @@ public class FileList
             mFileList[0] = "ERROR: " + ex.Message;
             mDirectoryList = new string[1];
             mDirectoryList[0] = "ERROR";
-            mDisplayList = mFileList;
+            mDisplayList = mNameList = mFileList;
             mDisplayListColors = new Color[1];
             mDisplayListColors[0] = Color.Red;
         }
@@ -122,14 +123,14 @@ public class FileList
                             }
                             else
                             {
-                                mPath = mPath + mDisplayList[i];
+                                mPath = mPath + mNameList[i];
                                 Populate( mPath, mMask );
                                 break;
                             }
                         }
                         else
                         {
-                            mResult = mDisplayList[i];
+                            mResult = mNameList[i];
                         }
                     }
                 }
@@ -232,6 +233,7 @@ public class FileList
         int j = 0;
 
         mDisplayList = new string[numlines];
+        mNameList = new string[numlines];
         mDisplayListColors = new Color[numlines];
 
         while( y <= maxPos && index < maxItems )
@@ -248,6 +250,7 @@ public class FileList
                 mDisplayListColors[j] = Color.White;
             }
 
+            mNameList[j] = str;
             int width = mFont.GetStringWidth( str );
             if( width > mDimensions.Width - 8 )
             {
