@@ -216,8 +216,8 @@ public class FileList
 
         mTitle = string.Format( "Index of {0}:", path );
 
-        BuildDisplayList();
         mScrollBarY.SetDataHeight( ( mFileList.Length + mDirectoryList.Length + 1 ) * mListSpacing );
+        BuildDisplayList();
     }
 
     protected void BuildDisplayList()
