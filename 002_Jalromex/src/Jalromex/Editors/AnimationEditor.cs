@@ -426,6 +426,7 @@ namespace Jalromex.Editors
 				mButtonPressed[(int)mEditMode] = false;
 				if (mFileList != null)
 					mFileList = null;
+				mTextEntry = null;
 			}
 			
 			switch(button)
