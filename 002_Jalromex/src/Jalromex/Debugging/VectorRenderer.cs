@@ -80,7 +80,7 @@ namespace Jalromex.Debugging
 
             Gl.glBegin(Gl.GL_LINES);
 
-            Gl.glColor4f(color.R, color.G, color.B, color.A);
+            Gl.glColor4ub(color.R, color.G, color.B, color.A);
 
             Vector2f A, B;
 
@@ -130,11 +130,11 @@ namespace Jalromex.Debugging
 
             Gl.glBegin(Gl.GL_LINES);
             
-            Gl.glColor4f(color.R, color.G, color.B, color.A );
+            Gl.glColor4ub(color.R, color.G, color.B, color.A );
             
             Gl.glVertex2f(start.X, start.Y);
 
-            Gl.glColor4f(color.R, color.G, color.B, color.A );
+            Gl.glColor4ub(color.R, color.G, color.B, color.A );
             
             Gl.glVertex2f(end.X, end.Y);
             
@@ -148,11 +148,11 @@ namespace Jalromex.Debugging
 
             Gl.glBegin(Gl.GL_LINES);
 
-            Gl.glColor4f(color.R, color.G, color.B, color.A);
+            Gl.glColor4ub(color.R, color.G, color.B, color.A);
 
             Gl.glVertex3f(start.X, start.Y, start.Z);
 
-            Gl.glColor4f(color.R, color.G, color.B, color.A);
+            Gl.glColor4ub(color.R, color.G, color.B, color.A);
 
             Gl.glVertex3f(end.X, end.Y, end.Z);
 
