@@ -30,6 +30,17 @@ namespace Tests.Engine
 		}
 
 		[Fact]
+		public void BoxesIntersectWhenTheirRangesOverlapThoughNoCornerIsInTheOther()
+		{
+			BoundingBox2D small = new BoundingBox2D(new Vector2f(4, 4), new Vector2f(6, 6));
+			BoundingBox2D wide = new BoundingBox2D(new Vector2f(-5, 4), new Vector2f(15, 6));
+
+			Assert.True(small.Intersects(new BoundingBox2D(new Vector2f(0, 0), new Vector2f(10, 10))));
+			Assert.True(wide.Intersects(new BoundingBox2D(new Vector2f(4, -5), new Vector2f(6, 15))));
+			Assert.False(wide.Intersects(new BoundingBox2D(new Vector2f(4, 7), new Vector2f(6, 15))));
+		}
+
+		[Fact]
 		public void CircleIntersectsRectangleByItsNearestPoint()
 		{
 			Circle c = new Circle(new Vector2f(0, 0), 5);

@@ -363,8 +363,8 @@ namespace Jalromex.Maths
         public bool Intersects(BoundingBox2D boxB)
         {
             return
-                (IsPointInside(boxB.TopLeft) || IsPointInside(boxB.TopRight) ||
-                IsPointInside(boxB.BottomLeft) || IsPointInside(boxB.BottomRight));
+                (boxB.mMin.X <= mMax.X && boxB.mMax.X >= mMin.X &&
+                boxB.mMin.Y <= mMax.Y && boxB.mMax.Y >= mMin.Y);
         }
 
         //All converted to integers first
