@@ -174,7 +174,7 @@ namespace Tests.Engine
 		}
 
 		// Sends pointer and key events to SDL's window as the X server would
-		class X11
+		internal class X11
 		{
 			[DllImport("libSDL-1.2.so.0")]
 			static extern int SDL_GetWMInfo(byte[] info);
