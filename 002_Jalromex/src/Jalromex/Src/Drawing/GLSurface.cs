@@ -22,7 +22,7 @@ namespace Jalromex.Drawing
         /// 2D mode: textures are uploaded as one level, drawn pixel for pixel (nearest filtering).
         /// Otherwise they get mipmaps, for drawing at any size.
         /// Callers set it after each new video mode: turning it on sets up the new GL context
-        /// for 2D drawing with alpha blending.
+        /// for 2D drawing with alpha blending, in pixels of the screen (0..width, height..0).
         /// </summary>
         public static bool Mode2D
         {
@@ -34,6 +34,17 @@ namespace Jalromex.Drawing
                 {
                     Gl.glEnable(Gl.GL_BLEND);
                     Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
+                    IntPtr screen = Sdl.SDL_GetVideoSurface();
+                    if (screen != IntPtr.Zero)
+                    {
+                        NativeSurface size = ReadSurface(screen);
+                        Gl.glViewport(0, 0, size.w, size.h);
+                        Gl.glMatrixMode(Gl.GL_PROJECTION);
+                        Gl.glLoadIdentity();
+                        Gl.glOrtho(0, size.w, size.h, 0, 100, -100);
+                        Gl.glMatrixMode(Gl.GL_MODELVIEW);
+                        Gl.glLoadIdentity();
+                    }
                 }
             }
         }
