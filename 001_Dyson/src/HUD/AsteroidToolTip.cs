@@ -37,7 +37,7 @@ namespace Dyson
                     (!Game.Instance.ColonyGame.PauseMenu.Hidden && Game.Instance.ColonyGame.PauseMenu.Contains(Game.Mouse.Position)) ||
                     (!Game.Instance.ColonyGame.InfoBox.Hidden) && Game.Instance.ColonyGame.InfoBox.Contains(Game.Mouse.Position))
             {
-                mAsteroidTooltipTimer = Globals.P.ToolTipWait;
+                mAsteroidTooltipTimer = Globals.P.ToolTipWaitUI;
 
                 if (mSelectedAsteroid != null)
                 {
@@ -46,7 +46,7 @@ namespace Dyson
                 }
             }
 
-            if (mAsteroidTooltipTimer < 0.0f && Globals.P.ToolTipWait > 0.0f && mSelectedAsteroid == null)
+            if (mAsteroidTooltipTimer < 0.0f && Globals.P.ToolTipWaitUI > 0.0f && mSelectedAsteroid == null)
             {
                 ColonyGame cg = Game.Instance.ColonyGame;
                 if (cg != null)
