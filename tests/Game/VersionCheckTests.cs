@@ -30,6 +30,7 @@ namespace Tests.Game
 		[InlineData("1.20", "YOUR VERSION IS UP-TO-DATE.")]
 		[InlineData("1.30", "http://www.colony-updates.example/files/Dyson130.exe")]
 		[InlineData("2.00", "http://www.colony-updates.example/files/Dyson200.exe")]
+		[InlineData("0.30", "YOUR VERSION IS UP-TO-DATE.")]
 		public void TheVersionTheServerReportsIsComparedWithTheGamesOwn(string served, string shown)
 		{
 			string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());

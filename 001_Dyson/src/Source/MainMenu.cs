@@ -185,7 +185,7 @@ namespace Dyson {
 
 				minorversion = minhi * 10 + minlow;
 
-				if (majorversion > Game.Instance.MajorVersion || minorversion > Game.Instance.MinorVersion) {
+				if (majorversion > Game.Instance.MajorVersion || (majorversion == Game.Instance.MajorVersion && minorversion > Game.Instance.MinorVersion)) {
 					mVCResult = VersionConnectionResult.NewVersion;
 				} else {
 					mVCResult = VersionConnectionResult.CurrentVersion;
