@@ -806,7 +806,7 @@ namespace Dyson
 
         public bool Update(float time)
         {
-            if (Globals.P.SeenHelp == 0)
+            if (Globals.P.SeenHelp == 0 && !mDemoMode)
             {
                 OpenHelp();
                 Globals.P.SeenHelp = 1;
