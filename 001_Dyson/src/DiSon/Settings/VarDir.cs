@@ -265,7 +265,9 @@ namespace Dyson
             }
             catch (Exception e)
             {
-                Game.UI.AddWindow(new Dialog("Error loading the file " + filename + ".\nThe error reported was:\n" + e.Message));
+                Dialog error = new Dialog("Error loading the file " + filename + ".\nThe error reported was:\n" + e.Message);
+                error.AlwaysOnTop = true;
+                Game.UI.AddWindow(error);
             }
         }
 

@@ -356,6 +356,8 @@ namespace Dyson
 			DrawLoadingScreen();
 			#endregion
 
+			mUI = new UI(new Rectangle(0, 0, Instance.ScreenWidth, Instance.ScreenHeight), Font);
+
 			//load config
 			if (System.IO.File.Exists("Resources/Default.xml"))
 			{
@@ -443,8 +445,6 @@ namespace Dyson
             #endregion
 
 			mBatcher = Batcher.Instance;
-
-			mUI = new UI(new Rectangle(0, 0, Instance.ScreenWidth, Instance.ScreenHeight), Font);
 
 			DrawLoadingScreen();
 
