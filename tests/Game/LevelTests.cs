@@ -104,6 +104,39 @@ namespace Tests.Game
 			}
 		}
 
+		// PLAY LEVEL 1 with its file missing plays level 1 anyway, from the defaults: no greeting, the belt of
+		// GAME/ASTEROIDS asteroids with one of them the player's
+		[Fact]
+		public void LevelOneWithoutItsFilePlaysFromTheDefaults()
+		{
+			MethodInfo fadeToLevel = typeof(Dyson.Game).GetMethod("FadeToLevel", BindingFlags.NonPublic | BindingFlags.Instance);
+			FieldInfo ready = typeof(Fader).GetField("mReady", BindingFlags.NonPublic | BindingFlags.Instance);
+			File.Move("Resources/level1.level", "Resources/level1.away");
+			try
+			{
+				using (LevelSeam s = new LevelSeam())
+				{
+					s.Set("mOptionsWindow", new OptionsWindow(s.Seam.UI));
+					s.Set("mMainMenu", new MainMenu());
+					s.Set("mFadeWait", true);
+					ready.SetValue(s.Game.Fader, true);
+
+					fadeToLevel.Invoke(s.Game, new object[] { 1, true });
+
+					ColonyGame game = s.Game.ColonyGame;
+					Assert.NotNull(game);
+					Assert.Empty(s.DialogLines());
+					Assert.Equal(Globals.G.ASTEROIDS, game.Asteroids.Count);
+					Assert.Equal(1, game.Asteroids.Count(a => a.Owner == 1));
+					game.Shutdown();
+				}
+			}
+			finally
+			{
+				File.Move("Resources/level1.away", "Resources/level1.level");
+			}
+		}
+
 		// Every shipped level loads with its own GAME settings, whatever was played before it, and sets up what its
 		// file says: the level asteroids first, owned as given, and the belt filled up to GAME/ASTEROIDS.
 		[Fact]

@@ -47,9 +47,9 @@ namespace Dyson
 			
 			mLog.Add("Loading level: " + filename + "...");
 			// Open the xml file
+            mLevelData = new XmlDocument();
             if (System.IO.File.Exists(filename))
             {
-                mLevelData = new XmlDocument();
                 mLevelData.Load(filename);
                 mLog.Add("Level loading complete.");
             }
