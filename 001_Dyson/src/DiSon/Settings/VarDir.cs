@@ -18,7 +18,7 @@ namespace Dyson
 
         string mName = "DysonSettings";
 
-        string mLastLoadedFile;
+        string mLastLoadedFile = "";
 
         public string LastLoadedFile { get { return mLastLoadedFile; } }
 
