@@ -143,5 +143,36 @@ namespace Tests.Game
 				Assert.Equal(-1, Globals.P.PlayerColour);
 			}
 		}
+
+		// F2 SAVE onto a file that exists, its name typed without .xml: the editor asks first. CANCEL keeps that file and
+		// the editor takes input again; the next save asks about its own name, and OK overwrites that file alone.
+		[Fact]
+		public void TheSettingsEditorAsksBeforeOverwritingAndWorksOnAfterCancel()
+		{
+			using (GameSeam seam = new GameSeam())
+			{
+				Dyson.Game.RootDocsDirectory = mFolder + "/";
+				File.WriteAllText(Path.Combine(mFolder, "first.xml"), "kept");
+				File.WriteAllText(Path.Combine(mFolder, "second.xml"), "kept");
+				NewVarDirWindow editor = new NewVarDirWindow(seam.UI, null, new System.Drawing.Rectangle(28, 28, 600, 900));
+				seam.UI.AddWindow(editor);
+				seam.Frame(0, 0, false);
+
+				foreach (string name in new[] { "first", "second" })
+				{
+					seam.Click(editor.Children.OfType<Button>().Single(b => b.Text == "SAVE"));
+					FileDialog save = seam.UI.RootWidget.Children.OfType<FileDialog>().Single();
+					save.SetFilename(name);
+					seam.Frame(0, 0, false);
+					seam.Click(save.Pane.Children.OfType<Button>().Single(b => b.Text == "OK"));
+					seam.Frame(0, 0, false);
+					Window confirm = seam.UI.RootWidget.Children.OfType<Window>().Single(w => w.Name == "confirm");
+					seam.Click(confirm.Pane.Children.OfType<Button>().Single(b => b.Text == (name == "first" ? "CANCEL" : "OK")));
+				}
+
+				Assert.Equal("kept", File.ReadAllText(Path.Combine(mFolder, "first.xml")));
+				Assert.StartsWith("<?xml", File.ReadAllText(Path.Combine(mFolder, "second.xml")));
+			}
+		}
 	}
 }

@@ -156,7 +156,13 @@ namespace Dyson
 		public override bool HandleInput(KeyboardStateRecorder keys, MouseStateRecorder mouse)
 		{
 			if(mConfirmWindow != null)
-				return false;
+			{
+				if(Manager.ContainsWindow(mConfirmWindow.Name))
+					return false;
+				// CANCEL or the close box took the question away: nothing is saved
+				mConfirmWindow = null;
+				mTargetFilename = null;
+			}
 			bool used = false;
 			
 			if(!Pane.WorldRect.Contains(mouse.Position.X, mouse.Position.Y))
@@ -386,14 +392,10 @@ namespace Dyson
 				{
 					if(mSaveType == 0)//var
 					{
-						if(!mTargetFilename.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
-							mTargetFilename += ".xml";
 						Game.Vada.Save(mTargetFilename);
 					}
 					else//level
 					{
-						if(!mTargetFilename.EndsWith(".level", StringComparison.OrdinalIgnoreCase))
-							mTargetFilename += ".level";
 						Game.Vada.Save(Globals.G.Dir, mTargetFilename);
 					}
 				}
@@ -423,6 +425,9 @@ namespace Dyson
 				{
 					if(mTargetFilename == null)
 						mTargetFilename = m.Filename;
+					string extension = mSaveType == 0 ? ".xml" : ".level";
+					if(!mTargetFilename.EndsWith(extension, StringComparison.OrdinalIgnoreCase))
+						mTargetFilename += extension;
 					if(mConfirmWindow == null &&
 					System.IO.File.Exists(mTargetFilename))
 					{
