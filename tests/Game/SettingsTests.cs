@@ -1,10 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
 using Dyson;
+using Jalromex.Audio;
 using Jalromex.Maths;
 using Jalromex.UI;
+using SdlDotNet.Core;
 using SdlDotNet.Input;
 using Xunit;
 
@@ -70,6 +73,41 @@ namespace Tests.Game
 			}
 		}
 
+		// Started with a user.settings of another version, the game reaches its title menu with the error dialog on top
+		[Fact]
+		public void ASettingsFileRejectedAtStartShowsItsDialogOnTheTitleMenu()
+		{
+			const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+			File.WriteAllText("Resources/user.settings", "<?xml version=\"1.0\"?><DysonSettings version=\"0.2\"/>");
+			Dyson.Game game = new Dyson.Game();
+			typeof(Dyson.Game).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, game);
+			Widget top = null;
+			int frames = 0;
+			EventHandler<TickEventArgs> atTitle = delegate
+			{
+				if (typeof(Dyson.Game).GetField("mState", Private).GetValue(game).ToString() == "Menu" || ++frames > 3600)
+				{
+					top = Dyson.Game.UI.RootWidget.Children.Last(w => !w.Hidden);
+					typeof(Dyson.Game).GetMethod("Quit", Private).Invoke(game, new object[] { null, null });
+				}
+			};
+			// the game's sound banks take mixer channels for good; its channels are free again once it has quit
+			FieldInfo nextChannel = typeof(SoundBank).GetField("sNextChannel", BindingFlags.NonPublic | BindingFlags.Static);
+			object firstFree = nextChannel.GetValue(null);
+			Events.Tick += atTitle;
+			try
+			{
+				typeof(Dyson.Game).GetMethod("Go", Private).Invoke(game, null);
+			}
+			finally
+			{
+				Events.Tick -= atTitle;
+				nextChannel.SetValue(null, firstFree);
+				File.Delete("Resources/user.settings");
+			}
+			Assert.IsType<Dialog>(top);
+		}
+
 		// F2: click GAME, then ASTEROIDS, type a new value and Return; SAVE, name the file, OK: the whole tree is written there
 		[Fact]
 		public void TheSettingsEditorEditsAValueAndSavesTheTreeToTheNamedFile()
@@ -103,6 +141,37 @@ namespace Tests.Game
 				Dyson.Game.Vada.Load(file);
 				Assert.Equal(30, Globals.G.ASTEROIDS);
 				Assert.Equal(-1, Globals.P.PlayerColour);
+			}
+		}
+
+		// F2 SAVE onto a file that exists, its name typed without .xml: the editor asks first. CANCEL keeps that file and
+		// the editor takes input again; the next save asks about its own name, and OK overwrites that file alone.
+		[Fact]
+		public void TheSettingsEditorAsksBeforeOverwritingAndWorksOnAfterCancel()
+		{
+			using (GameSeam seam = new GameSeam())
+			{
+				Dyson.Game.RootDocsDirectory = mFolder + "/";
+				File.WriteAllText(Path.Combine(mFolder, "first.xml"), "kept");
+				File.WriteAllText(Path.Combine(mFolder, "second.xml"), "kept");
+				NewVarDirWindow editor = new NewVarDirWindow(seam.UI, null, new System.Drawing.Rectangle(28, 28, 600, 900));
+				seam.UI.AddWindow(editor);
+				seam.Frame(0, 0, false);
+
+				foreach (string name in new[] { "first", "second" })
+				{
+					seam.Click(editor.Children.OfType<Button>().Single(b => b.Text == "SAVE"));
+					FileDialog save = seam.UI.RootWidget.Children.OfType<FileDialog>().Single();
+					save.SetFilename(name);
+					seam.Frame(0, 0, false);
+					seam.Click(save.Pane.Children.OfType<Button>().Single(b => b.Text == "OK"));
+					seam.Frame(0, 0, false);
+					Window confirm = seam.UI.RootWidget.Children.OfType<Window>().Single(w => w.Name == "confirm");
+					seam.Click(confirm.Pane.Children.OfType<Button>().Single(b => b.Text == (name == "first" ? "CANCEL" : "OK")));
+				}
+
+				Assert.Equal("kept", File.ReadAllText(Path.Combine(mFolder, "first.xml")));
+				Assert.StartsWith("<?xml", File.ReadAllText(Path.Combine(mFolder, "second.xml")));
 			}
 		}
 	}
