@@ -1,13 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml;
 using Dyson;
-using Jalromex.Audio;
 using Jalromex.Maths;
 using Jalromex.UI;
-using SdlDotNet.Core;
 using SdlDotNet.Input;
 using Xunit;
 
@@ -77,34 +74,9 @@ namespace Tests.Game
 		[Fact]
 		public void ASettingsFileRejectedAtStartShowsItsDialogOnTheTitleMenu()
 		{
-			const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 			File.WriteAllText("Resources/user.settings", "<?xml version=\"1.0\"?><DysonSettings version=\"0.2\"/>");
-			Dyson.Game game = new Dyson.Game();
-			typeof(Dyson.Game).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, game);
 			Widget top = null;
-			int frames = 0;
-			EventHandler<TickEventArgs> atTitle = delegate
-			{
-				if (typeof(Dyson.Game).GetField("mState", Private).GetValue(game).ToString() == "Menu" || ++frames > 3600)
-				{
-					top = Dyson.Game.UI.RootWidget.Children.Last(w => !w.Hidden);
-					typeof(Dyson.Game).GetMethod("Quit", Private).Invoke(game, new object[] { null, null });
-				}
-			};
-			// the game's sound banks take mixer channels for good; its channels are free again once it has quit
-			FieldInfo nextChannel = typeof(SoundBank).GetField("sNextChannel", BindingFlags.NonPublic | BindingFlags.Static);
-			object firstFree = nextChannel.GetValue(null);
-			Events.Tick += atTitle;
-			try
-			{
-				typeof(Dyson.Game).GetMethod("Go", Private).Invoke(game, null);
-			}
-			finally
-			{
-				Events.Tick -= atTitle;
-				nextChannel.SetValue(null, firstFree);
-				File.Delete("Resources/user.settings");
-			}
+			StartupTests.StartToTitleMenu(() => top = Dyson.Game.UI.RootWidget.Children.Last(w => !w.Hidden));
 			Assert.IsType<Dialog>(top);
 		}
 

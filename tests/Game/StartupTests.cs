@@ -19,24 +19,37 @@ namespace Tests.Game
 		[Fact]
 		public void TheGameStartsToItsTitleMenu()
 		{
+			StartToTitleMenu(() => { });
+		}
+
+		// Starts the game as Main does and runs its loop until the title menu is up, calls atTitle then, and quits as
+		// the window's close does
+		internal static void StartToTitleMenu(Action atTitle)
+		{
 			Assert.False(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")), "This test needs a display: run it under Xvfb with DISPLAY set");
-			FieldInfo instance = typeof(Dyson.Game).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static);
-			FieldInfo state = typeof(Dyson.Game).GetField("mState", BindingFlags.NonPublic | BindingFlags.Instance);
+			const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+			FieldInfo state = typeof(Dyson.Game).GetField("mState", Private);
+			Dyson.Game game = new Dyson.Game();
+			typeof(Dyson.Game).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, game);
 			int ticks = 0;
+			bool atMenu = false;
 			EventHandler<TickEventArgs> watch = (sender, args) =>
 			{
-				if (state.GetValue(instance.GetValue(null)).ToString() == "Menu" || ++ticks == 3000)
+				atMenu = state.GetValue(game).ToString() == "Menu";
+				if (atMenu || ++ticks == 3000)
 				{
-					Events.QuitApplication();
+					if (atMenu)
+					{
+						atTitle();
+					}
+					typeof(Dyson.Game).GetMethod("Quit", Private).Invoke(game, new object[] { null, null });
 				}
 			};
 			Events.Tick += watch;
 			try
 			{
-				instance.SetValue(null, new Dyson.Game());
-				typeof(Dyson.Game).GetMethod("Go", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(instance.GetValue(null), null);
-
-				Assert.Equal("Menu", state.GetValue(instance.GetValue(null)).ToString());
+				typeof(Dyson.Game).GetMethod("Go", Private).Invoke(game, null);
+				Assert.True(atMenu);
 			}
 			finally
 			{
