@@ -553,6 +553,8 @@ namespace Jalromex.Editors
                 else mToolbox.Hide();
             }
 
+            int layers = mLevel.Grid.NumLayers;
+
             if (mControllers.KeyJustPressed(SdlDotNet.Input.Key.U) && !mMouse.LButtonHeld && !mMouse.RButtonHeld)
             {
                 mActionManager.Undo();
@@ -562,6 +564,9 @@ namespace Jalromex.Editors
             {
                 mActionManager.Redo();
             }
+
+            //an undone or redone new or deleted layer needs its tabs as well
+            if (mLevel.Grid.NumLayers != layers) ResetTabPane();
 
             if (mControllers.KeyJustPressed(SdlDotNet.Input.Key.O))
             {
