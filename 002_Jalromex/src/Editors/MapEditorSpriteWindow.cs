@@ -61,6 +61,8 @@ namespace Jalromex.Editors {
                     //pan
                     mOffset.X += mouse.Movement.X;
                     mOffset.Y += mouse.Movement.Y;
+                    SdlDotNet.Input.Mouse.MousePositionChange = (Point)new Vector2i( -mouse.Movement.X, -mouse.Movement.Y );
+                    mouse.Position = new Vector2i( mouse.PrevX, mouse.PrevY );
                     return true;
                 }
             }

@@ -379,7 +379,8 @@ namespace Jalromex.UI
         /// <summary>
         /// Updates every window, hidden ones too (a hidden window such as a tooltip may show itself from its Update),
         /// and gives the mouse and keyboard to the window under the mouse.
-        /// Returns true when the UI took the mouse buttons, i.e. one is down or just released over a window.
+        /// Returns true when the UI took the mouse buttons, i.e. the left or right one is down or just released over a window
+        /// or a window took a drag of the middle one, or the keys, i.e. a text entry has the focus.
         /// </summary>
         public bool
         Update(KeyboardStateRecorder keys, MouseStateRecorder mouse)
@@ -430,15 +431,18 @@ namespace Jalromex.UI
             bool taken = false;
             if(target != null)
             {
+                Vector2i position = mouse.Position;
                 target.HandleInput(keys, mouse);
-                taken = mouse.LButtonHeld || mouse.MButtonHeld || mouse.RButtonHeld ||
-                    mouse.LButtonJustReleased || mouse.MButtonJustReleased || mouse.RButtonJustReleased;
+                // the middle button only when the window took its drag: it puts the mouse back (as the map editor's palettes pan)
+                taken = mouse.LButtonHeld || mouse.RButtonHeld || mouse.LButtonJustReleased || mouse.RButtonJustReleased ||
+                    (mouse.MButtonHeld && mouse.Position != position);
             }
 
             if(!mouse.LButtonHeld)
                 mCaptureWindow = null;
 
-            return taken;
+            TextEntryWidget typing = mFocusWidget as TextEntryWidget;
+            return taken || (typing != null && !typing.Finished);
         }
 
         /// <summary>
