@@ -24,6 +24,7 @@ namespace Jalromex.Editors {
 
         private bool mStealFocus = false;
         private int mMouseTileX, mMouseTileY;
+        private Point mMouseInTile;
         private int mPinTileX, mPinTileY;
         private Rectangle mTileRect = new Rectangle();
         private bool mCollisionMode = false;
@@ -35,6 +36,10 @@ namespace Jalromex.Editors {
         public TileSet TileSet {
             get { return mTileSet; }
             set { mTileSet = value; }
+        }
+        public bool CollisionMode {
+            get { return mCollisionMode; }
+            set { mCollisionMode = value; }
         }
         private Rectangle ViewPane {
             get {
@@ -74,6 +79,7 @@ namespace Jalromex.Editors {
                 if( mMouseTileY < 0 ) mMouseTileY = 0;
                 if( mMouseTileY >= TileSet.Height ) mMouseTileY = TileSet.Height - 1;
 
+                mMouseInTile = new Point( (int)( fx / mZoom ) - mMouseTileX * TileSet.TileWidth, (int)( fy / mZoom ) - mMouseTileY * TileSet.TileHeight );
 
             }
 
@@ -117,6 +123,20 @@ namespace Jalromex.Editors {
                         Manager.DeliverMessage( this, new MapEditorEventArgs( MapEditor.MapEditorMessages.TileViewer,
                             (int)MapEditor.MapTileSetWindowMessages.GrabTiles, mTileRect ) );
                         return true;
+                    } else {
+                        //the tile edge nearest the mouse made solid (left button) or not (right), until the button comes up
+                        if( mouse.LButtonHeld || mouse.RButtonHeld || mouse.LButtonJustReleased || mouse.RButtonJustReleased ) {
+                            MapEditor.MapTileSetWindowMessages set = ( mouse.LButtonHeld || mouse.LButtonJustReleased ) ?
+                                MapEditor.MapTileSetWindowMessages.SetCollision : MapEditor.MapTileSetWindowMessages.UnsetCollision;
+                            Manager.DeliverMessage( this, new MapEditorEventArgs( MapEditor.MapEditorMessages.TileViewer, (int)set,
+                                new Rectangle( mMouseTileX, mMouseTileY, mMouseInTile.X, mMouseInTile.Y ) ) );
+                        }
+                        if( !mouse.LButtonHeld && !mouse.RButtonHeld ) {
+                            mStealFocus = false;
+                            Manager.DeliverMessage( this, new MapEditorEventArgs( MapEditor.MapEditorMessages.TileViewer,
+                                (int)MapEditor.MapTileSetWindowMessages.CollisionDrawingEnd, null ) );
+                        }
+                        return true;
                     }
                 }
 
@@ -141,6 +161,12 @@ namespace Jalromex.Editors {
                         mPinTileY = mMouseTileY;
                         result = true;
                     }
+                } else if( mMouseTileX >= 0 && ( mouse.LButtonJustPressed || mouse.RButtonJustPressed ) ) {
+                    mDrag = false;
+                    mStealFocus = true;
+                    Manager.DeliverMessage( this, new MapEditorEventArgs( MapEditor.MapEditorMessages.TileViewer,
+                        (int)MapEditor.MapTileSetWindowMessages.CollisionDrawingStart, null ) );
+                    result = true;
                 }
             }
 

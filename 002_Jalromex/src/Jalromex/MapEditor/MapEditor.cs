@@ -729,33 +729,7 @@ namespace Jalromex.Editors
 
                 case ButtonID.PaintCollision:
                     {
-                        if (mLevel.Grid.Layer(mCurrentLayer) == null)
-                        {
-                            MessageBox("Please load a map or create a new layer.");
-                            break;
-                        }
-
-                        if ((mMouse.LButtonJustPressed || mMouse.RButtonJustPressed) && !mActionManager.OperationPending)
-                        {
-                            mActionManager.StartNewOperation("Drawing collision");
-                            mPaintGridX = -1;
-                            mPaintGridY = -1;
-                        }
-
-                        if (mMouse.LButtonHeld)
-                        {
-                            PaintMapCollision(MouseWorldX, MouseWorldY, LevelTile.SolidEdges.All);
-                        }
-
-                        if (mMouse.RButtonHeld)
-                        {
-                            PaintMapCollision(MouseWorldX, MouseWorldY, LevelTile.SolidEdges.None);
-                        }
-
-                        if (mActionManager.OperationPending && !mMouse.RButtonHeld && !mMouse.LButtonHeld)
-                        {
-                            mActionManager.EndCurrentOperation();
-                        }
+                        PaintCollision(MouseWorldX, MouseWorldY);
                         break;
                     }
 
@@ -811,6 +785,37 @@ namespace Jalromex.Editors
 
                 default:
                     break;
+            }
+        }
+
+        private void PaintCollision(int MouseWorldX, int MouseWorldY)
+        {
+            if (mLevel.Grid.Layer(mCurrentLayer) == null)
+            {
+                MessageBox("Please load a map or create a new layer.");
+                return;
+            }
+
+            if ((mMouse.LButtonJustPressed || mMouse.RButtonJustPressed) && !mActionManager.OperationPending)
+            {
+                mActionManager.StartNewOperation("Drawing collision");
+                mPaintGridX = -1;
+                mPaintGridY = -1;
+            }
+
+            if (mMouse.LButtonHeld)
+            {
+                PaintMapCollision(MouseWorldX, MouseWorldY, LevelTile.SolidEdges.All);
+            }
+
+            if (mMouse.RButtonHeld)
+            {
+                PaintMapCollision(MouseWorldX, MouseWorldY, LevelTile.SolidEdges.None);
+            }
+
+            if (mActionManager.OperationPending && !mMouse.RButtonHeld && !mMouse.LButtonHeld)
+            {
+                mActionManager.EndCurrentOperation();
             }
         }
 
@@ -1434,6 +1439,12 @@ namespace Jalromex.Editors
                         break;
                     }
 
+                case ButtonID.EditTileset:
+                    {
+                        mTileDisplay.CollisionMode = !mTileDisplay.CollisionMode;
+                        break;
+                    }
+
                 case ButtonID.EditSprites:
                     {
                         mMapMode = MapModeType.Sprites;
@@ -1972,7 +1983,6 @@ namespace Jalromex.Editors
             switch (mMapMode)
             {
                 case MapModeType.Tiles:
-                case MapModeType.Collision:
                     {
                         switch ((MapContactMessages)data2)
                         {
@@ -2007,6 +2017,7 @@ namespace Jalromex.Editors
                         break;
                     }
 
+                case MapModeType.Collision:
                 case MapModeType.Sprites:
                     {
                         #region Sprites
@@ -2025,6 +2036,12 @@ namespace Jalromex.Editors
 
                         int localMouseY =
                             (int)((mMouse.Y - currentPane.Y) / mCamera.Zoom) + localWorldRect.Y;
+
+                        if (mMapMode == MapModeType.Collision)
+                        {
+                            PaintCollision(localMouseX, localMouseY);
+                            break;
+                        }
 
                         EditSprites(localMouseX, localMouseY, true);
 
