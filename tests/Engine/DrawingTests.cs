@@ -106,6 +106,7 @@ namespace Tests.Engine
 				return false;
 			}
 			Video.SetVideoMode(64, 64, 32, false, false, false, true);
+			Gl.glViewport(0, 0, 64, 64);	// the GL context keeps the viewport of the window it was made for
 			GLSurface.Mode2D = true;
 			return true;
 		}

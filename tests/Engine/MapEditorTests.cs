@@ -225,6 +225,7 @@ namespace Tests.Engine
 				return false;
 			}
 			Video.SetVideoMode(width, height, 32, false, false, false, true);
+			X11.SDL_PumpEvents();	// SDL takes the resize now: a later test would take it as a resize back, and clip the pointer to it
 			return true;
 		}
 
@@ -296,6 +297,104 @@ namespace Tests.Engine
 				XSendEvent(mDisplay, window, false, new IntPtr(mask), xevent);
 				XSync(mDisplay, false);
 			}
+		}
+
+		// Collision through the toolbox as a user gives it: a left drag on the map in Collision mode, and a left click
+		// near a tile's top edge in the palette in its collision mode; each is undone by U.
+		[Fact]
+		public void EditorPaintsCollisionOnTheMapAndOnATileEdgeAndUndoesEach()
+		{
+			if (!OpenWindow(800, 600))
+			{
+				return;
+			}
+			MapEditor editor = NewMapEditor();
+			X11 x = new X11();
+			// the default tileset (one tile), as a layer saved without one loads it
+			GridLayer layer = editor.Level.Grid.Layer(0);
+			layer.LoadTileset("");
+
+			ButtonNamed(Window(editor, "Toolbox").Pane, "paintcollision").Press();
+			Click(editor, x, 200, 450);
+			Rectangle view = ((TabWindow)Window(editor, "MapViewer")).CurrentTab.ViewPane;
+			int gridX = (200 - view.X - view.Width / 2 + 400) / 32;
+			int gridY = (450 - view.Y - view.Height / 2 + 300) / 32;
+			Assert.Equal(LevelTile.SolidEdges.All, layer.GetTile(gridX, gridY).mSolid);
+			Type(editor, x, 'u');
+			Assert.Equal(LevelTile.SolidEdges.None, layer.GetTile(gridX, gridY).mSolid);
+
+			// the palette (at 520,320) shows the tile from 512,324
+			ButtonNamed(Window(editor, "Toolbox").Pane, "edittileset").Press();
+			Click(editor, x, 528, 337);
+			Assert.Equal(LevelTile.SolidEdges.Top, layer.TileSet.GetTileData(0).mSolid);
+			Type(editor, x, 'u');
+			Assert.Equal(LevelTile.SolidEdges.None, layer.TileSet.GetTileData(0).mSolid);
+		}
+
+		// A new layer undone: the tab of layer 0, clicked, paints into it (before the tabs were rebuilt, it painted into no layer)
+		[Fact]
+		public void EditorPaintsInTheTabOfALayerAfterANewLayerIsUndone()
+		{
+			if (!OpenWindow(800, 600))
+			{
+				return;
+			}
+			MapEditor editor = NewMapEditor();
+			ButtonNamed(Window(editor, "Toolbox").Pane, "newlayer").Press();
+			Frame(editor);
+			X11 x = new X11();
+			Type(editor, x, 'u');
+			Assert.Equal(1, editor.Level.Grid.NumLayers);
+
+			TabPane tab = Window(editor, "MapViewer").Children.OfType<TabPane>().Single(t => t.Title == "Layer 0");
+			Click(editor, x, tab.WorldPosition.X + tab.TabRectLocal.X + 4, tab.WorldPosition.Y + tab.TabRectLocal.Y + 4);
+			Assert.Same(tab, ((TabWindow)Window(editor, "MapViewer")).CurrentTab);
+			Click(editor, x, 200, 450);
+			Assert.False(editor.mUI.ContainsWindow("ErrorWindow"));
+		}
+
+		// A new map's layer has no tileset: saved, it names none, and loaded back it has the default one
+		[Fact]
+		public void EditorLoadsBackAMapWithALayerWithoutATileset()
+		{
+			if (!OpenWindow(800, 600))
+			{
+				return;
+			}
+			MapEditor editor = NewMapEditor();
+			try
+			{
+				UseFileDialog(editor, "savemap", "emptylayer.xml");
+				Assert.Contains("tileset=\"\"", File.ReadAllText("Resources/levels/emptylayer.xml"));
+				UseFileDialog(editor, "loadmap", "emptylayer.xml");
+				Frame(editor);
+				Assert.False(editor.mUI.ContainsWindow("ErrorWindow"));
+				Assert.True(editor.Level.Grid.Layer(0).TileSet.Initialised);
+			}
+			finally
+			{
+				File.Delete("Resources/levels/emptylayer.xml");
+			}
+		}
+
+		// The editor on a new map of one layer
+		private static MapEditor NewMapEditor()
+		{
+			MapEditor editor = new MapEditor(new Factory());
+			editor.LevelFilename = null;
+			Frame(editor);
+			return editor;
+		}
+
+		// A left click at a point, held for two frames
+		private static void Click(MapEditor editor, X11 x, int pointX, int pointY)
+		{
+			x.Move(pointX, pointY);
+			x.Button(1, true);
+			Frame(editor);
+			Frame(editor);
+			x.Button(1, false);
+			Frame(editor);
 		}
 	}
 }
