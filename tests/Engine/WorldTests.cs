@@ -295,6 +295,7 @@ namespace Tests.Engine
 		{
 			Assert.False(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")), "This test needs a display: run it under Xvfb with DISPLAY set");
 			Video.SetVideoMode(width, height, 32, false, false, false, true);
+			MapEditorTests.X11.SDL_PumpEvents();	// SDL takes the resize now: a later test would take it as a resize back, and clip the pointer to it
 		}
 	}
 }
