@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -54,30 +55,20 @@ namespace Tests.Game
 			Assert.Equal(52, Globals.G.ASTEROIDS);
 		}
 
-		// A settings file of another version is refused with an error dialog, and no value changes
-		[Fact]
-		public void ASettingsFileOfAnotherVersionIsRefusedWithADialog()
-		{
-			using (GameSeam seam = new GameSeam())
-			{
-				string file = Path.Combine(mFolder, "old.xml");
-				File.WriteAllText(file, "<?xml version=\"1.0\"?><DysonSettings version=\"0.2\"><dir name=\"PROGRAM\"><dir name=\"PLAYERCOLOUR\" type=\"int\" value=\"5\"/></dir></DysonSettings>");
-
-				Dyson.Game.Vada.Load(file);
-
-				Assert.Equal(-1, Globals.P.PlayerColour);
-				Assert.Single(seam.UI.RootWidget.Children.OfType<Dialog>());
-			}
-		}
-
-		// Started with a user.settings of another version, the game reaches its title menu with the error dialog on top
+		// Started with a user.settings of another version, the game reaches its title menu with the error dialog on top,
+		// and no value of that file is taken
 		[Fact]
 		public void ASettingsFileRejectedAtStartShowsItsDialogOnTheTitleMenu()
 		{
-			File.WriteAllText("Resources/user.settings", "<?xml version=\"1.0\"?><DysonSettings version=\"0.2\"/>");
-			Widget top = null;
-			StartupTests.StartToTitleMenu(() => top = Dyson.Game.UI.RootWidget.Children.Last(w => !w.Hidden));
-			Assert.IsType<Dialog>(top);
+			File.WriteAllText("Resources/user.settings", "<?xml version=\"1.0\"?><DysonSettings version=\"0.2\"><dir name=\"PROGRAM\"><dir name=\"PLAYERCOLOUR\" type=\"int\" value=\"5\"/></dir></DysonSettings>");
+			StartupTests.StartToTitleMenu(AtTheTitleMenu());
+
+			IEnumerable<object> AtTheTitleMenu()
+			{
+				Assert.IsType<Dialog>(Dyson.Game.UI.RootWidget.Children.Last(w => !w.Hidden));
+				Assert.Equal(-1, Globals.P.PlayerColour);
+				yield break;
+			}
 		}
 
 		// F2: click GAME, then ASTEROIDS, type a new value and Return; SAVE, name the file, OK: the whole tree is written there

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using Dyson;
 using Dyson.Generation;
 using Jalromex.Core;
@@ -19,30 +21,28 @@ namespace Tests.Game
 		[Fact]
 		public void TheGameStartsToItsTitleMenu()
 		{
-			StartToTitleMenu(() => { });
+			StartToTitleMenu(new object[0]);
 		}
 
-		// Starts the game as Main does and runs its loop until the title menu is up, calls atTitle then, and quits as
-		// the window's close does
-		internal static void StartToTitleMenu(Action atTitle)
+		// Starts the game as Main does and runs its loop until the title menu is up. From then on each tick first takes
+		// the next step of the script (what a step sends through X reaches the game in the tick after); when the script
+		// ends, the game quits as the window's close does. Its handlers then leave the events, so the next start runs alone.
+		internal static void StartToTitleMenu(IEnumerable<object> script)
 		{
 			Assert.False(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")), "This test needs a display: run it under Xvfb with DISPLAY set");
 			const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 			FieldInfo state = typeof(Dyson.Game).GetField("mState", Private);
 			Dyson.Game game = new Dyson.Game();
 			typeof(Dyson.Game).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, game);
+			IEnumerator<object> steps = script.GetEnumerator();
 			int ticks = 0;
 			bool atMenu = false;
 			EventHandler<TickEventArgs> watch = (sender, args) =>
 			{
-				atMenu = state.GetValue(game).ToString() == "Menu";
-				if (atMenu || ++ticks == 3000)
+				atMenu = atMenu || state.GetValue(game).ToString() == "Menu";
+				if (atMenu ? !steps.MoveNext() : ++ticks == 3000)
 				{
-					if (atMenu)
-					{
-						atTitle();
-					}
-					typeof(Dyson.Game).GetMethod("Quit", Private).Invoke(game, new object[] { null, null });
+					Events.QuitApplication();
 				}
 			};
 			Events.Tick += watch;
@@ -51,9 +51,17 @@ namespace Tests.Game
 				typeof(Dyson.Game).GetMethod("Go", Private).Invoke(game, null);
 				Assert.True(atMenu);
 			}
+			catch (TargetInvocationException e)
+			{
+				ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+			}
 			finally
 			{
 				Events.Tick -= watch;
+				typeof(Dyson.Game).GetMethod("Quit", Private).Invoke(game, new object[] { null, null });
+				Events.Tick -= (EventHandler<TickEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<TickEventArgs>), game, "OnTick");
+				Events.VideoResize -= game.OnResize;
+				Events.Quit -= (EventHandler<QuitEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<QuitEventArgs>), game, "Quit");
 				File.Delete("Resources/user.settings");
 			}
 		}
