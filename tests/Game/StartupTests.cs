@@ -2,12 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using Dyson;
 using Dyson.Generation;
 using Jalromex.Core;
 using Jalromex.Drawing;
+using Jalromex.UI;
+using Tests.Engine;
 using SdlDotNet.Core;
 using Xunit;
 
@@ -64,6 +67,45 @@ namespace Tests.Game
 				Events.Quit -= (EventHandler<QuitEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<QuitEventArgs>), game, "Quit");
 				File.Delete("Resources/user.settings");
 			}
+		}
+
+		// Script steps: a left click through X in the middle of a widget, the button held for two ticks
+		internal static IEnumerable<object> Click(MapEditorTests.X11 x, Widget widget)
+		{
+			Rectangle r = widget.WorldRect;
+			x.Move(r.X + r.Width / 2, r.Y + r.Height / 2);
+			x.Button(1, true);
+			yield return null;
+			yield return null;
+			x.Button(1, false);
+			yield return null;
+			yield return null;
+			yield return null;
+		}
+
+		// Script steps: these keys (X keysyms) held down together through X for some ticks, then let go
+		internal static IEnumerable<object> Hold(MapEditorTests.X11 x, int ticks, params int[] keysyms)
+		{
+			foreach (int key in keysyms)
+			{
+				x.Key((char)key, true);
+			}
+			for (int i = 0; i < ticks; i++)
+			{
+				yield return null;
+			}
+			foreach (int key in keysyms)
+			{
+				x.Key((char)key, false);
+			}
+			yield return null;
+			yield return null;
+		}
+
+		// The button of that text on the UI's windows
+		internal static Button ButtonOnUI(string text)
+		{
+			return Dyson.Game.UI.RootWidget.Children.SelectMany(w => w.Children.Concat(w.Children.SelectMany(c => c.Children))).OfType<Button>().First(b => b.Text == text);
 		}
 
 		[Fact]
