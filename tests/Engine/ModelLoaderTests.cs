@@ -8,11 +8,12 @@ using Xunit;
 namespace Tests.Engine
 {
 	// Model keeps what it read in private arrays, built into a display list; they are read back here.
-	// Without a GL context the GL calls do nothing, except GLU's mipmapping, which needs one: 2D mode (as the game uses) avoids it.
+	// It is built in a GL window in 2D mode, as the game draws (under Xvfb in CI).
 	public class ModelLoaderTests
 	{
 		public ModelLoaderTests()
 		{
+			WorldTests.OpenWindow(64, 64);
 			GLSurface.Mode2D = true;
 		}
 

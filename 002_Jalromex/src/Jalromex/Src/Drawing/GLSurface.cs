@@ -34,17 +34,13 @@ namespace Jalromex.Drawing
                 {
                     Gl.glEnable(Gl.GL_BLEND);
                     Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
-                    IntPtr screen = Sdl.SDL_GetVideoSurface();
-                    if (screen != IntPtr.Zero)
-                    {
-                        NativeSurface size = ReadSurface(screen);
-                        Gl.glViewport(0, 0, size.w, size.h);
-                        Gl.glMatrixMode(Gl.GL_PROJECTION);
-                        Gl.glLoadIdentity();
-                        Gl.glOrtho(0, size.w, size.h, 0, 100, -100);
-                        Gl.glMatrixMode(Gl.GL_MODELVIEW);
-                        Gl.glLoadIdentity();
-                    }
+                    NativeSurface size = ReadSurface(Sdl.SDL_GetVideoSurface());
+                    Gl.glViewport(0, 0, size.w, size.h);
+                    Gl.glMatrixMode(Gl.GL_PROJECTION);
+                    Gl.glLoadIdentity();
+                    Gl.glOrtho(0, size.w, size.h, 0, 100, -100);
+                    Gl.glMatrixMode(Gl.GL_MODELVIEW);
+                    Gl.glLoadIdentity();
                 }
             }
         }
