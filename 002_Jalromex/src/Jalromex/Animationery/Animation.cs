@@ -198,7 +198,8 @@ namespace Jalromex.Animationery
                 frame.Serialise(doc);
 
             XmlElement textureElement = doc.CreateElement("texture");
-            element.AppendChild(textureElement);
+            if (mTextureHandle.filename != null)
+                element.AppendChild(textureElement);
 
             att = doc.CreateAttribute("name");
             att.Value = mTextureHandle.filename;
