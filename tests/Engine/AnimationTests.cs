@@ -1,7 +1,9 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using Jalromex.Animationery;
+using Jalromex.Editors;
 using Jalromex.Maths;
 using Xunit;
 
@@ -111,6 +113,78 @@ namespace Tests.Engine
 			finally
 			{
 				Directory.Delete(folder, true);
+			}
+		}
+
+		// The animation editor driven as a user does, through its buttons (a strip of 32-pixel buttons along the top) and keys
+		// sent to its window through X: two frames added and the last one's duration typed in; the duration entry left by
+		// pressing Save, the animation saved under a typed name, a frame deleted, and the animation loaded back from the file list
+		[Fact]
+		public void EditorSetsAFramesDurationAndSavesTheAnimationAndLoadsItBack()
+		{
+			WorldTests.OpenWindow(800, 600);
+			AnimationEditor editor = new AnimationEditor();
+			editor.LoadResources();	// from Resources/ in the working folder: the engine's, beside the tests
+			FieldInfo animation = typeof(AnimationEditor).GetField("mAnimation", BindingFlags.NonPublic | BindingFlags.Instance);
+			MapEditorTests.X11 x = new MapEditorTests.X11();
+			void Frame()
+			{
+				MapEditorTests.X11.SDL_PumpEvents();
+				editor.Update();
+			}
+			void Click(int pointX, int pointY)
+			{
+				x.Move(pointX, pointY);
+				x.Button(1, true);
+				Frame();
+				Frame();
+				x.Button(1, false);
+				Frame();
+			}
+			void Press(AnimationEditor.ButtonID button)
+			{
+				Click((int)button * 32 + 16, 16);
+			}
+			void Type(string keys)
+			{
+				foreach (char key in keys)
+				{
+					x.Key(key, true);
+					Frame();
+					x.Key(key, false);
+					Frame();
+				}
+			}
+			const string Return = "\uff0d";
+			try
+			{
+				Frame();
+				Press(AnimationEditor.ButtonID.AddFrame);
+				Press(AnimationEditor.ButtonID.AddFrame);
+				Press(AnimationEditor.ButtonID.SetDuration);
+				Type("250" + Return);
+				Animation anim = (Animation)animation.GetValue(editor);
+				Assert.Equal(3, anim.GetNumFrames());
+				Assert.Equal(250, anim.GetFrame(2).duration);
+
+				Press(AnimationEditor.ButtonID.SetDuration);
+				Press(AnimationEditor.ButtonID.SaveAnim);
+				Type("walk" + Return);
+				Assert.True(File.Exists("Resources/Animations/walk.xml"));
+				Assert.Equal(250, anim.GetFrame(2).duration);
+
+				Press(AnimationEditor.ButtonID.DeleteThisFrame);
+				Assert.Equal(2, anim.GetNumFrames());
+				// the list (at 220,220) shows "../" and then the file, a row of 16 pixels each, under a header of 20
+				Press(AnimationEditor.ButtonID.LoadAnim);
+				Click(230, 262);
+				Frame();
+				Assert.Equal(3, anim.GetNumFrames());
+				Assert.Equal(250, anim.GetFrame(2).duration);
+			}
+			finally
+			{
+				File.Delete("Resources/Animations/walk.xml");
 			}
 		}
 
