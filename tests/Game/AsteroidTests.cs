@@ -9,13 +9,16 @@ namespace Tests.Game
 	[Collection("Game")]
 	public class AsteroidTests
 	{
-		// The tooltip window is hidden until the mouse has rested on an asteroid for TOOLTIPTIME; it runs its own
-		// Update while hidden to find that asteroid, and hides again when the mouse moves.
+		// The tooltip window is hidden until the mouse has rested on an asteroid for the ASTEROID TOOLTIP DELAY
+		// (TOOLTIPTIMEUI), not the UI tooltip's (TOOLTIPTIME, set long here); it runs its own Update while hidden to
+		// find that asteroid, and hides again when the mouse moves.
 		[Fact]
 		public void TheTooltipShowsWhenTheMouseRestsOnAnAsteroid()
 		{
 			using (LevelSeam s = new LevelSeam())
 			{
+				Globals.P.ToolTipWait = 2;
+				Globals.P.ToolTipWaitUI = 0.2f;
 				ColonyGame game = s.Play("Resources/level1.level");
 				s.Frame(game, Key.Escape);
 				AsteroidToolTip tip = s.Seam.UI.RootWidget.Children.OfType<AsteroidToolTip>().Single();
