@@ -1,6 +1,7 @@
 using System.Linq;
 using Dyson;
 using Jalromex.Maths;
+using Jalromex.UI;
 using SdlDotNet.Input;
 using Xunit;
 
@@ -79,6 +80,38 @@ namespace Tests.Game
 					target.AttackCore(enemy);
 				}
 				Assert.Equal(target.MaxCoreHealth, target.CoreHealth);
+			}
+		}
+
+		// The player clicks the home asteroid, then its DEFENSE button, and the tree is planted. It fires nothing
+		// until team 2's five seedlings come to the asteroid; then, with the player's free seedlings planting a
+		// second DEFENSE tree and so not fighting, the missiles fly and wipe the enemies out.
+		[Fact]
+		public void ADefenseTreeFiresMissilesWhenEnemySeedlingsCome()
+		{
+			using (LevelSeam s = new LevelSeam())
+			{
+				ColonyGame game = s.Play("Resources/level1.level");
+				Asteroid home = game.Asteroids[0];
+				s.Frame(game, Key.Escape);
+				Vector2f centre = game.GetScreenCoords(home.Position);
+				s.MouseX = (int)centre.X;
+				s.MouseY = (int)centre.Y;
+				s.Seam.Frame(s.MouseX, s.MouseY, true);
+				game.Update(0.05f);
+				s.Frame(game);
+				Assert.Same(home, game.InfoBox.SelectedAsteroid);
+				Button defense = game.InfoBox.Children.OfType<Button>().Single(b => b.Tooltip.StartsWith("PLANT A DEFENSE"));
+				s.Seam.Click(defense);
+				Assert.IsType<StructureDefense>(home.Structures.Last());
+
+				Assert.Equal(5, game.Asteroids[2].SendAgentsToTarget(2, 5, home));
+				Assert.True(s.PlayUntil(game, () => home.Agents(2).Count > 0, 240));
+				Assert.Equal(0, game.Missiles.NumActives);
+				s.Seam.Click(defense);
+				Assert.Equal(0, home.GetNumAgents(1));
+				Assert.True(s.PlayUntil(game, () => game.Missiles.NumActives > 0, 2));
+				Assert.True(s.PlayUntil(game, () => home.Agents(2).Count == 0, 45));
 			}
 		}
 	}
