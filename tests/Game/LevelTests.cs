@@ -1,7 +1,9 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Dyson;
+using Jalromex.Maths;
 using SdlDotNet.Input;
 using Xunit;
 
@@ -61,6 +63,39 @@ namespace Tests.Game
 				Assert.True(ended);
 				game.Shutdown();
 				Assert.Empty(s.Seam.UI.RootWidget.Children);
+			}
+		}
+
+		// Holding an arrow key or its WASD twin for ten frames pans the view 5 pixels a frame that way: once the view
+		// is at rest the home asteroid has moved 50 pixels the other way on the screen. Holding PgUp or R zooms in and
+		// PgDn or F out, about the middle of the screen, so the home asteroid and its neighbour stand further apart.
+		[Fact]
+		public void ArrowAndWasdKeysPanTheViewAndPageKeysZoomIt()
+		{
+			Key[] keys = { Key.RightArrow, Key.D, Key.LeftArrow, Key.A, Key.UpArrow, Key.W, Key.DownArrow, Key.S, Key.PageUp, Key.R, Key.PageDown, Key.F };
+			int[] moveX = { -50, -50, 50, 50, 0, 0, 0, 0, 0, 0, 0, 0 };
+			int[] moveY = { 0, 0, 0, 0, 50, 50, -50, -50, 0, 0, 0, 0 };
+			int[] apart = { 0, 0, 0, 0, 0, 0, 0, 0, 1, 1, -1, -1 };
+			using (LevelSeam s = new LevelSeam())
+			{
+				ColonyGame game = s.Play("Resources/level1.level");
+				Asteroid home = game.Asteroids[0];
+				Asteroid neighbour = game.Asteroids[1];
+				s.Frame(game, Key.Escape);
+				for (int i = 0; i < keys.Length; i++)
+				{
+					Vector2f before = game.GetScreenCoords(home.Position);
+					float gap = (game.GetScreenCoords(neighbour.Position) - before).Length;
+					for (int frame = 0; frame < 40; frame++)
+					{
+						s.Frame(game, frame < 10 ? new[] { keys[i] } : new Key[0]);
+					}
+
+					Vector2f after = game.GetScreenCoords(home.Position);
+					Assert.Equal(moveX[i], after.X - before.X, 0);
+					Assert.Equal(moveY[i], after.Y - before.Y, 0);
+					Assert.Equal(apart[i], Math.Sign(Math.Round((game.GetScreenCoords(neighbour.Position) - after).Length - gap)));
+				}
 			}
 		}
 
