@@ -99,6 +99,48 @@ namespace Tests.Game
 			}
 		}
 
+		// Esc after the greeting opens the PAUSED menu and the level's time stops; RESUME hides it and time goes on.
+		// QUIT asks REALLY QUIT?; OK fades the screen out, and after the fade the level's Update returns true, which
+		// is what takes the program back to the title menu.
+		[Fact]
+		public void EscPausesTheLevelAndThePauseMenuResumesOrQuitsIt()
+		{
+			using (LevelSeam s = new LevelSeam())
+			{
+				s.Set("mOptionsWindow", new OptionsWindow(s.Seam.UI));
+				ColonyGame game = s.Play("Resources/level1.level");
+				s.Frame(game, Key.Escape);
+				s.Frame(game);
+				Assert.True(game.PauseMenu.Hidden);
+
+				s.Frame(game, Key.Escape);
+				Assert.False(game.PauseMenu.Hidden);
+				Assert.Equal("PAUSED", game.PauseMenu.Title);
+				double paused = game.Time;
+				s.Frame(game);
+				s.Frame(game);
+				Assert.Equal(paused, game.Time);
+
+				s.Seam.Click(StartupTests.ButtonOnUI("RESUME"));
+				Assert.True(game.PauseMenu.Hidden);
+				s.Frame(game);
+				Assert.True(game.Time > paused);
+
+				s.Frame(game, Key.Escape);
+				s.Seam.Click(StartupTests.ButtonOnUI("QUIT"));
+				Assert.Equal(new[] { "REALLY QUIT?" }, s.DialogLines());
+				s.Seam.Click(StartupTests.ButtonOnUI("OK"));
+				Assert.False(s.Frame(game));
+				Assert.Empty(s.DialogLines());
+				bool ended = false;
+				for (int frame = 0; frame < 40 && !ended; frame++)
+				{
+					ended = s.Frame(game);
+				}
+				Assert.True(ended);
+			}
+		}
+
 		// A missing level file and a level whose elements break Level.Create each show their dialog, and the title
 		// menu carries on: the choice is cleared so the load is not tried again every frame, the screen fades back
 		// in, and no half-made level is left behind.
