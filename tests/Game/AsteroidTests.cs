@@ -40,9 +40,9 @@ namespace Tests.Game
 		}
 
 		// A tree costs STRUCTURES/COST (or STRUCTURESDEFENSE/COST) free seedlings of the planting team: one dies
-		// and the rest are locked while they plant, so they cannot pay for another tree. An enemy seedling that
-		// reaches the core drains it by 0.05 + 0.3 x its strength; below zero the asteroid changes hands with a
-		// free Dyson tree and half a core. The owner's own seedlings feed the core up to its maximum.
+		// and the rest are locked while they plant, so they cannot pay for another tree nor be sent away. An enemy
+		// seedling that reaches the core drains it by 0.05 + 0.3 x its strength; below zero the asteroid changes hands
+		// with a free Dyson tree and half a core. The owner's own seedlings feed the core up to its maximum.
 		[Fact]
 		public void TreesCostFreeSeedlingsAndTheCoreFallsToEnemySeedlings()
 		{
@@ -58,6 +58,8 @@ namespace Tests.Game
 				Assert.Equal(5, home.GetNumAgents(1));
 				Assert.Null(home.CreateStructureFromAgents(1, StructureType.Dyson));
 				Assert.Equal(2, home.Structures.Count);
+				Assert.Equal(5, home.SendAgentsToTarget(1, 19, target));
+				Assert.Equal(5, home.Agents(1).Count(a => a.TargetAsteroid == target && !a.Locked()));
 
 				Agent enemy = game.Asteroids[2].Agents(2)[0];
 				float drain = 0.05f + enemy.Attribs.Strength * 0.3f;

@@ -267,7 +267,7 @@ namespace Dyson
             int numSent = 0;
             for(int n = 0; n < mPresentAgents[faction].Count; n++)
             {
-                if (mPresentAgents[faction][n].CurrentAsteroid == this)
+                if (mPresentAgents[faction][n].CurrentAsteroid == this && !mPresentAgents[faction][n].Locked())
                 {
                     if(mPresentAgents[faction][n].TargetAsteroid == null || mPresentAgents[faction][n].TargetAsteroid == this)
                     {
