@@ -7,10 +7,12 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using Dyson;
 using Dyson.Generation;
+using Jalromex.Audio;
 using Jalromex.Core;
 using Jalromex.Drawing;
 using Jalromex.UI;
 using Tests.Engine;
+using SdlDotNet.Audio;
 using SdlDotNet.Core;
 using Xunit;
 
@@ -29,12 +31,16 @@ namespace Tests.Game
 
 		// Starts the game as Main does and runs its loop until the title menu is up. From then on each tick first takes
 		// the next step of the script (what a step sends through X reaches the game in the tick after); when the script
-		// ends, the game quits as the window's close does. Its handlers then leave the events, so the next start runs alone.
-		internal static void StartToTitleMenu(IEnumerable<object> script)
+		// ends, the game quits as the window's close does. Its handlers then leave the events, and its sound banks give
+		// back their mixer channels (a bank keeps them for the process's life), so the next start runs alone as in a
+		// process of its own. Returns the user.settings there is after the game has gone (null if none) and deletes it.
+		internal static string StartToTitleMenu(IEnumerable<object> script)
 		{
 			Assert.False(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")), "This test needs a display: run it under Xvfb with DISPLAY set");
 			const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 			FieldInfo state = typeof(Dyson.Game).GetField("mState", Private);
+			FieldInfo nextChannel = typeof(SoundBank).GetField("sNextChannel", BindingFlags.NonPublic | BindingFlags.Static);
+			int firstChannel = (int)nextChannel.GetValue(null);
 			Dyson.Game game = new Dyson.Game();
 			typeof(Dyson.Game).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, game);
 			IEnumerator<object> steps = script.GetEnumerator();
@@ -49,6 +55,7 @@ namespace Tests.Game
 				}
 			};
 			Events.Tick += watch;
+			string saved;
 			try
 			{
 				typeof(Dyson.Game).GetMethod("Go", Private).Invoke(game, null);
@@ -65,8 +72,15 @@ namespace Tests.Game
 				Events.Tick -= (EventHandler<TickEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<TickEventArgs>), game, "OnTick");
 				Events.VideoResize -= game.OnResize;
 				Events.Quit -= (EventHandler<QuitEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<QuitEventArgs>), game, "Quit");
+				for (int channel = firstChannel; channel < (int)nextChannel.GetValue(null); channel++)
+				{
+					new Channel(channel).Stop();
+				}
+				nextChannel.SetValue(null, firstChannel);
+				saved = File.Exists("Resources/user.settings") ? File.ReadAllText("Resources/user.settings") : null;
 				File.Delete("Resources/user.settings");
 			}
+			return saved;
 		}
 
 		// Script steps: a left click through X in the middle of a widget, the button held for two ticks
