@@ -122,6 +122,27 @@ namespace Tests.Game
 			return Dyson.Game.UI.RootWidget.Children.SelectMany(w => w.Children.Concat(w.Children.SelectMany(c => c.Children))).OfType<Button>().First(b => b.Text == text);
 		}
 
+		// QUIT asks first: CANCEL closes the question and the game runs on; OK ends the loop, and the game writes
+		// user.settings as it goes
+		[Fact]
+		public void QuitAsksFirstAndOKEndsTheGameSavingItsSettings()
+		{
+			string saved = StartToTitleMenu(QuitCancelThenOK());
+			Assert.Contains("<dir name=\"PROGRAM\">", saved);
+
+			IEnumerable<object> QuitCancelThenOK()
+			{
+				MapEditorTests.X11 x = new MapEditorTests.X11();
+				foreach (object step in Click(x, ButtonOnUI("QUIT"))) yield return step;
+				foreach (object step in Click(x, ButtonOnUI("CANCEL"))) yield return step;
+				Assert.Empty(Dyson.Game.UI.RootWidget.Children.OfType<Dialog>());
+				foreach (object step in Click(x, ButtonOnUI("QUIT"))) yield return step;
+				Assert.False(File.Exists("Resources/user.settings"));
+				foreach (object step in Click(x, ButtonOnUI("OK"))) yield return step;
+				Assert.Fail("the game ran on after OK");
+			}
+		}
+
 		[Fact]
 		public void StartupTextureGeneratorsFillTheirSurfaces()
 		{
