@@ -122,6 +122,43 @@ namespace Tests.Game
 			return Dyson.Game.UI.RootWidget.Children.SelectMany(w => w.Children.Concat(w.Children.SelectMany(c => c.Children))).OfType<Button>().First(b => b.Text == text);
 		}
 
+		// On the title menu the pointer over the seedling shows a ring of colour spots; a click on the third past the
+		// random one makes that colour the player's, and PLAY LEVEL 2 starts the level with the player's team in it
+		[Fact]
+		public void AColourPickedOnTheTitleMenuIsThePlayersTeamColourInTheNextLevel()
+		{
+			File.WriteAllText("Resources/user.settings", "<?xml version=\"1.0\"?><DysonSettings version=\"0.3\"><dir name=\"PROGRAM\"><dir name=\"SEENHELP\" type=\"int\" value=\"1\"/></dir></DysonSettings>");
+			StartToTitleMenu(PickAndPlay());
+
+			IEnumerable<object> PickAndPlay()
+			{
+				MapEditorTests.X11 x = new MapEditorTests.X11();
+				int seedlingX = (int)(Dyson.Game.Instance.ScreenWidth / 3.33f);
+				int seedlingY = Dyson.Game.Instance.ScreenHeight / 3;
+				x.Move(seedlingX, seedlingY);
+				for (int i = 0; i < 10; i++)
+				{
+					yield return null;
+				}
+				// the spots lie 96 from the seedling's top right, 2 pi / 9 apart from spot 0 (random) on the right
+				double angle = 3 * Math.PI * 2 / 9;
+				x.Move(seedlingX + 12 + (int)Math.Round(96 * Math.Cos(angle)), seedlingY - 12 + (int)Math.Round(96 * Math.Sin(angle)));
+				x.Button(1, true);
+				yield return null;
+				x.Button(1, false);
+				yield return null;
+				yield return null;
+				Assert.Equal(2, Globals.P.PlayerColour);
+
+				foreach (object step in Click(x, ButtonOnUI("PLAY LEVEL 2"))) yield return step;
+				foreach (object step in UntilALevelPlays()) yield return step;
+				for (int i = 0; i < 5; i++)
+				{
+					Assert.Equal(ColonyGame.GetStaticTeamColour(2, i), ColonyGame.GetFactionColour(1, i));
+				}
+			}
+		}
+
 		// QUIT asks first: CANCEL closes the question and the game runs on; OK ends the loop, and the game writes
 		// user.settings as it goes
 		[Fact]
@@ -140,6 +177,16 @@ namespace Tests.Game
 				Assert.False(File.Exists("Resources/user.settings"));
 				foreach (object step in Click(x, ButtonOnUI("OK"))) yield return step;
 				Assert.Fail("the game ran on after OK");
+			}
+		}
+
+		// Script steps: ticks until the level that the title menu started plays (the fader fades out for a second first)
+		static IEnumerable<object> UntilALevelPlays()
+		{
+			for (int ticks = 0; Dyson.Game.Instance.ColonyGame == null; ticks++)
+			{
+				Assert.True(ticks < 600, "no level started");
+				yield return null;
 			}
 		}
 
