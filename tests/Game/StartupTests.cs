@@ -180,6 +180,37 @@ namespace Tests.Game
 			}
 		}
 
+		// Left Ctrl held on PLAY LEVEL 1 starts the attract mode: the tutorial neither opens nor counts as seen, and the
+		// AI plays team 1, sending its seedlings off
+		[Fact]
+		public void CtrlOnPlayLevelOneStartsTheDemoWithoutTheTutorial()
+		{
+			StartToTitleMenu(CtrlPlay());
+
+			IEnumerable<object> CtrlPlay()
+			{
+				MapEditorTests.X11 x = new MapEditorTests.X11();
+				x.Key((char)0xffe3, true);
+				foreach (object step in Click(x, ButtonOnUI("PLAY LEVEL 1"))) yield return step;
+				x.Key((char)0xffe3, false);
+				foreach (object step in UntilALevelPlays()) yield return step;
+				// the AI's first move comes after 30 s of play: Ctrl+D, then keypad + 14 times plays 15 times as fast
+				foreach (object step in Hold(x, 1, 0xffe3, 'd')) yield return step;
+				for (int i = 0; i < 14; i++)
+				{
+					foreach (object step in Hold(x, 1, 0xffab)) yield return step;
+				}
+				Assert.All(Dyson.Game.UI.RootWidget.Children.OfType<HelpModeWindow>(), help => Assert.True(help.Hidden));
+				Assert.Equal(0, Globals.P.SeenHelp);
+				ColonyGame level = Dyson.Game.Instance.ColonyGame;
+				for (int ticks = 0; !level.Asteroids.Any(a => a.Agents(1).Any(s => s.TargetAsteroid != null && s.TargetAsteroid != s.CurrentAsteroid)); ticks++)
+				{
+					Assert.True(ticks < 600, "team 1's seedlings were not sent anywhere");
+					yield return null;
+				}
+			}
+		}
+
 		// Script steps: ticks until the level that the title menu started plays (the fader fades out for a second first)
 		static IEnumerable<object> UntilALevelPlays()
 		{
