@@ -189,6 +189,9 @@ namespace Tests.Engine
 			[DllImport("libX11.so.6")]
 			static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
 
+			[DllImport("libX11.so.6")]
+			static extern int XResizeWindow(IntPtr display, IntPtr window, uint width, uint height);
+
 			const int KeyPress = 2, KeyRelease = 3, ButtonPress = 4, ButtonRelease = 5, MotionNotify = 6;
 
 			IntPtr mDisplay;
@@ -222,6 +225,13 @@ namespace Tests.Engine
 			{
 				uint code = XKeysymToKeycode(mDisplay, new IntPtr(key));
 				Send(mWmWindow, down ? KeyPress : KeyRelease, down ? 1 << 0 : 1 << 1, 0, 0, code);
+			}
+
+			// The window resized as a window manager does it: the server then tells SDL (a ConfigureNotify)
+			public void Resize(int width, int height)
+			{
+				XResizeWindow(mDisplay, mWmWindow, (uint)width, (uint)height);
+				XSync(mDisplay, false);
 			}
 
 			// An XButtonEvent, XKeyEvent or XMotionEvent (LP64 layout): type, ..., window at 32, x and y at 64, button or keycode at 84

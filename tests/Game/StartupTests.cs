@@ -211,6 +211,27 @@ namespace Tests.Game
 			}
 		}
 
+		// The window resized to 600x400 is held at 800x600 and the UI takes that size; Alt+Enter goes full screen and back
+		[Fact]
+		public void TheWindowIsHeldAtItsLeastSizeAndAltEnterTogglesFullScreen()
+		{
+			StartToTitleMenu(ResizeThenAltEnter());
+
+			IEnumerable<object> ResizeThenAltEnter()
+			{
+				MapEditorTests.X11 x = new MapEditorTests.X11();
+				x.Resize(600, 400);
+				yield return null;
+				yield return null;
+				Assert.Equal(new Size(800, 600), new Size(Dyson.Game.Instance.ScreenWidth, Dyson.Game.Instance.ScreenHeight));
+				Assert.Equal(new Rectangle(0, 0, 800, 600), Dyson.Game.UI.Rect);
+				foreach (object step in Hold(x, 2, 0xffe9, 0xff0d)) yield return step;
+				Assert.Equal(1, Globals.P.FullScreen);
+				foreach (object step in Hold(x, 2, 0xffe9, 0xff0d)) yield return step;
+				Assert.Equal(0, Globals.P.FullScreen);
+			}
+		}
+
 		// Script steps: ticks until the level that the title menu started plays (the fader fades out for a second first)
 		static IEnumerable<object> UntilALevelPlays()
 		{
