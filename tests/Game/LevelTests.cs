@@ -1,8 +1,12 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Dyson;
 using SdlDotNet.Input;
+using Tao.OpenGl;
+using Tests.Engine;
 using Xunit;
 
 namespace Tests.Game
@@ -155,6 +159,149 @@ namespace Tests.Game
 					Assert.Equal(1, game.Asteroids.Count(a => a.Owner == 1));
 					game.Shutdown();
 				}
+			}
+		}
+
+		// In level 4 with debug mode on, F12 shows the overlay: the top right corner, bare before, shows WIN RULES:, the
+		// level's win rule, LOSE RULES: and its lose rule; keypad plus four times makes the level's time run five times faster
+		[Fact]
+		public void DebugModeShowsTheRulesOnF12AndKeypadPlusSkipsTime()
+		{
+			PlayInDebugMode(4, InTheLevel);
+
+			IEnumerable<object> InTheLevel(MapEditorTests.X11 x, ColonyGame game)
+			{
+				while (!Dyson.Game.Instance.Fader.Ready)
+				{
+					yield return null;
+				}
+				Assert.Equal(0, game.DebugInfo);
+				Assert.Equal(new[] { 0, 0, 0, 0, 0, 0 }, InkInTheCorner());
+				foreach (object step in StartupTests.Hold(x, 1, 0xffc9)) yield return step;
+				Assert.Equal(1, game.DebugInfo);
+				Assert.Equal(new[] { 0, Dyson.Game.Font.GetStringWidth("WIN RULES:"), 200, Dyson.Game.Font.GetStringWidth("LOSE RULES:"), 200, 0 }, InkInTheCorner());
+
+				double start = game.Time;
+				for (int tick = 0; tick < 20; tick++)
+				{
+					yield return null;
+				}
+				double once = game.Time - start;
+				for (int press = 0; press < 4; press++)
+				{
+					foreach (object step in StartupTests.Hold(x, 1, 0xffab)) yield return step;
+				}
+				start = game.Time;
+				for (int tick = 0; tick < 20; tick++)
+				{
+					yield return null;
+				}
+				Assert.True(game.Time - start > 3 * once);
+			}
+
+			// How far the dark ink reaches on each of the first six lines of text from the left of the 200 pixels at the
+			// screen's right edge, where the overlay starts its lines
+			int[] InkInTheCorner()
+			{
+				int width = Dyson.Game.Instance.ScreenWidth, height = Dyson.Game.Instance.ScreenHeight, line = Dyson.Game.Font.LineHeight;
+				byte[] rgb = new byte[200 * 6 * line * 3];
+				Gl.glReadBuffer(Gl.GL_BACK);
+				Gl.glPixelStorei(Gl.GL_PACK_ALIGNMENT, 1);
+				Gl.glReadPixels(width - 200, height - 6 * line, 200, 6 * line, Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, rgb);
+				int[] reach = new int[6];
+				for (int i = 0; i < 200 * 6 * line; i++)
+				{
+					if (rgb[3 * i] < 80 && rgb[3 * i + 1] < 80 && rgb[3 * i + 2] < 80)
+					{
+						int fromTop = 6 * line - 1 - i / 200;
+						reach[fromTop / line] = Math.Max(reach[fromTop / line], i % 200 + 1);
+					}
+				}
+				return reach;
+			}
+		}
+
+		// In a level with debug mode on, F3 opens the graph window on its first curve; its button Missile Damage plots the
+		// missile damage curve from the live settings, and a value changed while the level plays moves the plot with it
+		[Fact]
+		public void DebugModeF3OpensTheGraphWindowOnTheLiveCurves()
+		{
+			PlayInDebugMode(1, InTheLevel);
+
+			IEnumerable<object> InTheLevel(MapEditorTests.X11 x, ColonyGame game)
+			{
+				GraphWindow graph = Dyson.Game.GraphWindow;
+				Assert.True(graph.Hidden);
+				foreach (object step in StartupTests.Hold(x, 1, 0xffc0)) yield return step;
+				Assert.False(graph.Hidden);
+				Assert.Equal("Agent Health", Plotted(graph, "GraphTitle"));
+				Assert.Equal(Globals.Agents.MaxHealth, (float)Plotted(graph, "YAxisMax"));
+
+				foreach (object step in StartupTests.Click(x, StartupTests.ButtonOnUI("Missile Damage"))) yield return step;
+				Assert.Equal("Missile Damage", Plotted(graph, "GraphTitle"));
+				Assert.Equal(Globals.Missiles.DamageMin, (float)Plotted(graph, "YAxisMin"));
+				Assert.Equal(Globals.Missiles.DamageMax, (float)Plotted(graph, "YAxisMax"));
+				Assert.Equal(Globals.Missiles.DamagePowerRule, (float)Plotted(graph, "PowerRule"));
+
+				VarDir damageMax = Dyson.Game.Vada["MISSILES"]["DAMAGEMAX"];
+				int old = damageMax.Int;
+				damageMax.Set(old + 4);
+				yield return null;
+				Assert.Equal(old + 4f, (float)Plotted(graph, "YAxisMax"));
+				damageMax.Set(old);
+			}
+
+			object Plotted(GraphWindow graph, string field)
+			{
+				return typeof(GraphWindow).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(graph);
+			}
+		}
+
+		// In level 1 with debug mode on, F4 opens the debug window; its button "faction 2" shows what faction 2 sees, so
+		// the enemy's asteroid, hidden from the player, shows, and a second click hides it again
+		[Fact]
+		public void DebugModeF4OpensTheDebugWindowWhoseFactionButtonRevealsTheEnemy()
+		{
+			PlayInDebugMode(1, InTheLevel);
+
+			IEnumerable<object> InTheLevel(MapEditorTests.X11 x, ColonyGame game)
+			{
+				DebugWindow debug = Dyson.Game.UI.RootWidget.Children.OfType<DebugWindow>().Single();
+				Asteroid enemy = game.Asteroids[2];
+				Assert.Equal(2, enemy.Owner);
+				Assert.True(debug.Hidden);
+				foreach (object step in StartupTests.Hold(x, 1, 0xffc1)) yield return step;
+				Assert.False(debug.Hidden);
+				Assert.False(enemy.IsVisible());
+
+				foreach (object step in StartupTests.Click(x, StartupTests.ButtonOnUI("faction 2"))) yield return step;
+				Assert.True(enemy.IsVisible());
+				foreach (object step in StartupTests.Click(x, StartupTests.ButtonOnUI("faction 2"))) yield return step;
+				Assert.False(enemy.IsVisible());
+			}
+		}
+
+		// Starts the game with the tutorial seen and clicks PLAY LEVEL n on the title menu; in the level Esc closes the
+		// greeting and Ctrl+D turns debug mode on, then the level's steps follow
+		static void PlayInDebugMode(int level, Func<MapEditorTests.X11, ColonyGame, IEnumerable<object>> inTheLevel)
+		{
+			File.WriteAllText("Resources/user.settings", "<?xml version=\"1.0\"?><DysonSettings version=\"0.3\"><dir name=\"PROGRAM\"><dir name=\"SEENHELP\" type=\"int\" value=\"1\"/></dir></DysonSettings>");
+			StartupTests.StartToTitleMenu(Script());
+
+			IEnumerable<object> Script()
+			{
+				MapEditorTests.X11 x = new MapEditorTests.X11();
+				foreach (object step in StartupTests.Click(x, StartupTests.ButtonOnUI("PLAY LEVEL " + level))) yield return step;
+				for (int tick = 0; tick < 300 && Dyson.Game.Instance.ColonyGame == null; tick++)
+				{
+					yield return null;
+				}
+				ColonyGame game = Dyson.Game.Instance.ColonyGame;
+				Assert.NotNull(game);
+				foreach (object step in StartupTests.Hold(x, 1, 0xff1b)) yield return step;
+				foreach (object step in StartupTests.Hold(x, 1, 0xffe3, 'd')) yield return step;
+				Assert.True(Dyson.Game.Instance.DebugMenusEnabled);
+				foreach (object step in inTheLevel(x, game)) yield return step;
 			}
 		}
 	}
