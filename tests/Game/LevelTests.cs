@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Dyson;
+using Jalromex.Audio;
+using SdlDotNet.Audio;
 using SdlDotNet.Input;
 using Tao.OpenGl;
 using Tests.Engine;
@@ -282,11 +284,22 @@ namespace Tests.Game
 		}
 
 		// Starts the game with the tutorial seen and clicks PLAY LEVEL n on the title menu; in the level Esc closes the
-		// greeting and Ctrl+D turns debug mode on, then the level's steps follow
+		// greeting and Ctrl+D turns debug mode on, then the level's steps follow. The game's sound banks keep their mixer
+		// channels for good, so after it the mixer stops them all and gives them back to the banks made next.
 		static void PlayInDebugMode(int level, Func<MapEditorTests.X11, ColonyGame, IEnumerable<object>> inTheLevel)
 		{
 			File.WriteAllText("Resources/user.settings", "<?xml version=\"1.0\"?><DysonSettings version=\"0.3\"><dir name=\"PROGRAM\"><dir name=\"SEENHELP\" type=\"int\" value=\"1\"/></dir></DysonSettings>");
-			StartupTests.StartToTitleMenu(Script());
+			FieldInfo nextChannel = typeof(SoundBank).GetField("sNextChannel", BindingFlags.NonPublic | BindingFlags.Static);
+			object channels = nextChannel.GetValue(null);
+			try
+			{
+				StartupTests.StartToTitleMenu(Script());
+			}
+			finally
+			{
+				new Channel(-1).Stop();
+				nextChannel.SetValue(null, channels);
+			}
 
 			IEnumerable<object> Script()
 			{
