@@ -21,6 +21,9 @@ namespace Tests.Game
 	[Collection("Game")]
 	public class StartupTests
 	{
+		// A user.settings of a player who has seen the tutorial, so that no level opens it
+		internal const string TutorialSeen = "<?xml version=\"1.0\"?><DysonSettings version=\"0.3\"><dir name=\"PROGRAM\"><dir name=\"SEENHELP\" type=\"int\" value=\"1\"/></dir></DysonSettings>";
+
 		// Main's start: the game opens its window and loads its font, settings and sounds, then generates its 13 textures
 		// one tick after another, and shows the title menu
 		[Fact]
@@ -127,7 +130,7 @@ namespace Tests.Game
 		[Fact]
 		public void AColourPickedOnTheTitleMenuIsThePlayersTeamColourInTheNextLevel()
 		{
-			File.WriteAllText("Resources/user.settings", "<?xml version=\"1.0\"?><DysonSettings version=\"0.3\"><dir name=\"PROGRAM\"><dir name=\"SEENHELP\" type=\"int\" value=\"1\"/></dir></DysonSettings>");
+			File.WriteAllText("Resources/user.settings", TutorialSeen);
 			StartToTitleMenu(PickAndPlay());
 
 			IEnumerable<object> PickAndPlay()
@@ -233,7 +236,7 @@ namespace Tests.Game
 		}
 
 		// Script steps: ticks until the level that the title menu started plays (the fader fades out for a second first)
-		static IEnumerable<object> UntilALevelPlays()
+		internal static IEnumerable<object> UntilALevelPlays()
 		{
 			for (int ticks = 0; Dyson.Game.Instance.ColonyGame == null; ticks++)
 			{
