@@ -65,6 +65,7 @@ namespace Dyson
         public RootNode(Vector3f position, Vector3f destination, int owner)
         {
             mPosition = position;
+            mOwner = owner;
             Vector3f offset = destination - position;
 
             Radius = offset.Length;
