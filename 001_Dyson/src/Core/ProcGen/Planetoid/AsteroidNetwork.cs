@@ -71,6 +71,7 @@ namespace ProcGenGame
         public List<Asteroid> PickUpRoute()
         {
             mSolving = 0;
+            mChuckTimer = 0;
 
             List<Asteroid> result = Route;
             Route = null;
