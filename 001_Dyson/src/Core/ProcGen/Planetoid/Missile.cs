@@ -125,6 +125,8 @@ namespace ProcGenGame
 
         private void Explode()
         {
+            if (!Active)
+                return;
             DamageSeedlings();
             Active = false;
             Explosion e = mGame.Explosions.Get(mAttributes);
