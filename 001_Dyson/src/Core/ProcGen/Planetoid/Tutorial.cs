@@ -93,7 +93,7 @@ namespace ProcGenGame
                 mMenuPosition.Y = slack - Game.Instance.ScreenHeight + (float)(Math.Sin(mOffset) * (float)Game.Instance.ScreenHeight);
                 mMenuWidth = Game.Instance.ScreenWidth - (slack * 2);
 
-                mTimeMult = mOffset / (float)Game.Instance.ScreenHeight;
+                mTimeMult = 1.0f - (float)Math.Sin(mOffset);
 
                 int buttonw = 120;
                 mOK.Rect.X = Game.Instance.ScreenWidth / 2 - buttonw / 2;
