@@ -175,6 +175,9 @@ namespace Dyson
 
         private void Explode()
         {
+            if (!Active)
+                return;
+
             DamageSeedlings();
 
             Active = false;
