@@ -494,7 +494,7 @@ namespace Dyson
 								}
 							}
 
-							int x = Game.GameRandom.Next(1, mAsteroids.Count - mArmies.Count);
+							int x = Game.GameRandom.Next(1, Math.Max(1, mAsteroids.Count - mArmies.Count));
 							for (int i = 0; i < x; i++)
 							{
 								// get a random army
