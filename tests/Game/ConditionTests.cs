@@ -8,8 +8,7 @@ namespace Tests.Game
 	public class ConditionTests
 	{
 		// "team N" before the verb is the subject (default 1), after it the team to destroy; a number right after
-		// the verb or a comparison is the count; a comparison word must come before its number ("more 2", not
-		// "more than 2"); "dyson" or "defense" keep their noun when "trees" follows.
+		// the verb or a comparison (or its "than") is the count; "dyson" or "defense" keep their noun when "trees" follows.
 		[Fact]
 		public void ConditionsReadTeamVerbComparisonNumberAndNoun()
 		{
@@ -20,7 +19,7 @@ namespace Tests.Game
 			Check(new Condition("planted 1 defense trees"), 1, Condition.eVerb.Create, Condition.eComparison.Exactly, 1, Condition.eNoun.DefenseTrees);
 			Check(new Condition("team 1 owns asteroid 3"), 1, Condition.eVerb.Own, Condition.eComparison.Exactly, 3, Condition.eNoun.Asteroid);
 			Check(new Condition("team 3 destroyed team 2"), 3, Condition.eVerb.Destroy, Condition.eComparison.Exactly, 2, Condition.eNoun.Team);
-			Check(new Condition("team 1 owns more than 2 asteroids"), 1, Condition.eVerb.Own, Condition.eComparison.MoreThan, -1, Condition.eNoun.Asteroids);
+			Check(new Condition("team 1 owns more than 2 asteroids"), 1, Condition.eVerb.Own, Condition.eComparison.MoreThan, 2, Condition.eNoun.Asteroids);
 		}
 
 		static void Check(Condition c, int team, Condition.eVerb verb, Condition.eComparison comparison, int number, Condition.eNoun noun)

@@ -87,10 +87,12 @@ namespace Dyson
                         break;
                     case "more": case "morethan": case ">":
                         mComparison = eComparison.MoreThan;
+                        if (i + 1 < len && tokens[i + 1].ToLower() == "than") { i++; }
                         i = TryParseNumber(tokens, i);
                         break;
                     case "less": case "lessthan": case "<":
                         mComparison = eComparison.LessThan;
+                        if (i + 1 < len && tokens[i + 1].ToLower() == "than") { i++; }
                         i = TryParseNumber(tokens, i);
                         break;
                     // nouns
