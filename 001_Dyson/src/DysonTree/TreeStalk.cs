@@ -90,7 +90,7 @@ namespace Dyson
 
         public virtual void Render(float angle)
         {
-            angle += mCurrentAngle;
+            angle = mCurrentAngle;
             Vector3f pos = mBasePosition;
             pos.X += (float)Math.Sin(angle) * mCurrentLength;
             pos.Y += (float)Math.Cos(angle) * mCurrentLength;
