@@ -67,6 +67,7 @@ namespace Dyson
         public List<Asteroid> PickUpRoute()
         {
             mSolving = 0;
+            mChuckTimer = 0;
             List<Asteroid> r = Route;
             Route = null;
             return r;
