@@ -143,7 +143,7 @@ namespace ProcGenGame
 
 				o.X += mColumnWidth;
 
-				o.Y += rowOffset * mRowHeight;
+				o.Y = 16 - mScrollY.StartY + rowOffset * mRowHeight;
 			}
 
 
@@ -353,8 +353,12 @@ namespace ProcGenGame
 			}
 
 			if (message.Type == MessageType.FileSave) {
-				if (mTargetFilename == null)
+				if (mTargetFilename == null) {
 					mTargetFilename = (string)message.DataObject;
+					string ext = mSaveType == 0 ? ".xml" : ".level";
+					if (!mTargetFilename.EndsWith (ext, StringComparison.OrdinalIgnoreCase))
+						mTargetFilename += ext;
+				}
 
 				if (mConfirmWindow == null && System.IO.File.Exists (mTargetFilename)) {
 					Window w = new Window (Manager, this, new Rectangle (Game.Instance.ScreenWidth / 2 - 100, Game.Instance.ScreenHeight / 2 - 100, 200, 100));
@@ -425,6 +429,12 @@ namespace ProcGenGame
 
 					mTargetFilename = null;
 				}
+			}
+
+			if (message.Type == MessageType.Window_Close && mConfirmWindow != null) {
+				Manager.RemoveWindow (mConfirmWindow);
+				mConfirmWindow = null;
+				mTargetFilename = null;
 			}
 
 			if (message.Type == MessageType.FileLoad) {
