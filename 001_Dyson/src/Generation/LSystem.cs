@@ -109,7 +109,7 @@ namespace Dyson.Generation
         public void IterateFull(int iterations)
         {
             for (int i = 0; i < iterations; i++)
-                Iterate();
+                IterateFull();
         }
 
         public string Result
