@@ -22,9 +22,10 @@ namespace ProcGenGame
             Gl.glPushMatrix();
             Gl.glLoadIdentity();
             Gl.glOrtho(0, Game.Instance.ScreenWidth, Game.Instance.ScreenHeight, 0, 100.0, -100.0);
-            Gl.glPopMatrix();
 
             VectorRenderer.Render();
+            Gl.glMatrixMode(Gl.GL_PROJECTION);
+            Gl.glPopMatrix();
             Video.GLSwapBuffers();
         }
     }
