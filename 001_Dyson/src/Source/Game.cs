@@ -332,8 +332,11 @@ namespace ProcGenGame
         public void OnSetVideoMode()
         {
 			mUI.Rect = new Rectangle(0,0,mScreenWidth, mScreenHeight);
-            Instance.OptionsWindow.X = mScreenWidth / 2 - Instance.OptionsWindow.Width / 2;
-            Instance.OptionsWindow.Y = mScreenHeight / 2 - Instance.OptionsWindow.Height / 2;
+            if (Instance.OptionsWindow != null)
+            {
+                Instance.OptionsWindow.X = mScreenWidth / 2 - Instance.OptionsWindow.Width / 2;
+                Instance.OptionsWindow.Y = mScreenHeight / 2 - Instance.OptionsWindow.Height / 2;
+            }
             if(Instance.ColonyGame != null)
             {
                 Instance.ColonyGame.InfoBox.Update(0);
@@ -467,7 +470,7 @@ namespace ProcGenGame
                     ttt.Stop();
                     double d = ttt.Duration(TimeScale.USECONDS);
                     double e = d / 1000000.0;
-                    if (e > dt)
+                    if (e > t)
                         break;
                 }
                 if (gg.Completed)
