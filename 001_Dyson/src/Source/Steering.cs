@@ -41,7 +41,7 @@ namespace Dyson {
 
 		private float mTurnRate = 2.0f;
 		private float mMaxSpeed;
-		private static float mMinSpeed;
+		private float mMinSpeed;
 
 		private Vector3f mTarget;
 		private Vector3f mVelocity = new Vector3f();
