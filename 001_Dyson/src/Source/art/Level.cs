@@ -58,6 +58,7 @@ namespace ProcGenGame
             else
             {
                 mLog.Add("Could not locate file: " + filename);
+                mLevelData = new XmlDocument();
             }
         }
 
@@ -361,8 +362,8 @@ namespace ProcGenGame
                     att = asteroidElement.Attributes["static"];
                     if (att != null)
                     {
-                        newAsteroid.Moveable = bool.Parse(att.Value);
-                        mLog.Add("- asteroid is" + (newAsteroid.Moveable ? " " : " not ") + " static.");
+                        newAsteroid.Moveable = !bool.Parse(att.Value);
+                        mLog.Add("- asteroid is" + (newAsteroid.Moveable ? " not " : " ") + " static.");
                     }
 
                     //Owner
