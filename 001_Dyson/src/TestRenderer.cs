@@ -20,8 +20,12 @@ namespace ProcGenGame.Generation {
 		/// </summary>
 		public override void Reset() {
 			base.Reset();
+			mCompleted = false;
+			mSteps = 0;
+			mPrevCommand = ' ';
 
 			mPoints.Clear();
+			mDrawArray = null;
 
 			mPoints.Add(new Vector3f(mCurrentState.X, mCurrentState.Y, 0f));
 		}
