@@ -129,6 +129,7 @@ namespace ProcGenGame
             foreach (RootNode n in toDelete)
             {
                 mNeighbours.Remove(n);
+                n.Neighbours.Remove(this);
             }
         }
         public void Render(ColorF col)
