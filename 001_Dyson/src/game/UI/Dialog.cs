@@ -61,6 +61,7 @@ namespace Dyson
             if (this.Width > 600)
             {
                 TextSize = 1;
+                this.Width = 300;
                 foreach (string orig_line in message)
                 {
                     this.Width = Math.Max(this.Width, (int)Game.Font.GetStringWidth(orig_line, TextSize) + 32);
