@@ -319,7 +319,13 @@ namespace ProcGenGame
 						}
 						else
 						{
-							if (mNumAvailableAgents > 0)
+							float r = mSelectedAsteroid.Radius / Globals.Asteroids.MaxRadius;
+							float dist = Globals.Menu.MaxSendDist * r;
+
+							if (dist < mSelectedAsteroid.MinimumNeighbourDistance)
+								dist = mSelectedAsteroid.MinimumNeighbourDistance;
+
+							if (mNumAvailableAgents > 0 && mHighlightedAsteroid.DistanceTo(mSelectedAsteroid) < dist + mHighlightedAsteroid.Radius)
 							{
 								int num = 1;
 								if (mDragged)
