@@ -48,7 +48,7 @@ namespace Jalromex.Drawing.Primitives
 			{
 				mVertices[i] = new Vertex2D(2);
 
-				float angle = (float)((float)(i-1) / (float)(NumSides - 1) * Math.PI * 2);
+				float angle = (float)((float)(i-1) / (float)NumSides * Math.PI * 2);
 				mVertices[i].mVertex = new Vector2f((float)Math.Sin(angle), (float)Math.Cos(angle));
 				mVertices[i].mNormal = new Vector3f((float)Math.Sin(angle), (float)Math.Cos(angle), 0);
 
