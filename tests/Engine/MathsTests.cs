@@ -14,7 +14,7 @@ namespace Tests.Engine
 			Assert.True(box.Intersects(new Segment2f(new Vector2f(-5, 5), new Vector2f(15, 5))));
 			Assert.True(box.Intersects(new Segment2f(new Vector2f(5, 5), new Vector2f(50, 50))));
 			Assert.False(box.Intersects(new Segment2f(new Vector2f(-5, -5), new Vector2f(-5, 20))));
-			Assert.False(box.Intersects(new Segment2f(new Vector2f(2, 2), new Vector2f(8, 8))));
+			Assert.True(box.Intersects(new Segment2f(new Vector2f(2, 2), new Vector2f(8, 8))));
 		}
 
 		[Fact]

@@ -317,6 +317,8 @@ namespace Jalromex.Maths
                 Math.Max(boxA.mMin.X, boxB.mMin.X),
                 Math.Max(boxA.mMin.Y, boxB.mMin.Y));
 
+            if (bottomLeft.X > topRight.X || bottomLeft.Y > topRight.Y)
+                return new BoundingBox2D();
             return new BoundingBox2D(topRight, bottomLeft);
         }
 
@@ -341,8 +343,7 @@ namespace Jalromex.Maths
         //Checks if a segment intersects the box to non-slab approach
         public bool Intersects(Segment2f line)
         {
-            if ((IsPointInside(line.Start) && !IsPointInside(line.End)) ||
-                (IsPointInside(line.End) && !IsPointInside(line.Start)))
+            if (IsPointInside(line.Start) || IsPointInside(line.End))
             {
                 return true;
             }
@@ -370,7 +371,7 @@ namespace Jalromex.Maths
         //All converted to integers first
         public Rectangle ToRectangleF()
         {
-            return new Rectangle((int)TopLeft.X, (int)TopLeft.Y,
+            return new Rectangle((int)TopLeft.X, (int)BottomLeft.Y,
                                   (int)Width, (int)Height);
         }
         public static BoundingBox2D RectToBox(Rectangle Rect)
