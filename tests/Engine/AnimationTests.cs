@@ -25,9 +25,9 @@ namespace Tests.Engine
 				Assert.Equal(4, anim.GetNumFrames());
 				Assert.Equal(new Rectangle(48, 0, 16, 16), anim.GetFrame(3).frame);
 
-				// made stopped: time does not move it
+				// made stopped on the first frame: time does not move it
 				anim.Update(1000);
-				Assert.Equal(3, anim.CurrentFrame);
+				Assert.Equal(0, anim.CurrentFrame);
 
 				anim.Reset();
 				anim.Play();

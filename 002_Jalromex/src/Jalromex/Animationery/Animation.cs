@@ -115,7 +115,7 @@ namespace Jalromex.Animationery
 
                     case AnimInitData.HandlePos.TopCentre:
                         {
-                            frame.handle = new Vector2i(0, 0);
+                            frame.handle = new Vector2i(-size.Width / 2, size.Height);
                         } break;
                 }
                 
@@ -125,6 +125,7 @@ namespace Jalromex.Animationery
             }
            
             anim.SetLooping(looping);
+            anim.CurrentFrame = 0;
             anim.Playback = PlaybackType.Stopped;
 
             return anim;
