@@ -3,6 +3,7 @@ namespace Jalromex.Drawing
     using System;
     using System.Collections.Generic;
     using System.Drawing;
+    using System.Globalization;
     using System.IO;
     using Tao.OpenGl;
     using Jalromex.Core;
@@ -19,8 +20,10 @@ namespace Jalromex.Drawing
     {
         public bool LoadObj(string file)
         {
-            string currentFolder = file.Substring(0, file.LastIndexOfAny(new char[] { '/', '\\' }));
-            currentFolder = currentFolder + '/';
+            int sep = file.LastIndexOfAny(new char[] { '/', '\\' });
+            string currentFolder = sep >= 0 ? file.Substring(0, sep) : "";
+            if (currentFolder.Length > 0 || sep == 0)
+                currentFolder = currentFolder + '/';
 
             if (File.Exists(file))
             {
@@ -60,7 +63,7 @@ namespace Jalromex.Drawing
                     {
                         float[] pos = new float[3];
                         for (int i = 1; i < 4; i++)
-                            float.TryParse(toks[i], out pos[i - 1]);
+                            float.TryParse(toks[i], NumberStyles.Float, CultureInfo.InvariantCulture, out pos[i - 1]);
 
                         verts.Add(new Vector3f(pos[0],pos[2],pos[1]));
                     }
@@ -69,7 +72,7 @@ namespace Jalromex.Drawing
                     {
                         float[] pos = new float[3];
                         for (int i = 1; i < 4; i++)
-                            float.TryParse(toks[i], out pos[i - 1]);
+                            float.TryParse(toks[i], NumberStyles.Float, CultureInfo.InvariantCulture, out pos[i - 1]);
 
                         normals.Add(new Vector3f(pos[0], pos[2], pos[1]));
                     }
@@ -77,8 +80,8 @@ namespace Jalromex.Drawing
                     if (toks[0] == "vt")
                     {
                         float[] pos = new float[3];
-                        for (int i = 1; i < 4; i++)
-                            float.TryParse(toks[i], out pos[i - 1]);
+                        for (int i = 1; i < 4 && i < toks.Length; i++)
+                            float.TryParse(toks[i], NumberStyles.Float, CultureInfo.InvariantCulture, out pos[i - 1]);
 
                         coords.Add(new PointF(pos[0], pos[1]));
                     }
@@ -101,7 +104,7 @@ namespace Jalromex.Drawing
                                         f.mVerts[i - 1]--;
                                     if (int.TryParse(bits[1], out f.mUVs[i - 1]))
                                         f.mUVs[i - 1]--;
-                                    if (int.TryParse(bits[2], out f.mNorms[i - 1]))
+                                    if (bits.Length >= 3 && int.TryParse(bits[2], out f.mNorms[i - 1]))
                                         f.mNorms[i - 1]--;
                                 }
                             }
@@ -201,7 +204,7 @@ namespace Jalromex.Drawing
 
         private void DrawGL()
         {
-            int texture = mSprite.TextureId;
+            int texture = mSprite != null ? mSprite.TextureId : 0;
 
             Gl.glBindTexture(Gl.GL_TEXTURE_2D, texture);
 
@@ -229,13 +232,16 @@ namespace Jalromex.Drawing
                     float Y = mVertices[f.mVerts[v]].Y;
                     float Z = mVertices[f.mVerts[v]].Z;
                     
+                    if (mNormals.Length > 0)
+                    {
+                        float NX = mNormals[f.mNorms[v]].X;
+                        float NY = mNormals[f.mNorms[v]].Y;
+                        float NZ = mNormals[f.mNorms[v]].Z;
+
+                        Gl.glNormal3f(NX, NY, NZ);
+                    }
+
                     Gl.glVertex3f(X, Y, Z);
-
-                    float NX = mNormals[f.mNorms[v]].X;
-                    float NY = mNormals[f.mNorms[v]].Y;
-                    float NZ = mNormals[f.mNorms[v]].Z;
-
-                    Gl.glNormal3f(NX, NY, NZ);
                 }
             }
             
