@@ -298,7 +298,9 @@ namespace Jalromex.World
                     return 1;
                 else if (y.Position.Y < x.Position.Y)
                     return 1; // If y is further down the page than x, x has a lesser index
-                else return -1;
+                else if (y.Position.Y > x.Position.Y)
+                    return -1;
+                else return 0;
             }
         }
         private YSortEntity mYSortEntity = new YSortEntity();
