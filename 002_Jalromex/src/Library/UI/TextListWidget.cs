@@ -33,7 +33,7 @@ namespace Jalromex.UI
 			mSelected = -1;
 		}
 
-		public string Result { get { if (mSelected == -1) return null; else return mText[mSelected]; } }
+		public string Result { get { if (mSelected == -1 || mSelected >= mText.Count) return null; else return mText[mSelected]; } }
 
 		public int ResultY { get { if (mSelected == -1) return 0; else return mSelected * (LineSpacing + Manager.Font.LineHeight); } }
 
