@@ -61,8 +61,10 @@ namespace Jalromex.UI
             {
                 if(mEnabled == true && value == false)
                 {
-                    mKeyState.FlushState();
-                    mMouseState.FlushButtonData();
+                    if(mKeyState != null)
+                        mKeyState.FlushState();
+                    if(mMouseState != null)
+                        mMouseState.FlushButtonData();
                 }
                 
                 mEnabled = value;
