@@ -649,91 +649,24 @@ namespace Jalromex.UI
         public override void 
         Draw()
         {
+            UpdateWorldPosition();
+
+            if(mStencil)
+            {
+                // What the UI batched before this rectangle is not clipped
+                FlushBlitter();
+                StartMask(WorldRect);
+            }
+
             base.Draw();
 
             if(mStencil)
             {
-
-
-                if(sRectQuad == null)
-                {
-                    List<Widget> parents = new List<Widget>();
-
-                    Widget temp = this;
-
-                    while(temp != null)
-                    {
-                        parents.Add(temp);
-                        temp = temp.Parent;
-                    }
-
-                    Vector2i curPos = new Vector2i(0, 0);
-                    for(int i = parents.Count - 1; i >= 0; i--)
-                    {
-                        curPos += parents[i].WorldPosition;
-                    }
-
-                    sRectQuad = new QuadTex();
-
-                    sRectQuad.P1 = new Vector2f(-1, -1);
-                    sRectQuad.P2 = new Vector2f(-1, -1);
-                    sRectQuad.P3 = new Vector2f(-1, -1);
-                    sRectQuad.P4 = new Vector2f(-1, -1);
-
-                    sRectQuad.Z = 0;
-
-
-                    sRectQuad.T1p = new Vector2f((float)curPos.X, (float)curPos.Y);
-                    sRectQuad.T2p = new Vector2f((float)curPos.X, (float)curPos.Y + Height);
-                    sRectQuad.T3p = new Vector2f((float)curPos.X + Width, (float)curPos.Y + Height);
-                    sRectQuad.T4p = new Vector2f((float)curPos.X, (float)curPos.Y);
-                }
-                sRectQuad.T1 = new Vector2f((float)WorldPosition.X, (float)WorldPosition.Y);
-                sRectQuad.T2 = new Vector2f((float)WorldPosition.X, (float)WorldPosition.Y + Height);
-                sRectQuad.T3 = new Vector2f((float)WorldPosition.X + Width, (float)WorldPosition.Y + Height);
-                sRectQuad.T4 = new Vector2f((float)WorldPosition.X, (float)WorldPosition.Y);
-
-                // First set the stencil
-                {
-                    Gl.glColorMask(false, false, false, false);
-                    Gl.glDepthMask(false);
-
-
-                    // Prepare the stencil test
-                    Gl.glClearStencil(0);
-                    Gl.glEnable(Gl.GL_STENCIL_TEST);
-                    Gl.glClear(Gl.GL_STENCIL_BUFFER_BIT);
-                    Gl.glStencilFunc(Gl.GL_ALWAYS, 1, 1);
-                    Gl.glStencilOp(Gl.GL_KEEP, Gl.GL_KEEP, Gl.GL_KEEP);
-                    
-
-                    // Draw the quad
-                    {
-                        UI.Blitter.Draw(
-                            new Vector3f[] {
-                                new Vector3f(sRectQuad.P1.X, sRectQuad.P1.Y, sRectQuad.Z),
-                                new Vector3f(sRectQuad.P2.X, sRectQuad.P2.Y, sRectQuad.Z),
-                                new Vector3f(sRectQuad.P3.X, sRectQuad.P3.Y, sRectQuad.Z),
-                                new Vector3f(sRectQuad.P4.X, sRectQuad.P4.Y, sRectQuad.Z) },
-                            new Vector2f[] { sRectQuad.T1, sRectQuad.T2, sRectQuad.T3, sRectQuad.T4 },
-                            ColorF.Red);
-                        FlushBlitter();
-                    }
-
-                    // Restore the GL state
-                    Gl.glColorMask(true, true, true, true);
-                    Gl.glDepthMask(true);
-                    Gl.glEnable(Gl.GL_SAMPLE_COVERAGE_ARB);
-                    
-
-                    // Configure the line test
-                    Gl.glStencilFunc(Gl.GL_EQUAL, 1, 1);
-                    Gl.glStencilOp(Gl.GL_KEEP, Gl.GL_KEEP, Gl.GL_KEEP);
-                }
+                // Draw what the children batched while the mask holds
+                FlushBlitter();
+                EndMask();
             }
         }
-
-	    private static QuadTex sRectQuad = null;
     }
 
     #endregion
