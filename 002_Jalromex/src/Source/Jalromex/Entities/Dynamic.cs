@@ -376,6 +376,7 @@ namespace Jalromex.Entities
             {
                 // Recalculate collision rectangle before every pass.
                 decollided = 0;
+                topRight = topLeft = bottomRight = bottomLeft = false;
                 Rectangle decollision = new Rectangle(
                     (int)(mPosition.X + xColOffset),
                     (int)(mPosition.Y + yColOffset),
@@ -528,7 +529,7 @@ namespace Jalromex.Entities
         public virtual Vector2f TestCollision(GridLayer Layer, DynamicCollision Objects, ref Vector2f Movement, CollisionTestType instruction)
         {
             bool processObjs = true;
-            if (Objects == null) processObjs = false;
+            if (Objects == null || !EntityCollisionEnabled) processObjs = false;
 
             int xColExpand = xColSize - 1, yColExpand = yColSize - 1;
 
@@ -612,7 +613,7 @@ namespace Jalromex.Entities
                     cease = false;
                     edges = CollisionType.None;
 
-                    if (((smoothedX > 0) && currTile.Right != cachedTile.Right) || (smoothedX < 0 && currTile.Left != cachedTile.Left))
+                    if (WorldCollisionEnabled && (((smoothedX > 0) && currTile.Right != cachedTile.Right) || (smoothedX < 0 && currTile.Left != cachedTile.Left)))
                     {
                         int checkColumn = (smoothedX > 0) ? Layer.WorldToTile(collisionBox.Right, 0).X : Layer.WorldToTile(collisionBox.Left - 1, 0).X;
                         int checkRowTop = Layer.WorldToTile(0, collisionBox.Top).Y;
@@ -665,7 +666,7 @@ namespace Jalromex.Entities
                     cease = false;
                     edges = CollisionType.None;
 
-                    if (((smoothedY > 0) && currTile.Bottom != cachedTile.Bottom) || (smoothedY < 0 && currTile.Top != cachedTile.Top))
+                    if (WorldCollisionEnabled && (((smoothedY > 0) && currTile.Bottom != cachedTile.Bottom) || (smoothedY < 0 && currTile.Top != cachedTile.Top)))
                     {
                         int checkRow = (smoothedY > 0) ? Layer.WorldToTile(0, collisionBox.Bottom).Y : Layer.WorldToTile(0, collisionBox.Top - 1).Y;
                         int checkColumnLeft = Layer.WorldToTile(collisionBox.Left, 0).X;
@@ -721,7 +722,7 @@ namespace Jalromex.Entities
                     cease = false;
                     edges = CollisionType.None;
 
-                    if (((smoothedY > 0) && currTile.Bottom != cachedTile.Bottom) || (smoothedY < 0 && currTile.Top != cachedTile.Top))
+                    if (WorldCollisionEnabled && (((smoothedY > 0) && currTile.Bottom != cachedTile.Bottom) || (smoothedY < 0 && currTile.Top != cachedTile.Top)))
                     {
                         int checkRow = (smoothedY > 0) ? Layer.WorldToTile(0, collisionBox.Bottom).Y : Layer.WorldToTile(0, collisionBox.Top - 1).Y;
                         int checkColumnLeft = Layer.WorldToTile(collisionBox.Left, 0).X;
@@ -775,7 +776,7 @@ namespace Jalromex.Entities
                     cease = false;
                     edges = CollisionType.None;
 
-                    if (((smoothedX > 0) && currTile.Right != cachedTile.Right) || (smoothedX < 0 && currTile.Left != cachedTile.Left))
+                    if (WorldCollisionEnabled && (((smoothedX > 0) && currTile.Right != cachedTile.Right) || (smoothedX < 0 && currTile.Left != cachedTile.Left)))
                     {
                         int checkColumn = (smoothedX > 0) ? Layer.WorldToTile(collisionBox.Right, 0).X : Layer.WorldToTile(collisionBox.Left - 1, 0).X;
                         int checkRowTop = Layer.WorldToTile(0, collisionBox.Top).Y;
