@@ -441,6 +441,7 @@ namespace Jalromex.Drawing
 				lineHeight = (int)lineHeight;
 			if( bounds.Height > 0 )
 			{
+				DrawProcessText(text, bounds, hjustify, lineHeight, z, scale, out cursorPosition, out numLines, false, batch);
 				if( vjustify == VerticalJustification.Bottom )
 					bounds.Y += bounds.Height - (numLines+1) * lineHeight;
 				if( vjustify == VerticalJustification.Centre )
@@ -450,6 +451,7 @@ namespace Jalromex.Drawing
 			}
 
 			// Draw the text using the chosen scaling
+			mFormattingInfo.Reset();
 			DrawProcessText(text, bounds, hjustify, lineHeight, z, scale, out cursorPosition, out numLines, true, batch );
 			if( !batch )
 				for(int i=0; i<NumBlitters; ++i)
@@ -747,7 +749,7 @@ namespace Jalromex.Drawing
 					pos++; continue;
 				}
 
-				if(mChars.TryGetValue((int)c, out ch))
+				if(mChars.TryGetValue((int)(isTab ? ' ' : c), out ch))
 				{
 					// This is a valid ('drawable') character.
 					System.Drawing.Rectangle source = new System.Drawing.Rectangle(ch.mX, ch.mY, ch.mWidth, ch.mHeight);					
@@ -816,6 +818,7 @@ namespace Jalromex.Drawing
 					float advance= charAdvance * scale;
 					if(mIsPixelFont)
 						advance=(int)advance;
+					if(isTab) advance *= 4;
 					drawPos.X +=  advance;
 
 					if(isSpace)
@@ -849,13 +852,14 @@ namespace Jalromex.Drawing
 
 		public float GetStringHeight(string text, System.Drawing.RectangleF bounds, float scale)
 		{
-			float lineHeight = LineHeight * scale;
+			scale *= mNormalScale;
+			float lineHeight = mCommon.mLineHeight * scale;
 			if( mIsPixelFont )
 				lineHeight = (int)lineHeight;
 			Vector2f cursorPosition;
 			int numLines;
 			DrawProcessText(text, bounds, HorizontalJustification.Left, lineHeight, 0.0f, scale, out cursorPosition, out numLines, false, false);
-			return (lineHeight * numLines);
+			return (lineHeight * (numLines + 1));
 		}
 
 		private static string delimStr = "}";
@@ -1055,10 +1059,9 @@ namespace Jalromex.Drawing
 		}
 		private int TryEvaluateFormattingCode(string text, int inputIndex)
 		{
-			char ch = text[inputIndex];
-			if(ch == '{')
+			while(inputIndex < text.Length && text[inputIndex] == '{')
 			{	
-				return EvaluateFormattingCode( text, inputIndex + 1 ) + 1;
+				inputIndex = EvaluateFormattingCode( text, inputIndex + 1 ) + 1;
 			}
 
 			return inputIndex;
