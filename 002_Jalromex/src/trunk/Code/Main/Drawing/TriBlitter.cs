@@ -107,6 +107,17 @@ namespace Jalromex.Drawing{
 					mGLSprite.Check();
 				}
 
+				if(mGotTexture && texcoords == null)
+				{
+					// Draw this triangle plain in a batch of its own
+					Flush();
+					mGotTexture = false;
+					Draw(verts, texcoords, color);
+					Flush();
+					mGotTexture = true;
+					return;
+				}
+
 				if(mVertexCounter + 3 > mVerts.Length)
 					Flush();
 
