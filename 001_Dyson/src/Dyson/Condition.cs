@@ -151,12 +151,14 @@ namespace ProcGenGame
                     case "morethan":
                     case ">":
                         mComparison = eComparison.MoreThan;
+                        if (i + 1 < numTokens && tokens[i + 1].ToLower() == "than") { i++; }
                         i = TryParseNumber(tokens, i);
                         break;
                     case "less":
                     case "lessthan":
                     case "<":
                         mComparison = eComparison.LessThan;
+                        if (i + 1 < numTokens && tokens[i + 1].ToLower() == "than") { i++; }
                         i = TryParseNumber(tokens, i);
                         break;
                     case "teams":
