@@ -19,6 +19,10 @@ namespace Dyson.Generation
 		public override void Reset()
 		{
 			base.Reset();
+			mCompleted = false;
+			mSteps = 0;
+			mPrevCommand = ' ';
+			mDrawArray = null;
 			mPoints.Clear();
 			mPoints.Add(new Vector3f(mCurrentState.X, mCurrentState.Y, 0));
 		}
