@@ -147,7 +147,7 @@ namespace Dyson
 				
 				pos.X += mColumnWidth;
 				//position needs to increment IF y>0
-				pos.Y += y * mRowHeight;
+				pos.Y = 16 - mScrollY.StartY + y * mRowHeight;
 			}
 			mScrollY.DataHeight = Math.Max(Pane.Height, maxheightWithText + 120);
 			base.Update();
