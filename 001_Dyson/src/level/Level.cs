@@ -371,8 +371,8 @@ namespace Dyson
 					a = item.Attributes["static"];
 					if(a != null)
 					{
-						ast.Moveable = bool.Parse(a.Value);
-						mLog.Add("- asteroid is" + ((ast.Moveable == true) ? " " : " not ") + " static.");
+						ast.Moveable = !bool.Parse(a.Value);
+						mLog.Add("- asteroid is" + ((ast.Moveable == true) ? " not " : " ") + " static.");
 					}
 
 					a = item.Attributes["owner"];
