@@ -31,9 +31,9 @@ namespace Dyson
             Tao.OpenGl.Gl.glLoadIdentity();
             Tao.OpenGl.Gl.glOrtho(0, Game.Instance.ScreenWidth, Game.Instance.ScreenHeight, 0, 100, -100);
 
-            Tao.OpenGl.Gl.glPopMatrix();
-
             Jalromex.Debugging.VectorRenderer.Render();
+
+            Tao.OpenGl.Gl.glPopMatrix();
 
             SdlDotNet.Graphics.Video.GLSwapBuffers();
         }
