@@ -33,6 +33,7 @@ namespace ProcGenGame
             if (Width > 600)
             {
                 messageTextSize = 1;
+                Width = 300;
                 foreach (string s in message)
                 {
                     Width = Math.Max(Width, Game.Font.GetStringWidth(s, messageTextSize) + 32);
