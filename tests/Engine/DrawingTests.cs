@@ -22,6 +22,10 @@ namespace Tests.Engine
 			Assert.Equal(27, font.GetStringWidth("AB A"));
 			Assert.Equal(54, font.GetStringWidth("AB A", 2.0f));
 			Assert.Equal(12, font.LineHeight);
+
+			// every line counts, the last one too
+			Assert.Equal(12, font.GetStringHeight("A", RectangleF.Empty, 1.0f));
+			Assert.Equal(24, font.GetStringHeight("A\nAB", RectangleF.Empty, 1.0f));
 		}
 
 		[Fact]
@@ -35,6 +39,17 @@ namespace Tests.Engine
 			font.NormalScale = 2.0f;
 			Assert.Equal(32, font.GetStringWidthNoFormatting("A\nAB"));
 			Assert.Equal(24, font.LineHeight);
+		}
+
+		// A tab, and two formatting codes in a row, are drawn though the font has neither a tab nor a '{'
+		[Fact]
+		public void TextWithATabOrTwoFormattingCodesInARowIsDrawn()
+		{
+			OpenWindow();
+			BitmapFont font = new BitmapFont("Data/testfont.fnt");
+
+			font.PrintString("A\tB", 0, 0, Color.White);
+			font.PrintString("A{c00ff00}{/}B", 0, 0, Color.White);
 		}
 
 		[Fact]

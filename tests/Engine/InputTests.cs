@@ -42,7 +42,10 @@ namespace Tests.Engine
 			((bool[,])KeyStates.GetValue(mKeys))[(int)CurrentKeyState.GetValue(mKeys), (int)Key.Space] = true;
 			Assert.True(mKeys.KeyJustPressed(Key.Space));
 
+			// before its first Update the UI has no recorders to flush
 			UI ui = new UI(new Rectangle(0, 0, 800, 600), new BitmapFont("Resources/fonts/nekofont.fnt"));
+			ui.Enabled = false;
+			ui.Enabled = true;
 			ui.Update(mKeys, mMouse);
 			ui.Enabled = false;
 

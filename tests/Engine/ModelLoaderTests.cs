@@ -1,5 +1,8 @@
 using System.Drawing;
+using System.Globalization;
+using System.IO;
 using System.Reflection;
+using System.Threading;
 using Jalromex.Core;
 using Jalromex.Drawing;
 using Jalromex.Maths;
@@ -45,6 +48,28 @@ namespace Tests.Engine
 			Model again;
 			Assert.Equal(crc, ModelLoader.LoadModel("Data/Model/QUAD.obj", out again));
 			Assert.Same(model, again);
+		}
+
+		// A file named without a folder, with no material, texture coordinates of two values and faces of vertex/uv
+		// only loads, and its numbers are read with a dot whatever the culture
+		[Fact]
+		public void BareObjFileLoadsUnderACommaDecimalCulture()
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			File.WriteAllText("bare.obj", "v 0.5 0 0\nv 1 0 0\nv 0 0 1\nvt 0.5 0.25\nvt 1 0\nvt 0 1\nf 1/1 2/2 3/3\n");
+			try
+			{
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+				Model model = new Model();
+				Assert.True(model.LoadObj("bare.obj"));
+				Assert.Equal(0.5f, Field<Vector3f[]>(model, "mVertices")[0].X);
+				Assert.Equal(new PointF(0.5f, 0.25f), Field<PointF[]>(model, "mTextureCoords")[0]);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+				File.Delete("bare.obj");
+			}
 		}
 
 		[Fact]

@@ -178,6 +178,22 @@ namespace Tests.Engine
 			}
 		}
 
+		// A click on a line of a text list selects it; once the list is cleared nothing is selected
+		[Fact]
+		public void ClickSelectsALineOfATextListAndClearingTheListDropsIt()
+		{
+			Window window = new Window(mUI, null, new Rectangle(100, 100, 200, 150));
+			TextListWidget list = new TextListWidget(mUI, window.Pane, new Rectangle(10, 10, 180, 100));
+			list.AddStrings(new[] { "ONE", "TWO" });
+			window.Pane.AddWidget(list);
+			mUI.AddWindow(window);
+
+			Click(112, 132);
+			Assert.Equal("ONE", list.Result);
+			list.Clear();
+			Assert.Null(list.Result);
+		}
+
 		[Fact]
 		public void HiddenWindowsAndHiddenButtonsTakeNoClicks()
 		{

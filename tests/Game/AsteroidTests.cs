@@ -116,5 +116,73 @@ namespace Tests.Game
 				Assert.True(s.PlayUntil(game, () => home.Agents(2).Count == 0, 45));
 			}
 		}
+
+		// A missile of team 2 that has flown its launch time and its check time right onto a player's seedling, its
+		// target, finds the seedling beside it and is at its target in the same frame: it explodes once, not twice
+		[Fact]
+		public void AMissileExplodesOnceWhenItIsBesideASeedlingAndAtItsTarget()
+		{
+			using (LevelSeam s = new LevelSeam())
+			{
+				ColonyGame game = s.Play("Resources/level1.level");
+				Asteroid home = game.Asteroids[0];
+				Agent seedling = home.Agents(1)[0];
+				Missile missile = game.Missiles.Get(home.Attribs);
+				missile.ParentAsteroid = home;
+				missile.Owner = 2;
+				missile.Position = seedling.Position;
+				missile.Target = seedling.Position;
+
+				missile.Update(Globals.Missiles.LaunchDuration + Globals.Missiles.CheckTimer + 0.01f);
+				Assert.False(missile.Active);
+				Assert.Equal(1, game.Explosions.NumActives);
+			}
+		}
+
+		// The enemy AI's Mass decision, taken once its first 30 s are up, with every one of its four asteroids already
+		// an army still sends seedlings to an army, rather than asking the random for a number from 1 to below 1
+		[Fact]
+		public void TheEnemyAIMassesWhenAllItsAsteroidsAreArmies()
+		{
+			using (LevelSeam s = new LevelSeam())
+			{
+				ColonyGame game = s.Play("Resources/level1.level");
+				EnemyAI ai = game.GetAI(2);
+				ai.Asteroids.Clear();
+				ai.Asteroids.AddRange(game.Asteroids.Take(4));
+				ai.mArmies.AddRange(ai.Asteroids);
+				ai.GraceTimer = 0;
+				Dyson.Game.GameRandom = new MassDecision();
+
+				ai.Update(31);
+				Assert.Equal(3, ai.LastDecision);
+			}
+		}
+
+		// Each seedling and missile steers with its own minimum speed: one charging (at AGENTS/MINIMUMSPEED) leaves
+		// another, cruising from speed 1, clamped at its own 30
+		[Fact]
+		public void SteeringKeepsItsOwnMinimumSpeedWhileAnotherCharges()
+		{
+			using (GameSeam s = new GameSeam())
+			{
+				Steering cruising = new Steering(new GameEntity());
+				cruising.MaxSpeed = 1000;
+				cruising.State = Steering.SteeringState.Cruise;
+				new Steering(new GameEntity()).State = Steering.SteeringState.Charge;
+
+				cruising.Update(1);
+				Assert.Equal(30, cruising.CurrentSpeed);
+			}
+		}
+
+		// Decides Mass: the AI's decision is Next(0, 6), and 3 is Mass
+		class MassDecision : System.Random
+		{
+			public override int Next(int minValue, int maxValue)
+			{
+				return minValue == 0 && maxValue == 6 ? 3 : base.Next(minValue, maxValue);
+			}
+		}
 	}
 }
