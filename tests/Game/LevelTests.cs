@@ -238,6 +238,30 @@ namespace Tests.Game
 			}
 		}
 
+		// An asteroid the level marks static="true" stays fixed where the level puts it, though the belt spreads out
+		[Fact]
+		public void AStaticLevelAsteroidStaysWhereTheLevelPutsIt()
+		{
+			string file = "Resources/level9.level";
+			File.WriteAllText(file, File.ReadAllText("Resources/level1.level").Replace(
+				"<asteroid pos=\"4000,0\" attribs=\"0.5,0.5,0.5\" owner=\"1\" />",
+				"<asteroid pos=\"1000,0\" attribs=\"0.5,0.5,0.5\" owner=\"1\" static=\"true\" />"));
+			try
+			{
+				using (LevelSeam s = new LevelSeam())
+				{
+					ColonyGame game = s.Play(file);
+					Assert.False(game.Asteroids[0].Moveable);
+					Assert.Equal(new Vector3f(1000, 0, 0), game.Asteroids[0].Position);
+					game.Shutdown();
+				}
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
 		// In level 4 with debug mode on, F12 shows the overlay: the top right corner, bare before, shows WIN RULES:, the
 		// level's win rule, LOSE RULES: and its lose rule; keypad plus four times makes the level's time run five times faster
 		[Fact]
