@@ -27,13 +27,13 @@ namespace Dyson
 
         public void Explode()
         {
-            int num = (int) (this.mRadius / 5f);
-            for (int i = 0; i < num; i++)
+            int numExplosions = (int) (this.mRadius / 5f);
+            for (int i = 0; i < numExplosions; i++)
             {
-                float num2 = (float) (Game.GameRandom.NextDouble() * 3.1415926535897931 * 2.0);
-                float num3 = 20f + (((float) Game.GameRandom.NextDouble()) * (this.mRadius - 20f));
+                float dir = (float) (Game.GameRandom.NextDouble() * 3.1415926535897931 * 2.0);
+                float speed = 20f + (((float) Game.GameRandom.NextDouble()) * (this.mRadius - 20f));
                 ColorF colour = ColonyGame.GetFactionColour(this.mOwner, Game.GameRandom.Next() % 5);
-                this.mGame.Particle(ParticleType.Spot, this.Position, new Vector3f(((float) Math.Cos((double) num2)) * num3, ((float) Math.Sin((double) num2)) * num3, 0f), colour, colour);
+                this.mGame.Particle(ParticleType.Spot, this.Position, new Vector3f(((float) Math.Cos((double) dir)) * speed, ((float) Math.Sin((double) dir)) * speed, 0f), colour, colour);
             }
         }
 
@@ -41,23 +41,23 @@ namespace Dyson
         {
             if (this.IsVisible())
             {
-                float num = 0.03f;
-                float num2 = 0.2f;
-                if (scale > num)
+                float transitionAlpha = 0.03f;
+                float transitionToTotal = 0.2f;
+                if (scale > transitionAlpha)
                 {
                     float alpha = 1f;
-                    if (scale < num2)
+                    if (scale < transitionToTotal)
                     {
-                        alpha = (scale - num) / (num2 - num);
+                        alpha = (scale - transitionAlpha) / (transitionToTotal - transitionAlpha);
                     }
                     if (!this.mRenderedExtent)
                     {
                         mRenderedExtent = true;
                         Game.DrawSprite(Game.TextureIndex.CircleFill, this.Position, this.mRadius, 1f, new ColorF(1f, 0f, 0f, alpha));
                     }
-                    float num5 = this.mTimer / mDuration;
-                    alpha *= 1f - num5;
-                    float size = 20f + (num5 * (this.mRadius - 20f));
+                    float time = this.mTimer / mDuration;
+                    alpha *= 1f - time;
+                    float size = 20f + (time * (this.mRadius - 20f));
                     ColorF orange = ColonyGame.GetFactionColour(this.mOwner, 0);
                     orange.A = alpha;
 
@@ -81,13 +81,13 @@ namespace Dyson
         {
             if (this.IsVisible())
             {
-                int panning = 0;
-                int num2 = 0;
+                int leftPan = 0;
+                int rightPan = 0;
                 int volume = 0;
-                this.GetSoundVolumes(ref panning, ref num2, ref volume, 255f);
+                this.GetSoundVolumes(ref leftPan, ref rightPan, ref volume, 255f);
                 if (volume > 0)
                 {
-                    Game.Instance.LaunchSounds.PlaySound("missile_explode", volume, panning, num2);
+                    Game.Instance.LaunchSounds.PlaySound("missile_explode", volume, leftPan, rightPan);
                 }
             }
         }
