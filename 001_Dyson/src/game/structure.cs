@@ -146,15 +146,15 @@ namespace Dyson
             mMinSoundScale = 0.1f;
             mMaxSoundScale = 3f;
 
-            int quantSoundScale = 0;
-            int angleSoundScale = 0;
-            int soundVolumeScale = 0;
-            GetSoundVolumes(ref quantSoundScale, ref angleSoundScale, ref soundVolumeScale, Globals.Structures.SoundVolume);
+            int leftPan = 0;
+            int rightPan = 0;
+            int volume = 0;
+            GetSoundVolumes(ref leftPan, ref rightPan, ref volume, Globals.Structures.SoundVolume);
 
-            if (soundVolumeScale > 0)
+            if (volume > 0)
             {
                 int idx = System.Math.Min(mLevel - 1, 4);
-                Game.Instance.TreeSounds.PlaySound("tree" + idx, soundVolumeScale, quantSoundScale, angleSoundScale);
+                Game.Instance.TreeSounds.PlaySound("tree" + idx, volume, leftPan, rightPan);
             }
         }
 

@@ -732,17 +732,17 @@ namespace Dyson
             }
             mMinSoundScale = 0.1f;
             mMaxSoundScale = 1;
-            int leftpan = 0;
-            int rightpan = 0;
-            int channel = 0;
-            GetSoundVolumes(ref leftpan, ref rightpan, ref channel, Globals.Structures.SoundVolume);
+            int leftPan = 0;
+            int rightPan = 0;
+            int volume = 0;
+            GetSoundVolumes(ref leftPan, ref rightPan, ref volume, Globals.Structures.SoundVolume);
             if (Owner == 1)
             {
-                channel = (int)Globals.Structures.SoundVolume;
+                volume = (int)Globals.Structures.SoundVolume;
             }
-            if (channel > 0)
+            if (volume > 0)
             {
-                Game.Instance.TreeSounds.PlaySound("plant", channel, leftpan, rightpan);
+                Game.Instance.TreeSounds.PlaySound("plant", volume, leftPan, rightPan);
             }  
         }
 
@@ -803,20 +803,20 @@ namespace Dyson
         {
             if (IsVisible() || Owner == 1)
             {
-                int leftpan1 = 0; int rightpan1 = 0; int channel1 = 0;
-                GetSoundVolumes(ref leftpan1, ref rightpan1, ref channel1, Globals.Asteroids.TakeoverVolume);
+                int leftPan = 0; int rightPan = 0; int volume = 0;
+                GetSoundVolumes(ref leftPan, ref rightPan, ref volume, Globals.Asteroids.TakeoverVolume);
                 string sample = "tree" + Game.GameRandom.Next(0, 5);
 
                 if (Owner == 1)
                 {
-                    channel1 = Globals.Asteroids.TakeoverVolume;
+                    volume = Globals.Asteroids.TakeoverVolume;
                 }
                 if (prevOwner == 1)
                 {
-                    channel1 = Globals.Asteroids.TakeoverVolume;
+                    volume = Globals.Asteroids.TakeoverVolume;
                     sample = "lose";
                 }
-                Game.Instance.TreeSounds.PlaySound(sample, channel1, leftpan1, rightpan1);
+                Game.Instance.TreeSounds.PlaySound(sample, volume, leftPan, rightPan);
                 mSprayTimer = 200;
             }
         }

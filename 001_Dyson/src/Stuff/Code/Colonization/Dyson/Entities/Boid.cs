@@ -400,12 +400,12 @@ namespace Dyson
         {
             this.mMinSoundScale = 0.1f;
             this.mMaxSoundScale = 3.0f;
-            int x = 0, y = 0, volume = 0;
-            this.GetSoundVolumes(ref x, ref y, ref volume, Globals.Agents.BomVolume);
+            int leftPan = 0, rightPan = 0, volume = 0;
+            this.GetSoundVolumes(ref leftPan, ref rightPan, ref volume, Globals.Agents.BomVolume);
 
             if (volume > 0)
             {
-                Game.Instance.FightSounds.PlaySound("death", volume, x, y);
+                Game.Instance.FightSounds.PlaySound("death", volume, leftPan, rightPan);
             }
         }
 
@@ -910,13 +910,13 @@ namespace Dyson
 
             this.mGame.FightSoundTimer = 3;
 
-            int x = 0, y = 0, volume = 0;
-            this.GetSoundVolumes(ref x, ref y, ref volume, Globals.Agents.BomVolume);
+            int leftPan = 0, rightPan = 0, volume = 0;
+            this.GetSoundVolumes(ref leftPan, ref rightPan, ref volume, Globals.Agents.BomVolume);
 
             if (volume > 0)
             {
                 Game.Instance.FightSounds.PlaySound(
-                    "fight" + Game.GameRandom.Next(0, 3), volume, x, y);
+                    "fight" + Game.GameRandom.Next(0, 3), volume, leftPan, rightPan);
             }
         }
 
