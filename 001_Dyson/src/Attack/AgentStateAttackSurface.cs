@@ -68,10 +68,10 @@ namespace Dyson
 
             mAgent.UpdateDestination(mSurfaceNode.Position);
             Vector3f vector2 = (Vector3f)mSurfaceNode.Position;
-            Vector3f vector3 = new Vector3f(vector2.X - mAgent.Position.X, mSurfaceNode.Position.Y - mAgent.Position.Y, 0f);
-            float length = vector3.Length;
-            float num2 = Math.Min((float)(length / 4f), minAltitude);
-            mAgent.AvoidCircle(mAgent.CurrentAsteroid.Position, mAgent.CurrentAsteroid.Radius, num2, time * Math.Min(3f, (float)(length / 200f)));
+            Vector3f seen = new Vector3f(vector2.X - mAgent.Position.X, mSurfaceNode.Position.Y - mAgent.Position.Y, 0f);
+            float length = seen.Length;
+            float currentMinAltitude = Math.Min((float)(length / 4f), minAltitude);
+            mAgent.AvoidCircle(mAgent.CurrentAsteroid.Position, mAgent.CurrentAsteroid.Radius, currentMinAltitude, time * Math.Min(3f, (float)(length / 200f)));
             mAgent.Flock(time, 0.1f);
             if (length < Globals.Agents.AttackDist)
             {
