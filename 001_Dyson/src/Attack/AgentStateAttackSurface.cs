@@ -70,8 +70,8 @@ namespace Dyson
             Vector3f vector2 = (Vector3f)mSurfaceNode.Position;
             Vector3f seen = new Vector3f(vector2.X - mAgent.Position.X, mSurfaceNode.Position.Y - mAgent.Position.Y, 0f);
             float length = seen.Length;
-            float currentMinAltitude = Math.Min((float)(length / 4f), minAltitude);
-            mAgent.AvoidCircle(mAgent.CurrentAsteroid.Position, mAgent.CurrentAsteroid.Radius, currentMinAltitude, time * Math.Min(3f, (float)(length / 200f)));
+            float currentMinAltitude = Math.Min(length / 4f, minAltitude);
+            mAgent.AvoidCircle(mAgent.CurrentAsteroid.Position, mAgent.CurrentAsteroid.Radius, currentMinAltitude, time * Math.Min(3f, length / 200f));
             mAgent.Flock(time, 0.1f);
             if (length < Globals.Agents.AttackDist)
             {

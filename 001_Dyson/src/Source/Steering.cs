@@ -128,7 +128,7 @@ namespace Dyson {
 					float targetlength = diff.LengthSquared;
 					if (targetlength > 0.001f) {
 						float targetDirection = diff.Direction;
-						float angularDifference = (float)Math.Abs(SteerTowardsAngle(targetDirection, time * mTurnRate));
+						float angularDifference = Math.Abs(SteerTowardsAngle(targetDirection, time * mTurnRate));
 
 
 						float distTurningArea = Globals.Agents.MaxAltitude * Globals.Agents.MaxAltitude;
@@ -159,7 +159,7 @@ namespace Dyson {
 					float targetlength2 = diff2.LengthSquared;
 					if (targetlength2 > 0.001f) {
 						float targetDirection = diff2.Direction;
-						float angularDifference = (float)Math.Abs(SteerTowardsAngle(targetDirection, time * mTurnRate));
+						float angularDifference = Math.Abs(SteerTowardsAngle(targetDirection, time * mTurnRate));
 
 
 						float distTurningArea = Globals.Agents.MaxAltitude * Globals.Agents.MaxAltitude;
@@ -191,7 +191,7 @@ namespace Dyson {
 			float actualChange = time * 60;
 			if (mTargetSpeed < mCurrentSpeed) actualChange = -actualChange;
 
-			if (System.Math.Abs(mTargetSpeed - mCurrentSpeed) < (float)Math.Abs(actualChange)) {
+			if (System.Math.Abs(mTargetSpeed - mCurrentSpeed) < Math.Abs(actualChange)) {
 				actualChange = mTargetSpeed - mCurrentSpeed;
 			}
 

@@ -91,7 +91,7 @@ namespace Dyson
 
             foreach (XmlElement e in elmlist)
             {
-                elm = (XmlElement)e;
+                elm = e;
 
                 AddSettingInt(Int32.Parse(elm.Attributes["value"].Value), Int32.Parse(elm.Attributes["min"].Value), Int32.Parse(elm.Attributes["max"].Value), elm.Attributes["name"].Value);
             }
@@ -100,7 +100,7 @@ namespace Dyson
 
             foreach (XmlElement e in elmlist)
             {
-                elm = (XmlElement)e;
+                elm = e;
 
                 AddSettingFloat(float.Parse(elm.Attributes["value"].Value), float.Parse(elm.Attributes["min"].Value), float.Parse(elm.Attributes["max"].Value), elm.Attributes["name"].Value);
             }           

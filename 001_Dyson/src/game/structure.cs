@@ -453,7 +453,7 @@ namespace Dyson
         /// <returns></returns>
         protected virtual float GetDamageMultiplier()
         {
-            return Globals.Structures.MinDamage - (float)System.Math.Abs(Globals.Structures.MaxDamage - Globals.Structures.MinDamage) * (float)System.Math.Pow(System.Math.Min(TotalAge, MaxTotalAge) / MaxTotalAge, Globals.Structures.DamagePower);
+            return Globals.Structures.MinDamage - System.Math.Abs(Globals.Structures.MaxDamage - Globals.Structures.MinDamage) * (float)System.Math.Pow(System.Math.Min(TotalAge, MaxTotalAge) / MaxTotalAge, Globals.Structures.DamagePower);
         }
 
         protected abstract void DestroyGrowth();

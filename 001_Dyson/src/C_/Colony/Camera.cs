@@ -31,7 +31,7 @@ namespace Dyson
 
 		public float Zoom
 		{
-			get { return .05f + (float)(mZoom * mZoom * Math.Sign(mZoom)) / 10; }
+			get { return .05f + (mZoom * mZoom * Math.Sign(mZoom)) / 10; }
 			set { mTargetZoom = value; }
 		}
 

@@ -59,7 +59,7 @@ namespace Dyson
         {
             mValue = value.ToString();
             mInt = (int)value;
-            mFloat = (float)value;
+            mFloat = value;
             mType = VarValType.Float;
         }
 

@@ -372,7 +372,7 @@ namespace Dyson
 			}
 
 			DrawLoadingScreen();
-			mToolTipDelay = (float)Globals.P.ToolTipWait;
+			mToolTipDelay = Globals.P.ToolTipWait;
 
 			#region Sound
 			mSoundManager.Volume = 1.0f;

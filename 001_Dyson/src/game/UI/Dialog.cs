@@ -54,7 +54,7 @@ namespace Dyson
             float TextSize = 2;
             foreach (string orig_line in message)
             {
-                this.Width = Math.Max(this.Width, (int)Game.Font.GetStringWidth(orig_line, TextSize) + 32);
+                this.Width = Math.Max(this.Width, Game.Font.GetStringWidth(orig_line, TextSize) + 32);
                 this.Width = Math.Max(300, this.Width);
             }
 
@@ -64,7 +64,7 @@ namespace Dyson
                 this.Width = 300;
                 foreach (string orig_line in message)
                 {
-                    this.Width = Math.Max(this.Width, (int)Game.Font.GetStringWidth(orig_line, TextSize) + 32);
+                    this.Width = Math.Max(this.Width, Game.Font.GetStringWidth(orig_line, TextSize) + 32);
                     this.Width = Math.Max(300, this.Width);
                 }
             }
@@ -88,11 +88,11 @@ namespace Dyson
             base(Game.UI, null, new Rectangle(0, 0, 300, 128))
         {
             float TextSize = 2;
-            Width = Math.Max(300, (int)Game.Font.GetStringWidth(message, TextSize) + 32);
+            Width = Math.Max(300, Game.Font.GetStringWidth(message, TextSize) + 32);
             if (this.Width > 600)
             {
                 TextSize = 1;
-                Width = Math.Max(300, (int)Game.Font.GetStringWidth(message, TextSize) + 32);
+                Width = Math.Max(300, Game.Font.GetStringWidth(message, TextSize) + 32);
             }
 
             mSingleMessage = message;

@@ -28,7 +28,7 @@ namespace Dyson.Generation {
 			const int col = 255;
 			float intense;
 
-			float dx = ((float)mHalfWidth - mX) / mXScale;
+			float dx = (mHalfWidth - mX) / mXScale;
 			float dy = ((float)(mHeight / 2) - mY) / mYScale;
 			float dist = (float)Math.Sqrt(dx * dx + dy * dy);
 

@@ -40,7 +40,7 @@ namespace Dyson.Generation
             }
 
             // work out distance from the centre
-            float x = (float)(mHalfWidth - mX);
+            float x = mHalfWidth - mX;
             float y = (float)((mHeight / 2) - mY);
             float rad = (float)Math.Sqrt(x * x + y * y) * mGlowRad;
 

@@ -169,7 +169,7 @@ namespace Dyson
             Position = position;
 
             // determin the nearest asteroid
-            mCurrentAsteroid = (Dyson.Asteroid)mGame.GetNearestAsteroid(this.Position);
+            mCurrentAsteroid = mGame.GetNearestAsteroid(this.Position);
             mSteering.Reset();
             if (mCurrentAsteroid != null)
             {
@@ -423,7 +423,7 @@ namespace Dyson
             RootNode n = mCurrentAsteroid.GetFreeSurfaceNode();
             if (n != null)
             {
-                mCurrentTargetNode = n as RootNode;
+                mCurrentTargetNode = n;
                 return true;
             }
             else
@@ -443,7 +443,7 @@ namespace Dyson
                         if (surfnode != null)
                         {
                             mCurrentTargetStructure = s;
-                            mCurrentTargetNode = surfnode as RootNode;
+                            mCurrentTargetNode = surfnode;
                             return true;
                         }
                     }
@@ -460,7 +460,7 @@ namespace Dyson
             if (n != null)
             {
                 mCurrentTargetStructure = null;
-                mCurrentTargetNode = n as RootNode;
+                mCurrentTargetNode = n;
                 return true;
             }
 
