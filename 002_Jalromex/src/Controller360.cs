@@ -157,7 +157,7 @@ namespace Jalromex.Input
             if (!Available)
                 return false;
 
-            return (((int)mPad.wButtons & (int)button) != 0);
+            return (((int)mPad.wButtons & button) != 0);
         }
 
         public bool ButtonJustPressed(int button)
@@ -165,7 +165,7 @@ namespace Jalromex.Input
             if (!Available)
                 return false;
 
-            return (((int)mPad.wButtons & (int)button) != 0) && (((int)mPadPrev.wButtons & (int)button) == 0);
+            return (((int)mPad.wButtons & button) != 0) && (((int)mPadPrev.wButtons & button) == 0);
         }
 
         public bool ButtonAJustPressed { get { return ButtonJustPressed(0x1000); } }

@@ -56,7 +56,7 @@ namespace Jalromex.Drawing
                         mTextureCRC = handle.crc;
 
                         // store the surface
-                        surface = (SdlDotNet.Graphics.Surface)TextureLoader.Instance.GetTexture(mTextureCRC);
+                        surface = TextureLoader.Instance.GetTexture(mTextureCRC);
                     }
 
                     if (toks[0] == "v")

@@ -299,7 +299,7 @@ namespace Jalromex.Editors
 			int type;
 			foreach (int i in types)
 			{
-				type = (int)i;
+				type = i;
 
 				mSpriteDisplay.AddEntity(mFactory.CreateEntity(type, 0, 0, true,
 				    null));
@@ -381,7 +381,7 @@ namespace Jalromex.Editors
 		private void CreateToolbox()
 		{
 			Window w = new Window(mUI, null, 
-			    new System.Drawing.Rectangle(((int)SdlDotNet.Graphics.Video.Screen.Width) - 70, 0, 69, 300));
+			    new System.Drawing.Rectangle(SdlDotNet.Graphics.Video.Screen.Width - 70, 0, 69, 300));
 
 			w.Moveable = true;
 			w.Name = "Toolbox";

@@ -178,10 +178,10 @@ namespace Jalromex.Drawing
         public void DrawQuad(Rectangle DestRect, Color col)
         {
 	        int z = 0;
-	        float A = (float)((float)col.A / (float)255);
-	        float R = (float)((float)col.R / (float)255);
-	        float G = (float)((float)col.G / (float)255);
-	        float B = (float)((float)col.B / (float)255);
+	        float A = (float)col.A / (float)255;
+	        float R = (float)col.R / (float)255;
+	        float G = (float)col.G / (float)255;
+	        float B = (float)col.B / (float)255;
 
             Gl.glColor4f(R, G, B, A);
 

@@ -33,7 +33,7 @@ public class TileSizeDialog : Window
         Resizeable = false;
 
         mTitleBarHeight = ui.Font.LineHeight + 4;
-        mTextBarHeight = ui.Font.LineHeight + (int) ui.BaseButtonPressedImage.Border * 2;
+        mTextBarHeight = ui.Font.LineHeight + ui.BaseButtonPressedImage.Border * 2;
 
         int width = 60;
         int height = mTextBarHeight + 8;

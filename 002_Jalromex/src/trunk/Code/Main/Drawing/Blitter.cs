@@ -305,10 +305,10 @@ namespace Jalromex.Drawing{
 					mVerts[mVertexCounter + t].y   = verts[t].Y;
 					mVerts[mVertexCounter + t].z   = verts[t].Z;
 			
-					mColours[mVertexCounter + t].r = (float)colors[t].R;
-					mColours[mVertexCounter + t].g = (float)colors[t].G;
-					mColours[mVertexCounter + t].b = (float)colors[t].B;
-					mColours[mVertexCounter + t].a = (float)colors[t].A;
+					mColours[mVertexCounter + t].r = colors[t].R;
+					mColours[mVertexCounter + t].g = colors[t].G;
+					mColours[mVertexCounter + t].b = colors[t].B;
+					mColours[mVertexCounter + t].a = colors[t].A;
 				}
 
 				mVertexCounter += 4;
@@ -340,10 +340,10 @@ namespace Jalromex.Drawing{
 					mVerts[mVertexCounter + t].y   = verts[t].Y;
 					mVerts[mVertexCounter + t].z   = verts[t].Z;
 			
-					mColours[mVertexCounter + t].r = (float)color.R;
-					mColours[mVertexCounter + t].g = (float)color.G;
-					mColours[mVertexCounter + t].b = (float)color.B;
-					mColours[mVertexCounter + t].a = (float)color.A;
+					mColours[mVertexCounter + t].r = color.R;
+					mColours[mVertexCounter + t].g = color.G;
+					mColours[mVertexCounter + t].b = color.B;
+					mColours[mVertexCounter + t].a = color.A;
 				}
 
 				mVertexCounter += 4;
