@@ -198,11 +198,11 @@ namespace Dyson {
 			Accelerate(actualChange, 1.0f);			
 
 			while (mFacingAngle < 0) {
-				mFacingAngle += 6.2831855f;
+				mFacingAngle += MathConstants.TwoPI;
 			}
 
 			while (mFacingAngle > 2.0f * System.Math.PI) {
-				mFacingAngle -= 6.2831855f;
+				mFacingAngle -= MathConstants.TwoPI;
 			}
 
 			Vector3f direction = new Vector3f(mFacingAngle);

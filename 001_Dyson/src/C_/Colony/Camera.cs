@@ -250,7 +250,7 @@ namespace Dyson
 
             currentMove = Math.Abs(currentMove);
 
-            if (currentMove < 0.00001f)
+            if (currentMove < Utils.EPSILON)
             {
                 mZoom += (mTargetZoom - mZoom) * fric;
                 mZoomSpeed = 0;
@@ -274,7 +274,7 @@ namespace Dyson
 
             float currentSpeed = difference.Length;
 
-            if (currentSpeed < 0.00001f)
+            if (currentSpeed < Utils.EPSILON)
             {
                 Position += (Target - Position) * fric;
                 mSpeed = 0;
