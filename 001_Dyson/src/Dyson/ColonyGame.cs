@@ -280,7 +280,7 @@ namespace Dyson
             for (int faction = 1; faction < NumFactions; faction++)
             {
                 int seedlings;
-                if (faction == 1)
+                if (faction == Colony.FACTION_HUMAN)
                 {
                     seedlings = Globals.G.STARTINGSEEDLINGSPLAYER;
                 }
@@ -297,7 +297,7 @@ namespace Dyson
                     if (start == mNumAsteroids)
                         continue;
                     mAsteroids[start].Owner = faction;
-                    if ((faction == 1) && i == 0)
+                    if ((faction == Colony.FACTION_HUMAN) && i == 0)
                     {
                         mAsteroids[start].Activate(new Attributes(0.5f, 0.5f, 0.5f));
                         mCamera.Position = mCamera.Target = mAsteroids[start].Position * -1;

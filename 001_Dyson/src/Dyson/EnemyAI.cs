@@ -28,7 +28,7 @@ namespace Dyson
 		{
 			get
 			{
-				return Owner == 1 && mGame.DemoMode;
+				return Owner == Colony.FACTION_HUMAN && mGame.DemoMode;
 			}
 		}
 

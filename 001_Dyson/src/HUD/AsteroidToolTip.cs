@@ -193,7 +193,7 @@ namespace Dyson
                         position3, textTransparent, false, scale);
                     Game.Font.BatchString("TREES: " + mSelectedAsteroid.Structures.Count +
                         " / " + Globals.Asteroids.MaxNumStructures, position5, textTransparent, false, scale);
-                    Game.Font.BatchString("SEEDLINGS: " + mSelectedAsteroid.GetNumAgents(1).ToString(),
+                    Game.Font.BatchString("SEEDLINGS: " + mSelectedAsteroid.GetNumAgents(Colony.FACTION_HUMAN).ToString(),
                         position4 + new Vector3f(0, 0), textTransparent, false, scale);
 
                     int numCompFactions = ColonyGame.NumFactions;
@@ -202,7 +202,7 @@ namespace Dyson
 
                     for (int i = 0; i < numCompFactions; ++i)
                     {
-                        if (i != 1)
+                        if (i != Colony.FACTION_HUMAN)
                         {
                             numEnemyAgents += mSelectedAsteroid.GetNumAgents(i);
                         }

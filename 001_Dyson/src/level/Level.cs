@@ -397,7 +397,7 @@ namespace Dyson
 						{
 							mLog.Add("-- no seedlings specified: adding default seedlings");
 							int numSeedlings;
-							if(owner == 1)
+							if(owner == Colony.FACTION_HUMAN)
 								numSeedlings = Globals.G.STARTINGSEEDLINGSPLAYER;
 							else
 								numSeedlings = Globals.G.STARTINGSEEDLINGS;

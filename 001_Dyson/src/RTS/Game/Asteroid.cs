@@ -736,7 +736,7 @@ namespace Dyson
             int rightPan = 0;
             int volume = 0;
             GetSoundVolumes(ref leftPan, ref rightPan, ref volume, Globals.Structures.SoundVolume);
-            if (Owner == 1)
+            if (Owner == Colony.FACTION_HUMAN)
             {
                 volume = (int)Globals.Structures.SoundVolume;
             }
@@ -801,17 +801,17 @@ namespace Dyson
 
         public void PerformCaptureFanfare(int prevOwner)
         {
-            if (IsVisible() || Owner == 1)
+            if (IsVisible() || Owner == Colony.FACTION_HUMAN)
             {
                 int leftPan = 0; int rightPan = 0; int volume = 0;
                 GetSoundVolumes(ref leftPan, ref rightPan, ref volume, Globals.Asteroids.TakeoverVolume);
                 string sample = "tree" + Game.GameRandom.Next(0, 5);
 
-                if (Owner == 1)
+                if (Owner == Colony.FACTION_HUMAN)
                 {
                     volume = Globals.Asteroids.TakeoverVolume;
                 }
-                if (prevOwner == 1)
+                if (prevOwner == Colony.FACTION_HUMAN)
                 {
                     volume = Globals.Asteroids.TakeoverVolume;
                     sample = "lose";

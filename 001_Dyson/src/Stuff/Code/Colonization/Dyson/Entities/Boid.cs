@@ -833,7 +833,7 @@ namespace Dyson
                 }
             }
 
-            if (this.Owner == 1 && this.mCurrentAsteroid != null)
+            if (this.Owner == Colony.FACTION_HUMAN && this.mCurrentAsteroid != null)
             {
                 this.mCurrentAsteroid.SendBattleWarning = true;
             }
