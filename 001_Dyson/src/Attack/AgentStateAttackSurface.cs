@@ -67,8 +67,7 @@ namespace Dyson
             float minAltitude = Globals.Agents.MinAltitude;
 
             mAgent.UpdateDestination(mSurfaceNode.Position);
-            Vector3f vector2 = (Vector3f)mSurfaceNode.Position;
-            Vector3f seen = new Vector3f(vector2.X - mAgent.Position.X, mSurfaceNode.Position.Y - mAgent.Position.Y, 0f);
+            Vector3f seen = new Vector3f(mSurfaceNode.Position.X - mAgent.Position.X, mSurfaceNode.Position.Y - mAgent.Position.Y, 0f);
             float length = seen.Length;
             float currentMinAltitude = Math.Min(length / 4f, minAltitude);
             mAgent.AvoidCircle(mAgent.CurrentAsteroid.Position, mAgent.CurrentAsteroid.Radius, currentMinAltitude, time * Math.Min(3f, length / 200f));

@@ -300,7 +300,6 @@ namespace Dyson
 			mLog.Add("Parsing " + scenario + " conditions.");
 			XmlNodeList l = mLevelData.GetElementsByTagName(scenario);
 			// There should be at least 1
-			int num = l.Count;
 			
 			foreach(XmlElement item in l)
 			{

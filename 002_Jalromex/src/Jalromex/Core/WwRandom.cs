@@ -14,8 +14,7 @@ namespace Jalromex.Core {
         public WwRandom(int seed) : base(seed) {}
 
         public float RandomInRange(float min, float max) {
-            float num = ((float)NextDouble() * (max - min)) + min;
-            return num;
+            return ((float)NextDouble() * (max - min)) + min;
         }
 
         public Vector2f RandomVector2(float magnitude) {
