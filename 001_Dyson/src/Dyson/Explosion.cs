@@ -33,7 +33,7 @@ namespace Dyson
                 float dir = (float) (Game.GameRandom.NextDouble() * Math.PI * 2.0);
                 float speed = 20f + (((float) Game.GameRandom.NextDouble()) * (this.mRadius - 20f));
                 ColorF colour = ColonyGame.GetFactionColour(this.mOwner, Game.GameRandom.Next() % 5);
-                this.mGame.Particle(ParticleType.Spot, this.Position, new Vector3f(((float) Math.Cos((double) dir)) * speed, ((float) Math.Sin((double) dir)) * speed, 0f), colour, colour);
+                this.mGame.Particle(ParticleType.Spot, this.Position, new Vector3f(((float) Math.Cos(dir)) * speed, ((float) Math.Sin(dir)) * speed, 0f), colour, colour);
             }
         }
 
