@@ -45,14 +45,14 @@ namespace Dyson
         /// <returns>returns the next state global.name to</returns>
         public override string Update(float time)
         {
+            if (mAgent.CurrentAsteroid == null)
+                mAgent.CurrentAsteroid = mGame.GetNearestAsteroid(mAgent.Position);
+
             // no longer owned by an asteroid - the core will have been destroyed, therefore abandon this state
             if (mCurrentTargetNode.IsSurfaceNode && !mAgent.CurrentAsteroid.ContainsSurfaceNode(mCurrentTargetNode))
             {
                 return "wander";
             }
-
-            if (mAgent.CurrentAsteroid == null)
-                mAgent.CurrentAsteroid = mGame.GetNearestAsteroid(mAgent.Position);
 
             if (mAgent.CurrentAsteroid.Owner == mAgent.Owner)
             {
